@@ -1,0 +1,15 @@
+#region Using directives
+
+using System.Management;
+using System.Windows.Forms;
+using System.DirectoryServices;
+using ITCtrl = Microsoft.ManagementConsole;
+
+using Dalroto.DotPrint.TPConnectMMC;
+using DotPrintDNS;
+
+#endregion
+
+namespace Dalroto.DotPrint.TPConnectMMC
+{
+}

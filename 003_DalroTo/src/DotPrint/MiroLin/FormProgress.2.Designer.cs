@@ -1,0 +1,144 @@
+using System;
+using System.Threading;
+using global::System.Drawing;
+using global::System.Windows.Forms;
+
+namespace DalroTo.DotPrint.MiroLin
+{
+	public partial class FormProgress : Form
+	{
+		public FormProgress()
+		{
+			bool flag = false;
+			try
+			{
+				this.InitializeComponent();
+				this.ProcessFinishedEvent += this.OnProcessFinishedEvent;
+				this.CancelButtonPressedEvent += this.OnCancelButtonPressedEvent;
+				flag = true;
+			}
+			finally
+			{
+				if (!flag)
+				{
+					base.Dispose(true);
+				}
+			}
+		}
+
+		public Color TopPanelColor
+		{
+			set
+			{
+				
+			}
+		}
+
+		public Color TopPanelFontColor
+		{
+			set
+			{
+				this.laTitle.ForeColor = value;
+			}
+		}
+
+		public string TitleText
+		{
+			set
+			{
+				this.laTitle.Text = value;
+			}
+		}
+
+		public string ButtonText
+		{
+			set
+			{
+				this.btnCancel.Text = value;
+			}
+		}
+
+		public bool EnableButton
+		{
+			get
+			{
+				return this.btnCancel.Enabled;
+			}
+			set
+			{
+				this.btnCancel.Enabled = value;
+			}
+		}
+
+		public int MaxValue
+		{
+			get
+			{
+				return this.progressBar.Maximum;
+			}
+			set
+			{
+				this.progressBar.Maximum = value;
+			}
+		}
+
+		public ProgressBarStyle ProgressBarStyle
+		{
+			get
+			{
+				return this.progressBar.Style;
+			}
+			set
+			{
+				this.progressBar.Style = value;
+			}
+		}
+
+		public string MessageText
+		{
+			set
+			{
+				
+			}
+		}
+
+		public int ProgressValue
+		{
+			set
+			{
+				this.progressBar.Value = value;
+				if (this.progressBar.Value == 100)
+				{
+					this.ProcessFinishedEvent?.Invoke(this, new EventArgs());
+				}
+			}
+		}
+
+		private void CancelButton_Click(object sender, EventArgs e)
+		{
+			this.Refresh();
+			this.btnCancel.Enabled = false;
+			this.CancelButtonPressedEvent?.Invoke(this, new EventArgs());
+		}
+
+		private void OnProcessFinishedEvent(object sender, EventArgs e)
+		{
+			this.Refresh();
+			this.btnCancel.Enabled = false;
+			Thread.Sleep(200);
+			base.DialogResult = DialogResult.OK;
+		}
+
+		private void OnCancelButtonPressedEvent(object sender, EventArgs e)
+		{
+			
+		}
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			Rectangle clientRectangle = new Rectangle(base.ClientRectangle.Location, new Size(base.ClientRectangle.Width - 1, base.ClientRectangle.Height - 1));
+			Pen pen = new Pen(Color.FromArgb(92, 145, 206), 1.5f);
+			e.Graphics.DrawRectangle(pen, clientRectangle);
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System.Drawing;
+using System.Resources;
+using System.Windows.Forms;
+using System.Reflection;
+using DalroTo.Common.Logging;
+
+namespace DalroTo.DotPrint.MiroLin
+{
+    public class TopMostForm
+    {
+        // Dummy Form to get Top el in stack and position dialog correct.
+        private static Form TopMostDummyForm = null;
+        /// <summary>
+        /// Each call builds a new top-most form with the "app" icon from the MiroLin resources, so
+        /// dialogs owned by it show above other windows.
+        /// </summary>
+        public static Form get()
+        {
+
+            string mmcResourceManagerName = "DalroTo.DotPrint.MiroLin.MiroLin";
+            ResourceManager currentCulture = new ResourceManager(mmcResourceManagerName, Assembly.GetExecutingAssembly());
+
+            Icon mmcIcon = (Icon)currentCulture.GetObject("app");
+            TopMostDummyForm = new Form();
+            TopMostDummyForm.Icon = mmcIcon;
+            TopMostDummyForm.TopMost = true;
+
+            return TopMostDummyForm;
+        }
+    }
+}
