@@ -14,7 +14,10 @@ namespace DalroTo.Common
         INFO = 1,
         WARNING = 2,
         _ERROR = 3,
-        FATAL = 4
+        FATAL = 4,
+        eLevel_Trace = VERBOSE,
+        eLevel_Info = INFO,
+        eLevel_Fatal = FATAL
     }
 
     // Implementation of a debug logger

@@ -141,6 +141,15 @@ public class DbgLog : IDisposable
 			}
 		}
 	}
+	// short forms: the default logger, or the logger named by the caller's source
+	public void Log(LogLevel level, string strMessage)
+	{
+		InternalLog(level, null, strMessage);
+	}
+	public void Log(LogLevel level, string strSource, string strMessage)
+	{
+		InternalLog(level, strSource, strMessage);
+	}
 	public void Trace(string strLoggerName, string strMessage, params object[] args)
 	{
 		InternalLog(LogLevel.Trace, strLoggerName, strMessage, args);

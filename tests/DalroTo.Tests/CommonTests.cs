@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Windows.Forms;
+using DalroTo.Common.UIComponents;
+using Xunit;
+
+namespace DalroTo.Tests
+{
+	public class CommonTests
+	{
+		[Fact]
+		public void CollapsiblePanelRaisesTaskClickedWithTheClickedTask()
+		{
+			var panel = new CollapsiblePanel();
+			var first = new CollapsiblePanel.Task(null, "First", 1);
+			var second = new CollapsiblePanel.Task(null, "Second", 2);
+			panel.AddTask(first);
+			panel.AddTask(second);
+			CollapsiblePanel.Task clicked = null;
+			panel.TaskClicked += (sender, task) => clicked = task;
+
+			var link = Descendants(panel).OfType<LinkLabel>().Single(l => l.Text == "Second");
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(link.Parent.Controls.OfType<PictureBox>().Single(), new object[] { EventArgs.Empty });
+
+			Assert.Same(second, clicked);
+		}
+
+		[Fact]
+		public void IPAddressControlRoundTripsAnAddressAndRefusesOtherText()
+		{
+			var control = new IPAddressControl();
+			control.Address = IPAddress.Parse("192.0.2.17");
+			Assert.Equal("192.0.2.17", control.Text);
+			Assert.Equal(IPAddress.Parse("192.0.2.17"), control.Address);
+
+			control.Text = "printsrv";
+			Assert.Equal(IPAddress.None, control.Address);
+		}
+
+		static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
+		{
+			foreach (Control child in c.Controls)
+			{
+				yield return child;
+				foreach (var d in Descendants(child))
+					yield return d;
+			}
+		}
+	}
+}
