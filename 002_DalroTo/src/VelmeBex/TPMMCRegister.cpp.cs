@@ -12,6 +12,7 @@ using System.Runtime.Remoting;
 
 using DalroTo.Common.Logging;
 using DalroTo.Common.UIComponents.ObjectPicker;
+using INC = DalroTo.DotPrint.INC;
 
 namespace DalroTo.VelmeBex
 {

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the console (stubs/mmc) with the snap-ins that are built, the directory, and the
+# stand-ins' state under $DALROTO_STATE (default ./state). Build first: dotnet build DalroTo.sln
+set -euo pipefail
+cd "$(dirname "$0")"
+STATE=$(mkdir -p "${DALROTO_STATE:-state}" && cd "${DALROTO_STATE:-state}" && pwd)
+export DALROTO_SERVER_STATE="$STATE/servers" MONO_EVENTLOG_TYPE="local:$STATE/eventlog" MONO_REGISTRY_PATH="$STATE/registry"
+stubs/directory/start.sh "$STATE/directory"
+trap 'stubs/directory/stop.sh "$STATE/directory"' EXIT
+cd bin
+mono mmc.exe VelmeBex.dll $(ls MiroLin.dll TPConnectMMC.dll 2>/dev/null || true)
