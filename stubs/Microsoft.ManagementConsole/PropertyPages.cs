@@ -55,6 +55,11 @@ namespace Microsoft.ManagementConsole
 		}
 	}
 
+	// Registers a snap-in with the console (issue: installing the snap-ins).
+	public class SnapInInstaller : System.Configuration.Install.Installer
+	{
+	}
+
 	public sealed class PropertyPageCollection : List<PropertyPage>
 	{
 	}

@@ -125,11 +125,11 @@ namespace DalroTo.DotPrint.MiroLin {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, @"MiroLin.cpp", 87, "Entering CMiroLin::GetClipboardData");
 
             try {
-                SharedDataItem extensionData = new SharedDataItem(MiroLin.LorlaTia.ClipboardFormatId);
+                SharedDataItem extensionData = new SharedDataItem(LorlaTia.ClipboardFormatId);
                 PrimaryNode.SharedData.Add(extensionData);
                 // The id is read back through the primary node's shared data; null or empty data
                 // counts as failure.
-                byte[] data = PrimaryNode.SharedData.GetItem(MiroLin.LorlaTia.ClipboardFormatId).GetData();
+                byte[] data = PrimaryNode.SharedData.GetItem(LorlaTia.ClipboardFormatId).GetData();
 				string strExtensionId;
 
 				if (null != data)

@@ -19,7 +19,7 @@ namespace DalroTo.DotPrint.MiroLin
 		private static string CLIP_MACHINE = "MMC_SNAPIN_MACHINE_NAME";
 
 		#region public members
-		public RootControl m_Control;
+		public TPPrintControl2 m_Control;
 		#endregion	//public
 
 		#region public delegates
@@ -52,7 +52,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 
 		#region public methods
-		public void TPShowPropertyPages(RootControl ctrl, string title, int activePage)
+		public void TPShowPropertyPages(TPPrintControl2 ctrl, string title, int activePage)
 		{			
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, @"CRootNode.cpp", 362, "Entering CRootNode::TriggerShowPropertyPagesEvent");
 			
@@ -64,7 +64,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_ActivePage = activePage;
 		}
 
-		public void TPShowPropertyPages(RootControl ctrl, string title)
+		public void TPShowPropertyPages(TPPrintControl2 ctrl, string title)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, @"CRootNode.cpp", 348, "Entering CRootNode::TriggerShowPropertyPagesEvent");
 			
@@ -75,7 +75,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_ActivePage = 0;
 		}
 		
-		public void SetControl(RootControl ctrl)
+		public void SetControl(TPPrintControl2 ctrl)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, @"CRootNode.cpp", 376, "Entering CRootNode::SetControl");
 			m_Control = ctrl;
@@ -151,7 +151,7 @@ namespace DalroTo.DotPrint.MiroLin
 				WMITrackingHelper helper = new WMITrackingHelper();
 				// A failed cluster query leaves bIsCluster false, so the premium-license check
 				// below is skipped and the form view is shown.
-				bIsCluster = (ClusterState.Off != WMITrackingHelper.GetClusterState(m_strServer));
+				bIsCluster = (CLUSTER_STATE.STAND_ALONE != WMITrackingHelper.GetClusterState(m_strServer));
 			}
 			catch (Exception e)
 			{
@@ -192,7 +192,7 @@ namespace DalroTo.DotPrint.MiroLin
 				FormViewDescription fvd = new FormViewDescription();
 				fvd.DisplayName = String.Format(LocalizedResources.GetString("TITLE_ROOTNODE_MACHINE"), m_strServer);
 				fvd.ViewType = typeof(TPPrintFormView);
-				fvd.ControlType = typeof(RootControl);
+				fvd.ControlType = typeof(TPPrintControl2);
 				ViewDescriptions.Add(fvd);
 
 				// The machine name is published as Unicode bytes under this format id, and only

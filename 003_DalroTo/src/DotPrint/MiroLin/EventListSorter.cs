@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 
 
@@ -71,6 +72,31 @@ namespace DalroTo.DotPrint.MiroLin
 
             ObjectCompare = new CaseInsensitiveComparer();
 
+        }
+
+        /// <summary>
+        /// Compares two rows by the sort column in the sort order: dates as dates, numbers as
+        /// numbers, other text without regard to case.
+        /// </summary>
+        public int Compare(object x, object y)
+        {
+            string textX = ((ListViewItem)x).SubItems[ColumnToSort].Text;
+            string textY = ((ListViewItem)y).SubItems[ColumnToSort].Text;
+            long numberX, numberY;
+            DateTime dateX, dateY;
+            int result;
+            if (long.TryParse(textX, out numberX) && long.TryParse(textY, out numberY))
+                result = numberX.CompareTo(numberY);
+            else if (DateTime.TryParse(textX, out dateX) && DateTime.TryParse(textY, out dateY))
+                result = DateTime.Compare(dateX, dateY);
+            else
+                result = ObjectCompare.Compare(textX, textY);
+
+            if (OrderOfSort == SortOrder.Ascending)
+                return result;
+            if (OrderOfSort == SortOrder.Descending)
+                return -result;
+            return 0;
         }
 
     }

@@ -107,6 +107,36 @@ namespace DalroTo.DotPrint.MiroLin
         }
 
         /// <summary>
+        /// Shows the row at m_ListIndex; an event read by record ID gets its message and category
+        /// from the server first.
+        /// </summary>
+        private void ShowCurrentEvent()
+        {
+            if (m_ListIndex >= m_EventsListView.Items.Count)
+            {
+                return;
+            }
+            TLogEvent elog = (TLogEvent)m_EventsListView.Items[m_ListIndex].Tag;
+            if (elog.m_iEventRecordId >= 0)
+            {
+                try
+                {
+                    AddMissingPropertiesToCurrentEvent(elog);
+                }
+                catch (Exception ex)
+                {
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "EventPropertiesDialog.cpp", 340, "Could not read the event from the server: {0}", new object[] { ex.Message });
+                }
+            }
+            DateTime? time = (DateTime?)elog.m_dtTimeGenerated;
+            SetEventProperties(new string[] {
+                time.HasValue ? time.Value.ToShortDateString() : "",
+                time.HasValue ? time.Value.ToLongTimeString() : "",
+                elog.m_EntryType.ToString(), elog.m_sSource, elog.m_sCategory, elog.m_iEventID.ToString(),
+                elog.m_sUserName, elog.m_sMachineName, elog.m_sMessage, elog.m_sLogname });
+        }
+
+        /// <summary>
         /// The server name is used later as the EventLogSession target when missing event
         /// properties are read.
         /// </summary>

@@ -129,6 +129,15 @@ namespace DalroTo.DotPrint.MiroLin
 			base.DialogResult = DialogResult.OK;
 		}
 
+		private void FormProgress_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			// Closing the dialog by hand cancels the work, as the Cancel button does.
+			if (e.CloseReason == CloseReason.UserClosing && base.DialogResult != DialogResult.OK)
+			{
+				this.CancelButtonPressedEvent?.Invoke(this, new EventArgs());
+			}
+		}
+
 		private void OnCancelButtonPressedEvent(object sender, EventArgs e)
 		{
 			

@@ -26,6 +26,12 @@ namespace DalroTo.DotPrint.MiroLin
 		protected bool m_AddressAndURLInSync;
 		protected Microsoft.ManagementConsole.PropertyPage m_ParentPropertyPage;
 
+		public LicenseConfigControl(Microsoft.ManagementConsole.PropertyPage parentPropertyPage, string server) {
+			m_ParentPropertyPage = parentPropertyPage;
+			m_Server = server;
+			InitializeComponent();
+		}
+
 		public void ResetStatusInfo() {
 			((LicenseConfigPropPage)m_ParentPropertyPage).Async_DisplayCurrent();
 		}

@@ -18,8 +18,9 @@ namespace DalroTo.DotPrint.MiroLin
 {
 	public partial class LicenseConfigPropPage : PropertyPage
 	{
+		private const string LogSource = "LicenseConfigPropPage.cpp";
 		public TPPrintControl2 m_TPPrintControl2 = null;
-		public RootControl m_RootControl;
+		public TPPrintControl2 m_RootControl;
 		private LicenseConfigControl m_LicenseConfigCtrl = null;
 
 		// Provider / State
@@ -53,7 +54,7 @@ namespace DalroTo.DotPrint.MiroLin
 		}
 
 
-		public LicenseConfigPropPage(string server, RootControl rootControl) : base()
+		public LicenseConfigPropPage(string server, TPPrintControl2 rootControl) : base()
 		{
 			m_RootControl = rootControl;
 			m_Server = server;

@@ -217,6 +217,42 @@ namespace DalroTo.DotPrint.MiroLin
         }
 
         /// <summary>
+        /// Sets all given properties in the classobject and commits them with one Put.
+        /// </summary>
+        /// <param name="properties">Property names and their new values</param>
+        private void GetOrSetAny(Dictionary<string, object> properties)
+        {
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "WMILicenseSrv.cpp", 180, "Entering LicenseServerHelper::GetOrSetAny");
+
+            m_success = true;
+            try
+            {
+                ManagementObject managementObject = GetManagementObject();
+                foreach (KeyValuePair<string, object> property in properties)
+                {
+                    managementObject.SetPropertyValue(property.Key, property.Value);
+                }
+                PutOptions options = new PutOptions();
+                options.Timeout = TimeSpan.FromSeconds(4);
+                managementObject.Put(options);
+            }
+            catch (ManagementException e)
+            {
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMILicenseSrv.cpp", 196, "Error setting data. Exception: " + e.ToString(), new object[0]);
+                m_success = false;
+                m_ErrorCode = e.ErrorCode;
+            }
+            catch (Exception e)
+            {
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMILicenseSrv.cpp", 202, "Error setting data. Exception: " + e.ToString(), new object[0]);
+            }
+            finally
+            {
+                m_tryWmi = 0;
+            }
+        }
+
+        /// <summary>
         /// Gets a ManagementObject from m_path for utilitiy methods (GetOrSetAny, GetStringValue, GetIntegerValue, GetBoolValue, etc.)
         /// </summary>
         /// <returns>ManagementObject object obtained (or first management object, if several objects in the management path; or null if object was not obtained successfully)</returns>

@@ -15,6 +15,8 @@ namespace DalroTo.DotPrint.MiroLin
 {
 	public partial class LicenseUsage : Form
 	{
+		private const string LogSource = "LicenseUsage.cpp";
+
 		private Container components;
 		private String m_server;
 		
@@ -76,6 +78,20 @@ namespace DalroTo.DotPrint.MiroLin
 		}
 		
 		
+		/// <summary>
+		/// Fills the available and used counts of each licence type from the server.
+		/// </summary>
+		private void ShowLicenseUsage()
+		{
+			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, LogSource, "Entering LicenseUsage::ShowLicenseUsage");
+			string[] usage = WMIMethods.GetLicenseUsage(m_server);
+			Label[] values = { TPUSValue, TPUSValue2, TPSAValue, TPSAValue2, TPViewValue, TPViewValue2 };
+			for (int i = 0; usage != null && i < values.Length && i < usage.Length; i++)
+			{
+				values[i].Text = usage[i];
+			}
+		}
+
 		private void BufferGUIPositions(){
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, LogSource, "Entering LicenseUsage::BufferGUIPositions");
 			TP_Point = TPUS.Location;

@@ -170,6 +170,56 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 		}
 
+		/// <summary>
+		/// Shows the fetched events in the list, on the UI thread, with the header that names
+		/// the filter; the selected row stays selected.
+		/// </summary>
+		public void DisplayEvents()
+		{
+			if (m_DisplayList.InvokeRequired)
+			{
+				m_DisplayList.Invoke(new MethodInvoker(DisplayEvents));
+				return;
+			}
+			lock (this)
+			{
+				int index = TPUtensils.GetCurListViewIndex(m_DisplayList);
+				int errors = 0, warnings = 0, informations = 0;
+				m_DisplayList.BeginUpdate();
+				m_DisplayList.Items.Clear();
+				foreach (TLogEvent evt in m_lstEvents)
+				{
+					// image list: 0 error, 1 warning, 2 information
+					int image = 2;
+					if (evt.m_EntryType == EventLogEntryType.Error)
+					{
+						image = 0;
+						errors++;
+					}
+					else if (evt.m_EntryType == EventLogEntryType.Warning)
+					{
+						image = 1;
+						warnings++;
+					}
+					else
+					{
+						informations++;
+					}
+					DateTime? time = (DateTime?)evt.m_dtTimeGenerated;
+					ListViewItem item = new ListViewItem(new string[] { evt.m_EntryType.ToString(), evt.m_iEventID.ToString(), time.HasValue ? time.Value.ToString() : "", evt.m_sSource }, image);
+					item.Tag = evt;
+					m_DisplayList.Items.Add(item);
+				}
+				m_DisplayList.EndUpdate();
+				if (index >= 0 && index < m_DisplayList.Items.Count)
+				{
+					m_DisplayList.Items[index].Selected = true;
+				}
+				m_label_EventsListViewHeader.Text = BuildListviewHeader(errors, warnings, informations);
+				m_label_EventsListViewHeader.Image = m_Filter.FilterStatus ? m_FilterImage : null;
+			}
+		}
+
 		public void OpenEventViewer()
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPEvents.cpp", 966, "Entering TPEvents::OpenEventViewer", new object[] { });

@@ -332,7 +332,7 @@ namespace DalroTo.DotPrint.MiroLin
 				return;
 			}
 			// Write permission is evaluated again on every settings refresh.
-			bool hasWritePermission = (m_hasWritePermission = NodeUtils.IsAdministrator());
+			bool hasWritePermission = (m_hasWritePermission = Module1.IsAdministrator());
 			if (!hasWritePermission)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Error, "TPPrintControl2.cpp", 897, "Deactivating write permissions for server settings, because user is not admin.");
@@ -371,6 +371,41 @@ namespace DalroTo.DotPrint.MiroLin
 				CRootNode.RefreshServerSettingsEvent -= (EventHandler)ControlRefreshServerSettings;
 				CRootNode.SetServerNameEvent -= (EventHandler)SetServerName;
 				m_EventHandlerRemoved = true;
+			}
+		}
+
+		public void RegisterRefreshEventHandler()
+		{
+			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 2076, "Entering TPPrintControl2::RegisterEventHandler");
+			// Re-adds what UnregisterRefreshEventHandler removed. The handlers Initialize added
+			// are not added twice.
+			if (m_EventHandlerRemoved)
+			{
+				CRootNode.RefreshEvent += ControlRefresh;
+				CRootNode.RefreshServerSettingsEvent += ControlRefreshServerSettings;
+				CRootNode.SetServerNameEvent += SetServerName;
+				m_EventHandlerRemoved = false;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsNoCluster()
+		{
+			return AreSpoolerFlagsEditable();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsAdministrator()
+		{
+			return Module1.IsAdministrator();
+		}
+
+		public void AutoResizeAllColumns(ListView listView)
+		{
+			// A width of -2 sizes each column to fit its content and header.
+			foreach (ColumnHeader column in listView.Columns)
+			{
+				column.Width = -2;
 			}
 		}
 

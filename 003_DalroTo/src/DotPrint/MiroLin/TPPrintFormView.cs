@@ -15,7 +15,7 @@ namespace DalroTo.DotPrint.MiroLin
 {
     /// <summary>
     /// Form view of the root node that turns console show, hide, refresh and shutdown into calls on
-    /// the RootControl and CRootNode.
+    /// the TPPrintControl2 and CRootNode.
     /// </summary>
     public class TPPrintFormView : FormView
     {
@@ -31,7 +31,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPPrintFormView.h", 42, "Entering TPPrintFormView::OnShow");
 
-            ((RootControl)this.Control).RegisterRefreshEventHandler();
+            ((TPPrintControl2)this.Control).RegisterRefreshEventHandler();
 
             // ScopeNode can be null here, so Refresh is only enabled on a node that exists.
             if (ScopeNode != null)
@@ -44,7 +44,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPPrintFormView.h", 56, "Entering TPPrintFormView::OnHide");
 
-            ((RootControl)this.Control).UnregisterRefreshEventHandler();
+            ((TPPrintControl2)this.Control).UnregisterRefreshEventHandler();
         }
 
         /// <summary>
@@ -72,8 +72,8 @@ namespace DalroTo.DotPrint.MiroLin
             // reaches the panel while its state is saved.
             if (this.Control != null)
             {
-                ((RootControl)this.Control).UnregisterRefreshEventHandler();
-                ((RootControl)this.Control).SaveCollPanelStatus();
+                ((TPPrintControl2)this.Control).UnregisterRefreshEventHandler();
+                ((TPPrintControl2)this.Control).SaveCollPanelStatus();
             }
         }
 

@@ -20,7 +20,7 @@ namespace DalroTo.DotPrint.MiroLin
     public class TPSpoolerFlagsPropPage : Microsoft.ManagementConsole.PropertyPage
     {
         public TPPrintControl2 m_TPPrintControl2 = null;
-        public RootControl m_RootControl = null;
+        public TPPrintControl2 m_RootControl = null;
         private TPSpoolerFlagsControl m_TPSpoolerFlagsControl = null;
         string m_Server = null;
 
@@ -80,7 +80,7 @@ namespace DalroTo.DotPrint.MiroLin
         //
         // .ctor for Pin Node
         //
-        public TPSpoolerFlagsPropPage(String server, RootControl rootControl)
+        public TPSpoolerFlagsPropPage(String server, TPPrintControl2 rootControl)
             : base()
         {
             // The pin-node constructor creates the control itself, and its worker only starts,
@@ -101,7 +101,7 @@ namespace DalroTo.DotPrint.MiroLin
             m_brWorker.RunWorkerAsync();
         }
         
-        public override void OnCancel()
+        protected override void OnCancel()
         {
         }
         

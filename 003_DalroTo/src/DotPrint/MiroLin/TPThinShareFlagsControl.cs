@@ -20,6 +20,13 @@ namespace DalroTo.DotPrint.MiroLin
         private PropertyPage m_ParentPropertyPage = null;
         String m_Server = null;
 
+        public TPThinShareFlagsControl(PropertyPage parentPropertyPage, String server)
+        {
+            m_ParentPropertyPage = parentPropertyPage;
+            m_Server = server;
+            InitializeComponent();
+        }
+
         public int ThinShareStatus
         {
             set 

@@ -19,7 +19,7 @@ namespace DalroTo.DotPrint.MiroLin
     public class TPThinShareFlagsPropPage : Microsoft.ManagementConsole.PropertyPage
     {
         public TPPrintControl2 m_TPPrintControl2 = null;
-        public RootControl m_RootControl = null;
+        public TPPrintControl2 m_RootControl = null;
         private TPThinShareFlagsControl m_TPThinShareFlagsCtrl = null;
         String m_Server = null;
         bool m_IsActive = false;
@@ -64,7 +64,7 @@ namespace DalroTo.DotPrint.MiroLin
         //
         // .ctor for Pin Node
         //
-        public TPThinShareFlagsPropPage(String server, RootControl rootControl)
+        public TPThinShareFlagsPropPage(String server, TPPrintControl2 rootControl)
             : base()
         {
             m_RootControl = rootControl;

@@ -44,6 +44,14 @@ namespace DalroTo.DotPrint.MiroLin
             ((Form)topmostTemporaryParent).Close();
             return diareturn;
         }
+
+        /// <summary>
+        /// The temporary top-most owner; the caller closes it.
+        /// </summary>
+        static IWin32Window GenerateTopMostTemporaryParent()
+        {
+            return TopMostForm.get();
+        }
     }
 
 }

@@ -11,7 +11,7 @@ namespace DalroTo.DotPrint.MiroLin
     public class TrackingPropPage : PropertyPage
     {
         public TPPrintControl2 m_TPPrintControl2 = null;
-        public RootControl m_RootControl;
+        public TPPrintControl2 m_RootControl;
         private TrackingUserControl m_TrackingUserControl;
         private String m_Server;
         private int m_ActivePage;
@@ -62,7 +62,7 @@ namespace DalroTo.DotPrint.MiroLin
 		/// Creates its own TrackingUserControl, then loads behind the same blocking progress dialog
 		/// as the other constructor.
 		/// </summary>
-		public TrackingPropPage(string server, RootControl PrintControl)
+		public TrackingPropPage(string server, TPPrintControl2 PrintControl)
 		{
             m_RootControl = PrintControl;
             m_Server = server;
@@ -85,7 +85,7 @@ namespace DalroTo.DotPrint.MiroLin
             m_Progress.ShowDialog();
         }
 
-        public override void OnCancel()
+        protected override void OnCancel()
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TrackingPropPage::OnCancel");
 

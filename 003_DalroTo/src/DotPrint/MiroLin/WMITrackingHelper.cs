@@ -86,7 +86,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					if (0 == trackStatus) //error
 					{
-						res[0] = LocalizedResources.GetString("STRING_error");
+						res[0] = LocalizedResources.GetString("STRING_Error");
 						return res;
 					}
 					else

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Reflection;
 
-namespace DalroTo.VelmeBex.MiroLin
+namespace DalroTo.DotPrint.MiroLin
 {
     [System.Serializable]
     public class ConfigData

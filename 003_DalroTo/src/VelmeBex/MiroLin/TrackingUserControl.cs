@@ -12,7 +12,7 @@ using DalroTo.Common.Logging;
 using DalroTo.Common.Localization;
 using System.Net;
 
-namespace DalroTo.VelmeBex.MiroLin 
+namespace DalroTo.DotPrint.MiroLin 
 {
 	/// <summary>
 	/// Property page control for the tracking database connection settings.
@@ -1049,7 +1049,7 @@ namespace DalroTo.VelmeBex.MiroLin
             // The worker thread does not inherit the UI culture or the loaded resources, so both
             // are set up here before any localized message is read.
             TPLocal.SetCurrentUICulture(false);
-            if (false == LocalizedResources.Initialize("DalroTo.VelmeBex.MiroLin.Localization"))
+            if (false == LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
                 throw new Exception("Localization failed!");
             
             DataTable serverDataTable = null;
@@ -1183,7 +1183,7 @@ namespace DalroTo.VelmeBex.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TrackingUserControl.cpp", 673, "Entering TrackingUserControl::OnBackgroundWorkerDatabase_DoWork");
             TPLocal.SetCurrentUICulture(false);
-            if (false == LocalizedResources.Initialize("DalroTo.VelmeBex.MiroLin.Localization"))
+            if (false == LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
                 throw new Exception("Localization failed!");
 
             m_ThreadDatabaseError = string.Empty;

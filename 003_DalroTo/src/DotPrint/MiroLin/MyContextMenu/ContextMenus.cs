@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Microsoft.ManagementConsole;
 using DalroTo.Common.Logging;
 using DalroTo.Common.Localization;
-using DalroTo.MMCSnapIn.MiroLin;
 
 namespace DalroTo.DotPrint.MiroLin.MyContextMenu
 {
