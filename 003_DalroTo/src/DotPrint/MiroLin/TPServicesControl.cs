@@ -501,6 +501,9 @@ namespace DalroTo.DotPrint.MiroLin
         /// Marshals to the UI thread when needed, then replaces the list view contents with m_items
         /// and resizes the columns.
         /// </summary>
+        private delegate void SyncCompleteDelegate();
+        private delegate void myDelegate(System.Object sender, System.Management.CompletedEventArgs e);
+
         private void GetServicesSyncComplete()
         {
             if ((this.listView_Services.InvokeRequired == true))

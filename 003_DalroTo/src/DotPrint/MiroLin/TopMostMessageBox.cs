@@ -48,7 +48,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <summary>
         /// The temporary top-most owner; the caller closes it.
         /// </summary>
-        static IWin32Window GenerateTopMostTemporaryParent()
+        internal static IWin32Window GenerateTopMostTemporaryParent()
         {
             return TopMostForm.get();
         }
