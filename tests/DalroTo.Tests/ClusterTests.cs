@@ -5,14 +5,10 @@ using Xunit;
 
 namespace DalroTo.Tests
 {
+	[Collection("console")]
 	public class ClusterTests
 	{
-		static ClusterTests()
-		{
-			// The Windows server stand-in keeps its machines' state here (read once per process).
-			if (Environment.GetEnvironmentVariable("DALROTO_SERVER_STATE") == null)
-				Environment.SetEnvironmentVariable("DALROTO_SERVER_STATE", Path.Combine(Path.GetTempPath(), "dalroto-state-" + Guid.NewGuid().ToString("N")));
-		}
+		public ClusterTests(ConsoleFixture fixture) { }
 
 		[Fact]
 		public void StandAloneServerIsFoundButIsNoCluster()

@@ -12,6 +12,15 @@ namespace DalroTo.Tests
 	{
 		public readonly ConsoleHost Console;
 
+		// The stand-ins keep their state in a fresh folder; they read these once, on first use.
+		static ConsoleFixture()
+		{
+			string state = Path.Combine(Path.GetTempPath(), "dalroto-test-" + Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("DALROTO_SERVER_STATE", Path.Combine(state, "servers"));
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(state, "eventlog"));
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(state, "registry"));
+		}
+
 		public ConsoleFixture()
 		{
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
