@@ -240,7 +240,18 @@ namespace Microsoft.ManagementConsole.Internal
 				selected = node;
 				viewPanel.Controls.Clear();
 				if (!views.ContainsKey(node))
-					views[node] = CreateView(node);
+				{
+					try
+					{
+						views[node] = CreateView(node);
+					}
+					catch (Exception ex)
+					{
+						// as MMC does, the snap-in's failure is shown in place of its view
+						System.Console.Error.WriteLine(ex);
+						views[node] = new Label { Dock = DockStyle.Fill, Text = "The snap-in failed to create its view:\n" + ex.GetBaseException().Message };
+					}
+				}
 				object view = views[node];
 				Control content = view as Control ?? (view as FormView)?.Control;
 				if (content != null)

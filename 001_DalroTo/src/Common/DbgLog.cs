@@ -63,7 +63,7 @@ namespace DalroTo.Common
                     String sLocation = Assembly.GetExecutingAssembly().Location;
                     // NLog.dll is looked for only in the folder of this assembly; with no
                     // backslash in the path nothing is loaded and logging stays off.
-                    int iIndex = sLocation.LastIndexOf('\\');
+                    int iIndex = sLocation.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                     if (iIndex > 0)
                     {
                         sLocation = String.Concat(sLocation.Substring(0, iIndex + 1), "NLog.dll");

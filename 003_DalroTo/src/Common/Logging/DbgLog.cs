@@ -56,7 +56,7 @@ public class DbgLog : IDisposable
 				// gives C:\App\NLog.dll.
 				string strNLogPath = Assembly.GetCallingAssembly().Location;
 				// get trailing backslash
-				int nLastBackslash = strNLogPath.LastIndexOf ('\\');
+				int nLastBackslash = strNLogPath.LastIndexOf (System.IO.Path.DirectorySeparatorChar);
 				// Returning here leaves the members null, so every later log call does nothing.
 				if (nLastBackslash <= 0)
 				{

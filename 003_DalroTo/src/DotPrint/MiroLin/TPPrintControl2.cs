@@ -832,6 +832,7 @@ namespace DalroTo.DotPrint.MiroLin
 					// All three refresh kinds redraw the events list here, and that also happens
 					// after a cancellation.
 					m_TPEvents.DisplayEvents();
+					SetRefreshDateAndTime();
 					if (e.Cancelled)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1526, "Refresh data was canceled");
@@ -897,7 +898,7 @@ namespace DalroTo.DotPrint.MiroLin
 			case 1:
 				if (InvokeRequired)
 				{
-					Invoke(new DelTest(OnBackgroundWorker_ProgressChanged));
+					Invoke(new DelTest(OnBackgroundWorker_ProgressChanged), sender, e);
 				}
 				else
 				{
@@ -905,6 +906,13 @@ namespace DalroTo.DotPrint.MiroLin
 				}
 				break;
 			case 3:
+				// Drawn on the control's thread, once: each report redraws all settings rows.
+				if (InvokeRequired)
+				{
+					Invoke(new DelTest(OnBackgroundWorker_ProgressChanged), sender, e);
+					break;
+				}
+				listView_Settings.Items.Clear();
 				try
 				{
 					DisplayLicenseServerInfo();
