@@ -13,6 +13,7 @@
 //     DependsOn (service names split at '|'), PendingUntil (UTC ticks when a pending state settles).
 //   <Registry Key="HKLM\sub\key" Name="value" Type="DWORD|SZ" Value=".." />   StdRegProv's registry (Name-less: a key)
 //   <Channel Name="Microsoft-Windows-PrintService/Admin" Type="Administrative" Enabled="true" />   event log channels
+//   <Printer Name="Floor1" />   the machine's printers, for the winspool stand-in (stubs/win32/winspool.c)
 using System;
 using System.Collections.Generic;
 using System.IO;
