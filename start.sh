@@ -4,11 +4,11 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 STATE=$(mkdir -p "${DALROTO_STATE:-state}" && cd "${DALROTO_STATE:-state}" && pwd)
-stubs/WindowsServer/hosts.sh "$STATE/hosts"
-export LD_PRELOAD=libnss_wrapper.so NSS_WRAPPER_HOSTS="$STATE/hosts"
 export PATH="$PWD/stubs/tools:$PATH"
 export DALROTO_SERVER_STATE="$STATE/servers" MONO_EVENTLOG_TYPE="local:$STATE/eventlog" MONO_REGISTRY_PATH="$STATE/registry"
 stubs/directory/start.sh "$STATE/directory"
 trap "$PWD/stubs/directory/stop.sh \"$STATE/directory\"" EXIT
+stubs/WindowsServer/hosts.sh "$STATE/hosts"
+export LD_PRELOAD=libnss_wrapper.so NSS_WRAPPER_HOSTS="$STATE/hosts"
 cd bin
 mono mmc.exe VelmeBex.dll $(ls MiroLin.dll TPConnectMMC.dll 2>/dev/null || true)

@@ -53,8 +53,8 @@ namespace Microsoft.ManagementConsole.Internal
 			};
 			window.FormClosing += delegate
 			{
-				foreach (View view in views.Values.OfType<View>())
-					view.DoShutdown();
+				foreach (object view in views.Values)
+					Shutdown(view);
 				foreach (NamespaceExtension extension in extensions)
 					extension.Shutdown();
 				PrimarySnapIn?.Shutdown();
@@ -175,12 +175,19 @@ namespace Microsoft.ManagementConsole.Internal
 				if (selected == node)
 					Select(node.Parent);
 				if (views.TryGetValue(node, out object view))
-					(view as View)?.DoShutdown();
+					Shutdown(view);
 				views.Remove(node);
 				if (treeNodes.TryGetValue(node, out TreeNode treeNode))
 					treeNode.Remove();
 				treeNodes.Remove(node);
 			});
+		}
+
+		// MMC shuts a view down and disposes its control when the view closes.
+		static void Shutdown(object view)
+		{
+			(view as View)?.DoShutdown();
+			((view as FormView)?.Control ?? view as Control)?.Dispose();
 		}
 
 		internal void NodeChanged(Node node)

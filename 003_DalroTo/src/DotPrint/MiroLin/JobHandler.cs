@@ -66,6 +66,7 @@ namespace DalroTo.DotPrint.MiroLin
 			// create dummy background worker to show progress
 			// about 0.1s after task started
             m_GUIWait.DoWork += new DoWorkEventHandler(this.BackgroundGUI_DoWork);
+            m_GUIWait.WorkerSupportsCancellation = true;
             // The poller starts with the instance and keeps running until Dispose, even while the
             // queue is empty.
             m_GUIWait.RunWorkerAsync();

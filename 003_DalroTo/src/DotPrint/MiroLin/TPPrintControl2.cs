@@ -214,6 +214,7 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				((IDisposable)components).Dispose();
 			}
+			m_Jobs.Dispose();
 		}
 
 		public virtual void Initialize(FormView parentSelectionFormView)
@@ -260,9 +261,6 @@ namespace DalroTo.DotPrint.MiroLin
 			try
 			{
 				m_strServer = sender.ToString();
-				// The panel state is loaded before any refresh is queued, because DoWork skips
-				// collapsed panels.
-				LoadCollPanelStatus();
 				m_TPEvents = new TPEvents(m_strServer, listView_Events, m_FilterImage, label_EventsListViewHeader, m_Jobs);
 				m_IsWindows2008R2 = WMIMethods.IsServer2008R2OrAbove(m_strServer);
 				m_IsWindowsPre2008 = WMIMethods.IsServerPre2008(m_strServer);
@@ -283,6 +281,9 @@ namespace DalroTo.DotPrint.MiroLin
 					m_GroupThinShare.Header = (TPLOCALRES.GetString("GROUP_ThinShare") + " ") + TPLOCALRES.GetString("STRING_NotSupported2003");
 				}
 				m_TPServices = new TPServices(m_strServer, listView_Services, m_ClusterState);
+				// The panel state is loaded before any refresh is queued, because DoWork skips
+				// collapsed panels, and after the panels' handlers have what they use.
+				LoadCollPanelStatus();
 			}
 			catch (Exception ex)
 			{
