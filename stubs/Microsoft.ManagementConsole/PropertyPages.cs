@@ -55,11 +55,6 @@ namespace Microsoft.ManagementConsole
 		}
 	}
 
-	// Registers a snap-in with the console (issue: installing the snap-ins).
-	public class SnapInInstaller : System.Configuration.Install.Installer
-	{
-	}
-
 	public sealed class PropertyPageCollection : List<PropertyPage>
 	{
 	}

@@ -1,0 +1,37 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Resources;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DalroTo.Tests
+{
+	// Installing a snap-in assembly with installutil, as users do.
+	[Collection("console")]
+	public class InstallerTests
+	{
+		public InstallerTests(ConsoleFixture fixture) { }
+
+		[Theory]
+		[InlineData("MiroLin.dll", "{39c6c983-6a4a-4714-9185-45b7f5d7ec1a}", "DalroTo.DotPrint.MiroLin.Localization")]
+		public void InstallWritesTheSnapInsValues(string assembly, string guid, string resources)
+		{
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly);
+			// a name, not a path: installutil reads a leading '/' as an option
+			Process installutil = Process.Start(new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe " + assembly) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
+			string output = installutil.StandardOutput.ReadToEnd();
+			installutil.WaitForExit();
+			Assert.True(installutil.ExitCode == 0, output);
+
+			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MMC\SnapIns\FX:" + guid);
+			Assembly snapIn = Assembly.LoadFrom(path);
+			Assert.Equal(snapIn.GetName().Version.ToString(), key.GetValue("Version"));
+			Assert.Equal("1", key.GetValue("SuppressActionsPane"));
+			string description = new ResourceManager(resources, snapIn).GetString("MMCModulDescription");
+			Assert.False(string.IsNullOrEmpty(description));
+			Assert.Equal(description, key.GetValue("Description"));
+		}
+	}
+}
