@@ -161,11 +161,11 @@ namespace DalroTo.DotPrint.MiroLin
 					}
 					catch (Exception e2)
 					{
-						System.Windows.Forms.MessageBox.Show(TopMostForm.get(), (LocalizedResources.GetString("MESSAGE_EventLogError") + "\n") + e2.Message, LocalizedResources.GetString("TITLE_ROOTNODE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+						System.Windows.Forms.MessageBox.Show(TopMostForm.get(), (LocalizedResources.GetString("MESSAGE_EventLogError") + "\n") + e.Message, LocalizedResources.GetString("TITLE_ROOTNODE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPEvents.cpp", 170, "GetEventLogs failed: " + e2.ToString() + " and " + e.ToString(), new object[] { });
 					}
 					// The header is rebuilt with zero counts so it matches the emptied list.
-					this.BuildListviewHeader(0, 0, 0);
+					m_label_EventsListViewHeader.BeginInvoke(new MethodInvoker(delegate { m_label_EventsListViewHeader.Text = this.BuildListviewHeader(0, 0, 0); }));
 				}
 			}
 		}
@@ -211,6 +211,10 @@ namespace DalroTo.DotPrint.MiroLin
 					m_DisplayList.Items.Add(item);
 				}
 				m_DisplayList.EndUpdate();
+				foreach (ColumnHeader column in m_DisplayList.Columns)
+				{
+					column.Width = -2;
+				}
 				if (index >= 0 && index < m_DisplayList.Items.Count)
 				{
 					m_DisplayList.Items[index].Selected = true;
@@ -732,12 +736,10 @@ namespace DalroTo.DotPrint.MiroLin
 			EventRecord eventInstance = reader.ReadEvent();
 			while (null != eventInstance)
 			{
-				// On cancel, the list is emptied and FilterStatus is cleared before stopping. This
-				// also changes what MakeFilteredQueryXML and the header produce afterwards.
+				// On cancel, the list is emptied before stopping; the filter stays as it is.
 				if (m_JobHandler.CancellationPending)
 				{
 					m_lstEvents.Clear();
-					m_Filter.FilterStatus = false;
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TPEvents.cpp", 647, "Background worker canceled", new object[] { });
 					break;
 				}

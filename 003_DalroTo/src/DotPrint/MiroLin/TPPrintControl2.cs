@@ -1156,7 +1156,6 @@ namespace DalroTo.DotPrint.MiroLin
 			listView_Events.UseCompatibleStateImageBehavior = false;
 			listView_Events.View = global::System.Windows.Forms.View.Details;
 			listView_Events.ItemActivate += new global::System.EventHandler(listView_Events_DoubleClick);
-			listView_Events.DoubleClick += new global::System.EventHandler(listView_Events_DoubleClick);
 			listView_Events.MouseUp += new global::System.Windows.Forms.MouseEventHandler(listView_Events_MouseUp);
 			listView_Events.ColumnClick += new global::System.Windows.Forms.ColumnClickEventHandler(listView_Events_ColumnClick);
 			resources.ApplyResources(columnHeader_Level, "columnHeader_Level");

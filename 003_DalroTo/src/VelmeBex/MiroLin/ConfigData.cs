@@ -32,7 +32,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // The file is always config.xml in the folder of this assembly, not the working
                 // directory; any read or parse failure, including a missing file, ends in the
                 // built-in defaults.
-                System.IO.StreamReader sr = new System.IO.StreamReader(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + "config.xml");
+                System.IO.StreamReader sr = new System.IO.StreamReader(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "config.xml"));
                 try
                 {
                     XmlSerializer xmlS = new XmlSerializer(typeof(ConfigData));
