@@ -58,10 +58,10 @@ namespace DalroTo.DotPrint.MiroLin
 			
 			m_Control = ctrl;
 			
-			// The active page index is stored only after the sheet has been requested.
-			ShowPropertySheet(title);
-
+			// The active page index is stored before the sheet is requested: the first page reads it.
 			m_ActivePage = activePage;
+
+			ShowPropertySheet(title);
 		}
 
 		public void TPShowPropertyPages(TPPrintControl2 ctrl, string title)
@@ -70,9 +70,9 @@ namespace DalroTo.DotPrint.MiroLin
 			
 			m_Control = ctrl;
 			
-			ShowPropertySheet(title);
-
 			m_ActivePage = 0;
+
+			ShowPropertySheet(title);
 		}
 		
 		public void SetControl(TPPrintControl2 ctrl)

@@ -298,6 +298,7 @@ namespace DalroTo.DotPrint.MiroLin
 					break;
 
 				case 2: // send to server
+					((CRootNode)(((Microsoft.ManagementConsole.View)m_RootControl.GetParentView()).ScopeNode)).TriggerRefreshServerSettings(4);
 					((CRootNode)(((Microsoft.ManagementConsole.View)m_RootControl.GetParentView()).ScopeNode)).TriggerRefreshServerSettings(0);
 					try
 					{

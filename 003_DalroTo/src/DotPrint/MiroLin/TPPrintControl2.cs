@@ -1420,7 +1420,7 @@ namespace DalroTo.DotPrint.MiroLin
 						// page 0 and still reports success.
 						if (selectedItemsGroup == m_GroupThinShare && !IsThinShareEditable())
 						{
-							((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).ActivePage = 0;
+							((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 							return true;
 						}
 						// The settings page index follows the group's position in
@@ -1445,9 +1445,11 @@ namespace DalroTo.DotPrint.MiroLin
 						{
 							num--;
 						}
-						((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).ActivePage = num;
+						((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), num);
+						return true;
 					}
 				}
+				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 				return true;
 			}
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 1735, "No tracking, Server Settings or ThinShare info available, trying to reload");

@@ -222,6 +222,7 @@ namespace DalroTo.DotPrint.MiroLin
                 case 0: break;
                 case 1:
                     {
+                        (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(1);
                         (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(0);
                         break;
                     }

@@ -229,6 +229,7 @@ namespace DalroTo.DotPrint.MiroLin
                     }
                 case 2:
                     {
+                        (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(3);
                         (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(0);
                         // Dirty is cleared only when the write command itself completes. When the
                         // write falls back to a read, the page stays dirty.

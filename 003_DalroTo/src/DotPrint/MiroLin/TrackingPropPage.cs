@@ -106,7 +106,7 @@ namespace DalroTo.DotPrint.MiroLin
             // by the user are not overridden.
             if (!m_FirstLaunch)
             {
-                m_ActivationHelper.ApplyActivePropertyPage(ParentSheet, m_ActivePage);
+                m_ActivationHelper?.ApplyActivePropertyPage(ParentSheet, m_ActivePage);
             }
             if (!m_FirstLaunch)
             {

@@ -134,7 +134,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 		/// <summary>
 		/// Returns null when nothing could be read or an exception occurs. The loop ends on the
-		/// first non-null result or once GetWMITry reports 3.
+		/// first non-null result, once GetWMITry reports 3, or after three tries.
 		/// </summary>
 		public static String GetTrackingConnectionString(String server)
 		{
@@ -143,7 +143,7 @@ namespace DalroTo.DotPrint.MiroLin
 			try
 			{
 				WMITracking wmi = new WMITracking(server);
-				while (res == null && wmi.GetWMITry() < 3)
+				for (int tries = 0; res == null && wmi.GetWMITry() < 3 && tries < 3; tries++)
 				{
 					res = wmi.GetConnectionString();
 				}
