@@ -163,16 +163,20 @@ namespace DalroTo.Tests
 		}
 
 		[Fact]
-		public void ThinShareStatusIsWrittenAndShown()
+		public void ThinShareStatusIsWrittenShownAndPushedToThePrinters()
 		{
 			TPThinShareFlagsPropPage page = Open<TPThinShareFlagsPropPage>("PRINTSRV1", "m_GroupThinShare");
 			CheckBox status = Part<CheckBox>(page, "chkThinShareStatus");
+			Label applied = Part<Label>(page, "lAppliedTo");
 			Assert.False(console.Console.Invoke(() => status.Checked));
+			// the status pushed to the server's two printers
 			console.Console.Invoke(() =>
 			{
 				status.Checked = true;
-				Assert.True(sheet.Ok());
+				Part<Button>(page, "btnApplyStatus").PerformClick();
 			});
+			console.WaitFor(() => applied.Text == "Applied to 2 printers.");
+			console.Console.Invoke(() => Assert.True(sheet.Ok()));
 			Assert.Equal(1u, new ThinShareHelper("PRINTSRV1").GetThinShareSettings());
 			console.WaitFor(() => settings.Items.Cast<ListViewItem>().Last().SubItems[2].Text == "on");
 			new ThinShareHelper("PRINTSRV1").SetThinShareSettings(0);
