@@ -140,7 +140,9 @@ namespace Microsoft.ManagementConsole.Internal
 
 		internal void NodeAdded(ScopeNode node)
 		{
-			Post(() => AddTreeNode(node));
+			// shown once the extensions below have loaded: MMC looks a node's image up when it draws
+			// the node, so a snap-in may add its images after the node
+			window.BeginInvoke(new System.Action(() => AddTreeNode(node)));
 			foreach (Type type in extensionTypes)
 			{
 				if (!type.GetCustomAttributes(typeof(ExtendsNodeTypeAttribute), false).Cast<ExtendsNodeTypeAttribute>().Any(a => a.Guid == node.NodeType))

@@ -428,6 +428,16 @@ namespace System.Management
 		}
 	}
 
+	public static class ManagementDateTimeConverter
+	{
+		/// <summary>A CIM datetime "yyyyMMddHHmmss.ffffff+UUU" (UUU: minutes east of UTC) as local time.</summary>
+		public static DateTime ToDateTime(string dmtfDate)
+		{
+			DateTime utc = DateTime.ParseExact(dmtfDate.Substring(0, 21), "yyyyMMddHHmmss.ffffff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+			return utc.AddMinutes(-int.Parse(dmtfDate.Substring(21), CultureInfo.InvariantCulture)).ToLocalTime();
+		}
+	}
+
 	public class ObjectQuery
 	{
 		public ObjectQuery(string query) { QueryString = query; }

@@ -612,7 +612,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                     }
 
                     //if not filled out (on valid row)...
-                    else if (temprow == 0 && dgv.RowCount > 1 && m_invalidCidVal == false)
+                    else if (e.ColumnIndex != 1 && temprow == 0 && dgv.RowCount > 1 && m_invalidCidVal == false)
                     {
                         e.Cancel = true;
                         m_invalidCidVal = true; //so we don't get infinate loop

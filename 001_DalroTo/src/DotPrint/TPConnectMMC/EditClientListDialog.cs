@@ -6,7 +6,6 @@ using System.DirectoryServices;
 using ITCtrl = Microsoft.ManagementConsole;
 
 using Dalroto.DotPrint.TPConnectMMC;
-using DotPrintDNS;
 
 #endregion
 

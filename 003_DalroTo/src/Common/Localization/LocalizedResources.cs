@@ -34,9 +34,9 @@ public class LocalizedResources:IDisposable
 		// locks member for thread safety
 		lock (lockObject)
 		{
-			// Keyed by managed thread id: each thread must call Initialize itself, and a second
+			// Keyed by thread and asking assembly: each thread must call Initialize itself, and a second
 			// call replaces its entry.
-			resources[Thread.CurrentThread.ManagedThreadId] = rm;
+			resources[Key(callingAssembly)] = rm;
 		}
 		return true;
 	}
@@ -49,13 +49,13 @@ public class LocalizedResources:IDisposable
 		lock (lockObject)
 		{
 			ResourceManager rm = null;
-			if (resources.TryGetValue(Thread.CurrentThread.ManagedThreadId, out rm) == false)
+			if (resources.TryGetValue(Key(Assembly.GetCallingAssembly()), out rm) == false)
 			{
 				return;
 			}
 			// Only the current thread's manager is released; other threads keep theirs.
 			rm.ReleaseAllResources();
-			resources.Remove(Thread.CurrentThread.ManagedThreadId);
+			resources.Remove(Key(Assembly.GetCallingAssembly()));
 		}
 	}
 
@@ -66,16 +66,23 @@ public class LocalizedResources:IDisposable
 	{
 	}
 
-	protected static Dictionary <int,ResourceManager> resources = new Dictionary <int,ResourceManager>();
+	protected static Dictionary <string,ResourceManager> resources = new Dictionary <string,ResourceManager>();
+
+	// One manager per thread and per assembly that asks: the console runs every snap-in on its one
+	// thread, where MMC gives each snap-in an application domain (and these statics) of its own.
+	protected static string Key(Assembly snapIn)
+	{
+		return Thread.CurrentThread.ManagedThreadId + "/" + snapIn.FullName;
+	}
 		
 	// selection resource stream for actual thread
-	protected static ResourceManager GetResourceStream()
+	protected static ResourceManager GetResourceStream(Assembly snapIn)
 	{
 		// locks member for thread safety
 		lock (lockObject)
 		{
 			ResourceManager rm = null;
-			if (resources.TryGetValue(Thread.CurrentThread.ManagedThreadId, out rm) == false)
+			if (resources.TryGetValue(Key(snapIn), out rm) == false)
 			{
 				return null;
 			}
@@ -89,7 +96,7 @@ public class LocalizedResources:IDisposable
 			return string.Empty;
 		}
 
-		ResourceManager rm = GetResourceStream();
+		ResourceManager rm = GetResourceStream(Assembly.GetCallingAssembly());
 		if (rm == null)
 		{
 			return string.Empty;
@@ -117,7 +124,7 @@ public class LocalizedResources:IDisposable
 			return null;
 		}
 
-		ResourceManager rm = GetResourceStream();
+		ResourceManager rm = GetResourceStream(Assembly.GetCallingAssembly());
 		if (rm == null)
 		{
 			return null;
