@@ -16,6 +16,7 @@ namespace DalroTo.Tests
 
 		[Theory]
 		[InlineData("MiroLin.dll", "{39c6c983-6a4a-4714-9185-45b7f5d7ec1a}", "DalroTo.DotPrint.MiroLin.Localization")]
+		[InlineData("TPConnectMMC.dll", "{5b5d04ae-0f62-436d-b28f-3403dbccecfc}", "DalroTo.DotPrint.TPConnectMMC.TPConnectMMC")]
 		public void InstallWritesTheSnapInsValues(string assembly, string guid, string resources)
 		{
 			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly);
