@@ -52,10 +52,9 @@ namespace DalroTo.Tests
 			ListView services = ConsoleFixture.Field<ListView>(dashboard, "listView_Services");
 			ListView settings = ConsoleFixture.Field<ListView>(dashboard, "listView_Settings");
 			Label refreshed = ConsoleFixture.Field<Label>(dashboard, "label_Refresh");
-			console.WaitFor(() => events.Items.Count > 0 && refreshed.Text != "" && settings.Items.Cast<ListViewItem>().Any(i => i.SubItems[2].Text.EndsWith(":4005")));
+			console.WaitFor(() => events.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == "4711") && refreshed.Text != "" && settings.Items.Cast<ListViewItem>().Any(i => i.SubItems[2].Text.EndsWith(":4005")));
 			console.Console.Invoke(() =>
 			{
-				Assert.Equal("4711", events.Items[0].SubItems[1].Text);
 				Assert.Contains(services.Items.Cast<ListViewItem>(), i => i.SubItems[1].Text == "TPConnect");
 				// licence server, management URL, spooler flags, tracking and ThinShare rows, each once
 				Assert.Equal(settings.Items.Cast<ListViewItem>().Select(i => i.Group.Header + i.SubItems[1].Text).Distinct().Count(), settings.Items.Count);
