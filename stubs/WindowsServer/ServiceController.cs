@@ -1,7 +1,8 @@
 // Stands in for System.ServiceProcess.ServiceController, the service control manager of the stand-in servers
 // (Machine.cs). The services are the machine's Win32_Service instances, so WMI and ServiceController share one
 // table. Start, Stop and Continue pass through the pending state ("Start Pending" ...) for a second; a start also
-// starts the stopped services it depends on. Status is read once and kept until Refresh, as on Windows.
+// starts the stopped services it depends on; a stop first stops the running services that depend on it (as .NET's
+// Stop does). Status is read once and kept until Refresh, as on Windows.
 // Refusals are thrown as Windows does: InvalidOperationException with the SCM's Win32Exception inside (disabled
 // 1058, already running 1056, running dependents 1051, not started 1062, cannot accept the control 1061, dependency
 // failed 1068, unknown service 1060); a host that does not answer: "Cannot open Service Control Manager" with 1722.
@@ -89,7 +90,19 @@ namespace System.ServiceProcess
 			return true;
 		}
 
-		public void Stop() => Do((m, s) =>
+		/// <summary>As .NET's Stop: the running dependents are stopped first, each waited for up to 30 s.</summary>
+		public void Stop()
+		{
+			foreach (ServiceController d in DependentServices.Where(d => d.Status != ServiceControllerStatus.Stopped))
+			{
+				d.Stop();
+				for (int i = 0; i < 300 && d.Status != ServiceControllerStatus.Stopped; i++, d.Refresh())
+					Threading.Thread.Sleep(100);
+			}
+			StopThis();
+		}
+
+		void StopThis() => Do((m, s) =>
 		{
 			const string action = "Cannot stop {0} service on computer '{1}'.";
 			string state = m.Settle(s);

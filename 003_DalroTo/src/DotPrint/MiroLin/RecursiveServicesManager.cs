@@ -187,6 +187,7 @@ namespace DalroTo.DotPrint.MiroLin
                     if (null != m_JobHandler && m_JobHandler.CancellationPending)
                     {
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "RecursiveServicesManager.cpp", 99, "Background worker canceled", new object[0]);
+                        return true;
                     }
 					svcDependent.Close();
 				}
@@ -301,18 +302,17 @@ namespace DalroTo.DotPrint.MiroLin
 				for (int i=0; i < Dependents.Length; i++) 
 				{
 					RecursiveServicesManager depDependent = new RecursiveServicesManager(Dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
-					// A failed child stops the walk but returns true, while a cancel request
-					// returns false.
+					// A failed child stops the walk with false, a cancel request with true.
 					if (true != depDependent.GetDependentServices())
 					{
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 154, "GetDependentServices returned an error", new object[0]);
-						return true;
+						return false;
 					}
 
 					if ((null != m_JobHandler) && m_JobHandler.CancellationPending)
 					{
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "RecursiveServicesManager.cpp", 162, "Background worker canceled", new object[0]);
-						return false;
+						return true;
 					}
 				}
 				

@@ -502,7 +502,7 @@ namespace DalroTo.DotPrint.MiroLin
 				case 0:
 					// A service already running or starting makes Start a silent no-op. Stop does
 					// the same for a stopped or stopping service. Restart always proceeds.
-					if (text == "StartPending" || text == "Running")
+					if (text == "Start Pending" || text == "Running")
 					{
 						return;
 					}
@@ -510,7 +510,7 @@ namespace DalroTo.DotPrint.MiroLin
 					title = "PROGRESS_StartService";
 					break;
 				case 1:
-					if (text == "Stopped" || text == "StopPending")
+					if (text == "Stopped" || text == "Stop Pending")
 					{
 						return;
 					}
@@ -536,7 +536,11 @@ namespace DalroTo.DotPrint.MiroLin
 				// this request.
 				m_DependentServicesActive = false;
 				RecursiveServicesManager recursiveServicesManager = new RecursiveServicesManager(managementObject.GetPropertyValue("Name").ToString(), m_strServer, m_Jobs);
-				recursiveServicesManager.GetDependentServicesFromMainService();
+				if (!recursiveServicesManager.GetDependentServicesFromMainService())
+				{
+					MessageBox.Show(this, recursiveServicesManager.GetErrorMessage(), TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					return;
+				}
 				if (recursiveServicesManager.GetDependentServicesList().Count > 0)
 				{
 					// The dialog receives 1 for stop and 0 for restart.

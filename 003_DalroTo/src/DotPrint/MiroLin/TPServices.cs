@@ -530,7 +530,11 @@ namespace DalroTo.DotPrint.MiroLin
 			if ((int) RecursiveServicesCommand.RESTART_SERVICES == int.Parse(userStates[0]))
 			{ 
 				BufferAllServices();
-				DisplayServices();
+				// Drawn on the list's own thread; this runs on the worker that reported.
+				if (m_DisplayList.IsHandleCreated)
+					m_DisplayList.BeginInvoke(new MethodInvoker(DisplayServices));
+				else
+					DisplayServices();
 			} 
 		}
 
