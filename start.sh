@@ -10,5 +10,8 @@ stubs/directory/start.sh "$STATE/directory"
 trap "$PWD/stubs/directory/stop.sh \"$STATE/directory\"" EXIT
 stubs/WindowsServer/hosts.sh "$STATE/hosts"
 export LD_PRELOAD=libnss_wrapper.so NSS_WRAPPER_HOSTS="$STATE/hosts"
-cd bin
-mono mmc.exe VelmeBex.dll $(ls MiroLin.dll TPConnectMMC.dll 2>/dev/null || true)
+# Run from the state folder: the product starts the tools by name (mmc.exe, eventvwr.exe), which
+# must not find the console's own mmc.exe in the working folder.
+BIN="$PWD/bin"
+cd "$STATE"
+mono "$BIN/mmc.exe" "$BIN/VelmeBex.dll" $(ls "$BIN/MiroLin.dll" "$BIN/TPConnectMMC.dll" 2>/dev/null || true)

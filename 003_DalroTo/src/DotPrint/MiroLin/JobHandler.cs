@@ -314,6 +314,21 @@ namespace DalroTo.DotPrint.MiroLin
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "JobHandler.cpp", 172, "Entering JobHandler::BackgroundHndlr_RunWorkerCompleted", new object[0]);
             
             IList<BackgroundTask> tasksToBeDone = ThreadSafeClone(m_Tasks);
+            // The tasks leave the queue before their handlers run, so a message box a handler
+            // shows is not covered by the "please wait" dialog.
+            lock (m_Tasks)
+            {
+                //Remove tasks which were completed (normally 1...n) and may be another task by another BackgroundWorker...
+                for (int i = m_Tasks.Count - 1; i >= 0; i--)
+                {
+                    if (m_Tasks[i].AlreadyHandledBy == sender)
+                    {
+                        m_Tasks.RemoveAt(i);
+                    }
+                }
+                // ... and forget user cancellation
+                m_CancellationPending = false;
+            }
             foreach (BackgroundTask task in tasksToBeDone)
             {
                 //Continue, if task isn't handled by this background worker
@@ -331,19 +346,6 @@ namespace DalroTo.DotPrint.MiroLin
                 }
             }
 
-            lock (m_Tasks)
-            {
-                //Remove tasks which were completed (normally 1...n) and may be another task by another BackgroundWorker...
-                for (int i = m_Tasks.Count - 1; i >= 0; i--)
-                {
-                    if (m_Tasks[i].AlreadyHandledBy == sender)
-                    {
-                        m_Tasks.RemoveAt(i);
-                    }
-                }
-                // ... and forget user cancellation
-                m_CancellationPending = false;
-            }
         }
 
         void BackgroundGUI_DoWork(Object sender, DoWorkEventArgs e)
@@ -412,6 +414,12 @@ namespace DalroTo.DotPrint.MiroLin
                 }
 
             } // end while
+
+            // A dialog still open when the poller stops is closed with it.
+            if (m_Progress != null)
+            {
+                m_Progress.DialogResult = DialogResult.OK;
+            }
 
             // prevent that JobHandler will be dis-(?)-posed
             GC.KeepAlive(this);
