@@ -100,7 +100,9 @@ namespace DalroTo.Tests
 		{
 			FormView view = (FormView)Console.Invoke(() => Console.Select(node));
 			TPPrintControl2 control = (TPPrintControl2)view.Control;
-			WaitFor(() => Field<ListView>(control, "listView_Services").Items.Count > 0 && Field<ListView>(control, "listView_Settings").Items.Count > 0);
+			// filled, and no refresh left queued (restoring the panels queues a second one)
+			WaitFor(() => Field<ListView>(control, "listView_Services").Items.Count > 0 && Field<ListView>(control, "listView_Settings").Items.Count > 0
+				&& Field<Label>(control, "label_Refresh").Text != "" && Field<System.Collections.ICollection>(Field<object>(control, "m_Jobs"), "m_Tasks").Count == 0);
 			return control;
 		}
 	}

@@ -391,7 +391,7 @@ namespace DalroTo.DotPrint.MiroLin
                                 // if owner can invoke, let it show the progress dialog
                                 if (owner is ISynchronizeInvoke)
                                 {
-                                    ((ISynchronizeInvoke)owner).BeginInvoke(new ParameterizedThreadStart(this.ShowProgressDialog), new object[] { owner });
+                                    ((ISynchronizeInvoke)owner).BeginInvoke(new ParameterizedThreadStart(this.ShowProgressDialog), new object[] { m_Progress });
                                 }
                             }
                         }
@@ -484,7 +484,11 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 // Blocks the owner's invoke callback until the poller sets DialogResult after the
                 // queue empties, or until the form closes itself.
-                m_Progress.ShowDialog();
+                // A form the poller has closed before it got here is not shown any more.
+                if (args == m_Progress)
+                {
+                    m_Progress.ShowDialog();
+                }
             }
             catch (Exception e)
             {
