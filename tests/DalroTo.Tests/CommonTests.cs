@@ -8,6 +8,9 @@ using Xunit;
 
 namespace DalroTo.Tests
 {
+	// In the console's collection, so that the console makes the first control of the process: Mono's WinForms
+	// synchronization context posts to the thread that made it, and these controls are made on a test thread.
+	[Collection("console")]
 	public class CommonTests
 	{
 		[Fact]

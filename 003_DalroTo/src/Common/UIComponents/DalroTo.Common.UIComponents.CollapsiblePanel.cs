@@ -1032,6 +1032,12 @@ namespace DalroTo.Common.UIComponents
 
 		protected void AnimationTimer_Tick(Object sender, EventArgs e)
 		{
+			// The timer is no component of the panel and outlives it: a disposed panel has no header to animate.
+			if( this.IsDisposed )
+			{
+				this.animationTimer.Enabled = false;
+				return;
+			}
 			TimerAction action = (TimerAction)this.animationTimer.Tag;
 
 			if( action == TimerAction.ActionCollapse )

@@ -116,7 +116,9 @@ namespace DalroTo.DotPrint.MiroLin
                     // The worker must be started before ShowDialog, because ShowDialog blocks this
                     // thread until RunWorkerCompleted sets the dialog result.
                     this.m_brWorker.RunWorkerAsync(selectedADItems);
-                    this.m_Progress.ShowDialog();
+                    // Cancel closes the dialog at once (Abort); it is shown again until the
+                    // worker has stopped, so the result below is the worker's.
+                    while (this.m_Progress.ShowDialog() != DialogResult.OK && this.m_brWorker.IsBusy) { }
                 } 
                 else
                 {                    
@@ -896,9 +898,10 @@ namespace DalroTo.DotPrint.MiroLin
 
                 if (this.m_brWorker.CancellationPending)
                 {
-                    // e.Cancel marks the run as cancelled in RunWorkerCompleted. m_actRetValue
-                    // keeps its default of 2.
+                    // e.Cancel marks the run as cancelled in RunWorkerCompleted. Nothing was sent:
+                    // 3, not every target reported as failed.
                     e.Cancel = true;
+                    m_actRetValue = 3;
                     break;
                 }
             }
@@ -923,7 +926,8 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             if (IsSQLServerAuth(connSt))
                             {
-                                String pw = GetPassword(connSt);
+                                // Shown on the console's thread (the parent control's): a form needs a UI thread.
+                                String pw = m_ParentControl is Control ? (String)((Control)m_ParentControl).Invoke(new Func<String, String>(GetPassword), connSt) : GetPassword(connSt);
                                 m_Password = pw;
                                 if (String.IsNullOrEmpty(pw))
                                 {
@@ -972,7 +976,8 @@ namespace DalroTo.DotPrint.MiroLin
                     // server list also gives 2.
                     if (SuccessfulSends == 0 )
                     {
-                        m_actRetValue = 2;
+                        // Cancelled before any target took the settings: not sent (3).
+                        m_actRetValue = this.m_brWorker.CancellationPending ? 3 : 2;
                     } 
                     else 
                         if (FailedSends != 0) 
@@ -1001,7 +1006,8 @@ namespace DalroTo.DotPrint.MiroLin
                 this.m_wasCanceled = true;
             }
             else
-                if (null != e.Result)
+                // Result throws when DoWork threw, so the error is looked at first.
+                if (null != e.Error || null != e.Result)
                 {
                     object[] be = { };
 	                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 899, "Send Config failed", be);
