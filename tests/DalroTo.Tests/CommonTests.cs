@@ -24,7 +24,7 @@ namespace DalroTo.Tests
 			CollapsiblePanel.Task clicked = null;
 			panel.TaskClicked += (sender, task) => clicked = task;
 
-			var link = Descendants(panel).OfType<LinkLabel>().Single(l => l.Text == "Second");
+			var link = ConsoleFixture.Descendants(panel).OfType<LinkLabel>().Single(l => l.Text == "Second");
 			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(link.Parent.Controls.OfType<PictureBox>().Single(), new object[] { EventArgs.Empty });
 
@@ -41,16 +41,6 @@ namespace DalroTo.Tests
 
 			control.Text = "printsrv";
 			Assert.Equal(IPAddress.None, control.Address);
-		}
-
-		static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
-		{
-			foreach (Control child in c.Controls)
-			{
-				yield return child;
-				foreach (var d in Descendants(child))
-					yield return d;
-			}
 		}
 	}
 }
