@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Configuration.Install;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Resources;
@@ -17,7 +20,7 @@ namespace DalroTo.Tests
 		[Theory]
 		[InlineData("MiroLin.dll", "{39c6c983-6a4a-4714-9185-45b7f5d7ec1a}", "DalroTo.DotPrint.MiroLin.Localization")]
 		[InlineData("TPConnectMMC.dll", "{5b5d04ae-0f62-436d-b28f-3403dbccecfc}", "DalroTo.DotPrint.TPConnectMMC.TPConnectMMC")]
-		public void InstallWritesTheSnapInsValues(string assembly, string guid, string resources)
+		public void InstallWritesTheSnapInsValuesAndUninstallRemovesThem(string assembly, string guid, string resources)
 		{
 			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly);
 			// a name, not a path: installutil reads a leading '/' as an option
@@ -33,6 +36,11 @@ namespace DalroTo.Tests
 			string description = new ResourceManager(resources, snapIn).GetString("MMCModulDescription");
 			Assert.False(string.IsNullOrEmpty(description));
 			Assert.Equal(description, key.GetValue("Description"));
+
+			// Mono's installutil cannot uninstall; README calls the snap-in's installer itself
+			Installer installer = (Installer)Activator.CreateInstance(snapIn.GetTypes().Single(t => t.Name == "InstallUtilSupport"));
+			installer.Uninstall(new Hashtable());
+			Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MMC\SnapIns\FX:" + guid));
 		}
 	}
 }
