@@ -239,7 +239,7 @@ namespace Microsoft.ManagementConsole.Internal
 			treeNode.Parent?.Expand();
 		}
 
-		// Shows the node's view, created on first use: the control is created and initialized
+		// Shows the node's view, created on first use: the control is created, hosted and initialized
 		// before the view's OnInitialize, then OnShow; the view it replaces gets OnHide.
 		public object Select(ScopeNode node)
 		{
@@ -295,6 +295,8 @@ namespace Microsoft.ManagementConsole.Internal
 			view.ScopeNode = node;
 			Control control = (Control)Activator.CreateInstance(form.ControlType);
 			control.Dock = DockStyle.Fill;
+			// hosted, with its window handle, before the view initializes, as MMC does
+			viewPanel.Controls.Add(control);
 			view.Control = control;
 			((IFormViewControl)control).Initialize(view);
 			view.DoInitialize();

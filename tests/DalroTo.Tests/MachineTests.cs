@@ -1,7 +1,9 @@
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Text;
 using System.Windows.Forms;
+using DalroTo.Common.UIComponents;
 using DalroTo.DotPrint.MiroLin;
 using DalroTo.VelmeBex;
 using Microsoft.ManagementConsole;
@@ -58,6 +60,53 @@ namespace DalroTo.Tests
 				Assert.Contains(services.Items.Cast<ListViewItem>(), i => i.SubItems[1].Text == "TPConnect");
 				// licence server, management URL, spooler flags, tracking and ThinShare rows, each once
 				Assert.Equal(settings.Items.Cast<ListViewItem>().Select(i => i.Group.Header + i.SubItems[1].Text).Distinct().Count(), settings.Items.Count);
+			});
+		}
+
+		// The "please wait" dialog as the dashboard's jobs bring it up for a task that ends at once
+		// while the console's thread is busy (as when a dashboard first shows): shown through the
+		// snap-in, closed at the poller's next tick, when the queue is empty. The old close, set
+		// from the poller's thread, was lost when that tick fell into ShowDialog's start: it left
+		// the dialog open in 4 or 5 of these 40 rounds on the machine the mend was made on (those
+		// busy for 94 to 99 ms), in each of several runs.
+		[Fact]
+		public void ProgressDialogOfShortTasksAlwaysCloses()
+		{
+			int done = 0;
+			JobHandler jobs = console.Console.Invoke(() => new JobHandler(null, null, (s, e) => done++));
+			jobs.Owner = console.Console.PrimarySnapIn;
+			for (int round = 0; round < 40; round++)
+			{
+				console.Console.Invoke(() =>
+				{
+					jobs.AddTask(BACKGROUND_WORKER_TASKS.BW_REFRESH_DATA, "PROGRESS_RefreshData", true);
+					// busy until the poller has made its form, then up to its next tick, each round 1 ms longer
+					while (ConsoleFixture.Field<FormProgress>(jobs, "m_Progress") == null)
+						Thread.Sleep(1);
+					Thread.Sleep(80 + round);
+				});
+				console.WaitFor(() => done == round + 1 && !Application.OpenForms.OfType<FormProgress>().Any(f => f.Visible), 3);
+			}
+			jobs.Dispose();
+		}
+
+		// Collapsing and expanding a panel, as a click on its header does.
+		[Fact]
+		public void ServicesListIsAsTallAsBeforeAfterCollapseAndExpand()
+		{
+			TPPrintControl2 dashboard = console.ShowDashboard(console.AddMachine("PRINTSRV1"));
+			CollapsiblePanel panel = ConsoleFixture.Field<CollapsiblePanel>(dashboard, "collapsiblePanel_Services");
+			System.Windows.Forms.Timer animation = ConsoleFixture.Field<System.Windows.Forms.Timer>(panel, "animationTimer");
+			ListView services = ConsoleFixture.Field<ListView>(dashboard, "listView_Services");
+			int height = console.Console.Invoke(() => services.Height);
+			console.Console.Invoke(panel.Collapse);
+			console.WaitFor(() => panel.IsCollapsed && !animation.Enabled);
+			console.Console.Invoke(panel.Expand);
+			console.WaitFor(() => !panel.IsCollapsed && !animation.Enabled);
+			console.Console.Invoke(() =>
+			{
+				Assert.Equal(height, services.Height);
+				Assert.NotEmpty(services.Items);
 			});
 		}
 	}

@@ -406,10 +406,8 @@ namespace DalroTo.DotPrint.MiroLin
                     // kill the progress form
                     if (m_Progress != null)
                     {
-                        // Setting DialogResult ends the modal ShowDialog call. Clearing m_Progress
-                        // makes the next queued task create a new form.
-                        m_Progress.DialogResult = DialogResult.OK;
-                        m_Progress = null;
+                        // Clearing m_Progress makes the next queued task create a new form.
+                        CloseProgressForm();
                     }
                 }
 
@@ -418,7 +416,7 @@ namespace DalroTo.DotPrint.MiroLin
             // A dialog still open when the poller stops is closed with it.
             if (m_Progress != null)
             {
-                m_Progress.DialogResult = DialogResult.OK;
+                CloseProgressForm();
             }
 
             // prevent that JobHandler will be dis-(?)-posed
@@ -487,13 +485,39 @@ namespace DalroTo.DotPrint.MiroLin
                 // A form the poller has closed before it got here is not shown any more.
                 if (args == m_Progress)
                 {
-                    m_Progress.ShowDialog();
+                    ((FormProgress)args).ShowDialog();
                 }
             }
             catch (Exception e)
             {
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "JobHandler.cpp", 272, "Exception occured while invoking m_Progress->ShowDialog(): " + e.ToString(), new object[0]);
             }
+        }
+
+        /// <summary>
+        /// The close goes the way the show went: to the owner's thread, after the ShowProgressDialog
+        /// call handed there before it, so it cannot fall before ShowDialog and be lost. Without an
+        /// owner that can take it, nothing was shown there, and the form is closed here.
+        /// </summary>
+        void CloseProgressForm()
+        {
+            FormProgress progress = m_Progress;
+            m_Progress = null;
+            object owner = m_ProgrOwner;
+            if (owner is ISynchronizeInvoke)
+            {
+                ((ISynchronizeInvoke)owner).BeginInvoke(new ParameterizedThreadStart(this.CloseProgressDialog), new object[] { progress });
+            }
+            else
+            {
+                progress.DialogResult = DialogResult.OK;
+            }
+        }
+
+        void CloseProgressDialog(Object args)
+        {
+            // Setting DialogResult ends the modal ShowDialog call.
+            ((FormProgress)args).DialogResult = DialogResult.OK;
         }
 
         #endregion 

@@ -2229,6 +2229,8 @@ namespace DalroTo.DotPrint.MiroLin
 			// reloads services. The same handler serves both Expanded and Collapsed.
 			if (!collapsiblePanel_Events.IsCollapsed)
 			{
+				// laid out again at the expanded height: ItemsSizeChanged came while the panel was collapsed
+				RepositionEventsCollapsiblePanelContent();
 				Cursor.Current = Cursors.WaitCursor;
 				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshEvent();
 				Cursor.Current = Cursors.Default;
@@ -2241,6 +2243,8 @@ namespace DalroTo.DotPrint.MiroLin
 			m_IsServicesCollapsed = collapsiblePanel_Services.IsCollapsed;
 			if (!collapsiblePanel_Services.IsCollapsed)
 			{
+				// laid out again at the expanded height: ItemsSizeChanged came while the panel was collapsed
+				RepositionServicesCollapsiblePanelContent();
 				Cursor.Current = Cursors.WaitCursor;
 				GetServices();
 				DisplayServices();
@@ -2254,6 +2258,8 @@ namespace DalroTo.DotPrint.MiroLin
 			m_IsSettingsCollapsed = collapsiblePanel_Settings.IsCollapsed;
 			if (!collapsiblePanel_Settings.IsCollapsed)
 			{
+				// laid out again at the expanded height: ItemsSizeChanged came while the panel was collapsed
+				RepositionSettingsCollapsiblePanelContent();
 				Cursor.Current = Cursors.WaitCursor;
 				// Settings are reloaded synchronously on the UI thread. Selector 0 then redraws
 				// the settings list through ControlRefreshServerSettings.
