@@ -181,7 +181,13 @@ namespace DalroTo.DotPrint.MiroLin
 				m_DisplayList.Invoke(new MethodInvoker(DisplayEvents));
 				return;
 			}
-			lock (this)
+			// A read holds the lock until it is done and then has the list drawn, so the console's
+			// thread does not wait for it here (the progress dialog's Cancel stays usable).
+			if (!System.Threading.Monitor.TryEnter(this))
+			{
+				return;
+			}
+			try
 			{
 				int index = TPUtensils.GetCurListViewIndex(m_DisplayList);
 				int errors = 0, warnings = 0, informations = 0;
@@ -221,6 +227,10 @@ namespace DalroTo.DotPrint.MiroLin
 				}
 				m_label_EventsListViewHeader.Text = BuildListviewHeader(errors, warnings, informations);
 				m_label_EventsListViewHeader.Image = m_Filter.FilterStatus ? m_FilterImage : null;
+			}
+			finally
+			{
+				System.Threading.Monitor.Exit(this);
 			}
 		}
 
