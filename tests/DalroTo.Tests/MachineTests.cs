@@ -68,7 +68,7 @@ namespace DalroTo.Tests
 		// snap-in, closed at the poller's next tick, when the queue is empty. The old close, set
 		// from the poller's thread, was lost when that tick fell into ShowDialog's start: it left
 		// the dialog open in 4 or 5 of these 40 rounds on the machine the mend was made on (those
-		// busy for 94 to 99 ms), in each of several runs.
+		// busy for 94 to 99 ms), in each of three runs.
 		[Fact]
 		public void ProgressDialogOfShortTasksAlwaysCloses()
 		{
