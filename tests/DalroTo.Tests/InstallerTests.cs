@@ -29,7 +29,8 @@ namespace DalroTo.Tests
 			installutil.WaitForExit();
 			Assert.True(installutil.ExitCode == 0, output);
 
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MMC\SnapIns\FX:" + guid);
+			string keyName = @"SOFTWARE\Microsoft\MMC\SnapIns\FX:" + guid;
+			RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName);
 			Assembly snapIn = Assembly.LoadFrom(path);
 			Assert.Equal(snapIn.GetName().Version.ToString(), key.GetValue("Version"));
 			Assert.Equal("1", key.GetValue("SuppressActionsPane"));
@@ -40,7 +41,7 @@ namespace DalroTo.Tests
 			// Mono's installutil cannot uninstall; README calls the snap-in's installer itself
 			Installer installer = (Installer)Activator.CreateInstance(snapIn.GetTypes().Single(t => t.Name == "InstallUtilSupport"));
 			installer.Uninstall(new Hashtable());
-			Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\MMC\SnapIns\FX:" + guid));
+			Assert.Null(Registry.LocalMachine.OpenSubKey(keyName));
 		}
 	}
 }

@@ -510,7 +510,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
             else
             {
-                progress.DialogResult = DialogResult.OK;
+                CloseProgressDialog(progress);
             }
         }
 
