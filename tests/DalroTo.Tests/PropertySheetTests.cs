@@ -93,6 +93,39 @@ namespace DalroTo.Tests
 		}
 
 		[Fact]
+		public void LicenceServerPageTakesBackTheLastValidUrlWhenTheBoxIsLeftEmpty()
+		{
+			LicenseConfigPropPage page = Open<LicenseConfigPropPage>("PRINTSRV1", "m_GroupLicenseSrv");
+			TextBox url = Part<TextBox>(page, "txtMngntURL");
+			console.Console.Invoke(() =>
+			{
+				Part<Button>(page, "bEditURL").PerformClick();
+				url.Text = "";
+				// the focus leaves the box
+				typeof(Control).GetMethod("OnLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(url, new object[] { EventArgs.Empty });
+				Assert.True(sheet.Apply());
+			});
+			Assert.Equal("http://PRINTSRV1:4004/fw", console.Console.Invoke(() => ((LicenseConfigControl)page.Control).ServerManagementURL));
+			console.WaitFor(() => !ConsoleFixture.Field<System.ComponentModel.BackgroundWorker>(page, "m_brWorker").IsBusy);
+		}
+
+		[Fact]
+		public void LicencePageCanBeBuiltForAPrintControl()
+		{
+			TPPrintControl2 dashboard = console.ShowDashboard(console.AddMachine("PRINTSRV1"));
+			LicenseConfigPropPage page = console.Console.Invoke(() => new LicenseConfigPropPage(dashboard, "PRINTSRV1", null, 0));
+			Assert.Equal("Licence settings", page.Title);
+		}
+
+		[Fact]
+		public void LicenceServerUrlOfAnIPv6AddressLeavesTheAddressAsSet()
+		{
+			LicenseServerAddress shown = new LicenseServerAddress("http", "fe80::1", 4004, "/fw", null);
+			Assert.Equal("http://[fe80::1]:4004/fw", shown.ToString());
+			Assert.True(shown.Equals(new LicenseServerAddress("http", "fe80::1", 4004, "/fw", null)));
+		}
+
+		[Fact]
 		public void SpoolerFlagsPageWritesEventChannelsAndTheOlderServersRegistry()
 		{
 			foreach (string server in new[] { "PRINTSRV1", "PRINTSRV2" })

@@ -80,11 +80,14 @@ namespace DalroTo.DotPrint.MiroLin
 				return txtMngntURL.Text;
 			}
 			set {
-				// A null value leaves the text, link and last valid URL unchanged.
+				// A null value leaves the text, link and last valid URL unchanged; only a URL that
+				// parses becomes the last valid one.
 				if (value != null) {
 					txtMngntURL.Text = value;
 					llURL.Text = value;
-					m_LastValidURL = value;
+					if (GenerateLicSrvAddrFromURL(value) != null) {
+						m_LastValidURL = value;
+					}
 					m_AddressAndURLInSync = AreInSync(txtServerName.Text, value);
 				}
 			}

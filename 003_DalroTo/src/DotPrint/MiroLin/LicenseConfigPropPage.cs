@@ -217,8 +217,8 @@ namespace DalroTo.DotPrint.MiroLin
 			m_Timer.Enabled = false;
 			
 			// Only case 2 sets e.Result, so for cases 0 and 1 retCode is null and the failure
-			// handling is skipped.
-			Hashtable retCode = (Hashtable)e.Result;
+			// handling is skipped. e.Result throws when the work threw, so it is not read then.
+			Hashtable retCode = e.Error == null ? (Hashtable)e.Result : null;
 			if (retCode != null)
 			{
 				if(retCode.ContainsKey("success")){
@@ -248,6 +248,7 @@ namespace DalroTo.DotPrint.MiroLin
 						}else if(errorCode == ManagementStatus.ReadOnly){
 							MessageBox.Show(f, LocalizedResources.GetString("MESSAGE_LicenseServerNameReadOnly"), LocalizedResources.GetString("STRING_Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);						
 						}
+						f.Dispose();
 
 					}
 				}
@@ -293,7 +294,7 @@ namespace DalroTo.DotPrint.MiroLin
 					}
 					catch (Exception ex)
 					{
-						ex.ToString();
+						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogSource, "Unable to show the current license server settings. Message: " + ex.Message + "\r\n" + ex.StackTrace);
 					}
 					break;
 
@@ -355,10 +356,10 @@ namespace DalroTo.DotPrint.MiroLin
 		protected void PostWork(String sTitle, String sCaption, int command)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, LogSource, "LicenseConfigPropPage::PostWork");
-			LicenseConfigControl lccd = (LicenseConfigControl)Control;
+			LicenseConfigControl lccd = Control as LicenseConfigControl;
 			object[] args = new object[3];
 			// Values are read from the control only for a write, and only on the UI thread;
-			// otherwise args stays all null.
+			// otherwise args stays all null (the first constructor's page has a plain control).
 			if (command == 2)
 			{
 				if (lccd.InvokeRequired)
@@ -390,8 +391,10 @@ namespace DalroTo.DotPrint.MiroLin
 			// dialog can first appear about one second after the work starts, and only if the
 			// worker is still busy.
 			m_Timer = new System.Timers.Timer(2000);
-			// ShowProgressAsync runs each time the timer raises the Elapsed event.
+			// ShowProgressAsync runs once, on the page control's thread.
 			m_Timer.Elapsed += new ElapsedEventHandler(ShowProgressAsync);
+			m_Timer.AutoReset = false;
+			m_Timer.SynchronizingObject = Control;
 			m_Timer.Interval = 1000;  // 1000 ms
 			m_Timer.Enabled = true;
 		}
@@ -428,8 +431,8 @@ namespace DalroTo.DotPrint.MiroLin
 
 		public void ShowProgressAsync(Object source, ElapsedEventArgs e)
 		{
-			// Runs on a timer thread, not the UI thread; the check skips the dialog when the work
-			// finished before the tick.
+			// Runs on the page control's thread (the timer's SynchronizingObject); the check skips
+			// the dialog when the work finished before the tick.
 			if (m_brWorker.IsBusy)
 			{
 				m_Progress.ShowDialog();

@@ -92,20 +92,19 @@ namespace DalroTo.DotPrint.MiroLin
             if (proto != null && path != null)
             {
                 IPAddress ipAddr = null;
+                String host = address;
                 // Only addresses that parse as IPv6 get brackets; DNS names and IPv4 addresses are
-                // used unchanged.
+                // used unchanged. The brackets go into the rendered text only; the address field
+                // keeps its value, so Equals compares what was set.
                 if ((IPAddress.TryParse(address, out ipAddr)) &&
                     (ipAddr.AddressFamily ==
                      System.Net.Sockets.AddressFamily.InterNetworkV6))
                 {
-                    // This overwrites the address field, so after the first call address holds the
-                    // bracketed form. Later TryParse calls fail on it, which keeps the brackets
-                    // from being doubled, but Equals then compares the bracketed text.
-                    address = String.Format( "[{0}]", ipAddr.ToString() );
+                    host = String.Format( "[{0}]", ipAddr.ToString() );
                 }
                 return String.Format( "{0}://{1}{2}{3}",
                                        proto,
-                                       address,
+                                       host,
                                        ( ( port > 0 ) && ( port < 65535 ) && ( port != 80 ) ) ? ( ":" + Convert.ToString( port ) ) : "",
                                        path );
             }

@@ -202,9 +202,11 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (Exception e)
             {
-                // Other exceptions are logged and then swallowed, and the method still returns
-                // null below.
+                // Other exceptions (such as no instance to read or write) are logged and count as
+                // a failure, and the method still returns null below.
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMILicenseSrv.cpp", 166, "Error retrieving or setting data. Exception: " + e.ToString(), new object[0]);
+                m_success = false;
+                m_ErrorCode = ManagementStatus.Failed;
             }
             finally
             {
@@ -245,6 +247,8 @@ namespace DalroTo.DotPrint.MiroLin
             catch (Exception e)
             {
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMILicenseSrv.cpp", 202, "Error setting data. Exception: " + e.ToString(), new object[0]);
+                m_success = false;
+                m_ErrorCode = ManagementStatus.Failed;
             }
             finally
             {
@@ -291,29 +295,30 @@ namespace DalroTo.DotPrint.MiroLin
                 // collection rewindable. Rewindable matters because Count enumerates the results
                 // once and the foreach below enumerates them again.
                 EnumerationOptions queryOptions = new EnumerationOptions(null, enumerationTimeout, 1, true, true, false, true, false, false, false);
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(m_scope, query, queryOptions);
-                ManagementObjectCollection collection = searcher.Get();
-
-                // If the class has no instance, null is returned. This is not remembered as a
-                // failure, so the query runs again on the next call.
-                if (collection.Count == 0)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(m_scope, query, queryOptions))
+                using (ManagementObjectCollection collection = searcher.Get())
                 {
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 246, "Query returned 0 results. [GetManagementObject]");
-                    return null;
-                }
-
-                else
-                {
-                    // Only the first instance is used, even if the class has several.
-                    foreach (ManagementObject current in collection)
+                    // If the class has no instance, null is returned. This is not remembered as a
+                    // failure, so the query runs again on the next call.
+                    if (collection.Count == 0)
                     {
-                        m_CachedManagementObject = current;
-                        return m_CachedManagementObject; //just return the first in the list
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 246, "Query returned 0 results. [GetManagementObject]");
+                        return null;
                     }
-                    //we should not come here: Obtaining the management-object was not successfull:
 
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 255, "Error getting ManagementObject",new object[0]);
-                    return null;
+                    else
+                    {
+                        // Only the first instance is used, even if the class has several.
+                        foreach (ManagementObject current in collection)
+                        {
+                            m_CachedManagementObject = current;
+                            return m_CachedManagementObject; //just return the first in the list
+                        }
+                        //we should not come here: Obtaining the management-object was not successfull:
+
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 255, "Error getting ManagementObject",new object[0]);
+                        return null;
+                    }
                 }
             }
             catch (Exception e)

@@ -168,55 +168,58 @@ namespace DalroTo.DotPrint.MiroLin
 
                 if (entry != null)
                 {
-                    // The class name is lowered so "Computer" and "computer" match the same way.
-                    string strClassType = entry.SchemaClassName.ToLower();
-
-                    if (strClassType.CompareTo("computer") == 0)
+                    using (entry)
                     {
-                        // remove the prefix "CN=" from the entry
-                        if (entry.Name.Length > 3)
-                        {
-                            // A two-letter prefix such as "CN=PC1" has '=' at index 2 and becomes
-                            // "PC1". Names of three characters or fewer, or without that prefix,
-                            // are added unchanged.
-                            if (entry.Name[2] == '=')
-                            {
-                                ChildrenList.Add(entry.Name.Substring(3));
+                        // The class name is lowered so "Computer" and "computer" match the same way.
+                        string strClassType = entry.SchemaClassName.ToLower();
 
-                                object[] ll = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)), ll);
+                        if (strClassType.CompareTo("computer") == 0)
+                        {
+                            // remove the prefix "CN=" from the entry
+                            if (entry.Name.Length > 3)
+                            {
+                                // A two-letter prefix such as "CN=PC1" has '=' at index 2 and becomes
+                                // "PC1". Names of three characters or fewer, or without that prefix,
+                                // are added unchanged.
+                                if (entry.Name[2] == '=')
+                                {
+                                    ChildrenList.Add(entry.Name.Substring(3));
+
+                                    object[] ll = { };
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)), ll);
+                                }
+                                else
+                                {
+                                    ChildrenList.Add(entry.Name);
+
+                                    object[] lm = { };
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name), lm);
+                                }
                             }
                             else
                             {
                                 ChildrenList.Add(entry.Name);
 
-                                object[] lm = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name), lm);
+                                object[] ln = { };
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name), ln);
                             }
                         }
                         else
-                        {
-                            ChildrenList.Add(entry.Name);
-
-                            object[] ln = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name), ln);
-                        }
-                    }
-                    else
-                        if (strClassType.CompareTo("group") == 0)
-                        {
-                            foreach (object property in entry.Properties["member"])
+                            if (strClassType.CompareTo("group") == 0)
                             {
-                                object[] lo = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType), lo);
-                                AddChildren(strAdRoot, strAdRoot + property.ToString(), ChildrenList);
+                                foreach (object property in entry.Properties["member"])
+                                {
+                                    object[] lo = { };
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType), lo);
+                                    AddChildren(strAdRoot, strAdRoot + property.ToString(), ChildrenList);
 
-                                // Cancellation is checked after each member, so a large group
-                                // stops early.
-                                if(this.m_brWorker.CancellationPending)
-                                    break;
+                                    // Cancellation is checked after each member, so a large group
+                                    // stops early.
+                                    if(this.m_brWorker.CancellationPending)
+                                        break;
+                                }
                             }
-                        }
+                    }
                 }
             }
         }
@@ -385,25 +388,28 @@ namespace DalroTo.DotPrint.MiroLin
                         object[] v = { };
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 513, "Not sending License Server settings, because argment is null", v);
                     }                                        
-                    try
+                    else
                     {
-                        LicenseServerHelper lic = new LicenseServerHelper(computer);
-                        lic.SetLicenseServerAddress(licAddr.address, licAddr.port, licAddr.mngntUrl);
-                        // The address is read back and compared, because a set that does not throw
-                        // is not taken as proof that it was stored. A mismatch is treated as a
-                        // failure.
-                        bool setSuccessful = licAddr.Equals(lic.GetLicenseServerAddress());
-                        if (!setSuccessful)
+                        try
                         {
-                            throw new Exception("License Server settings were not set!");
-                        }                        
-                    }
-                    catch (Exception ex)
-                    {
-                        object[] ad = new object[1];
-                        ad[0] = ex.Message;
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 529, "Error occurred during sending the License Server settings. Message: {0}", ad);
-                        failure = true;
+                            LicenseServerHelper lic = new LicenseServerHelper(computer);
+                            lic.SetLicenseServerAddress(licAddr.address, licAddr.port, licAddr.mngntUrl);
+                            // The address is read back and compared, because a set that does not throw
+                            // is not taken as proof that it was stored. A mismatch is treated as a
+                            // failure.
+                            bool setSuccessful = licAddr.Equals(lic.GetLicenseServerAddress());
+                            if (!setSuccessful)
+                            {
+                                throw new Exception("License Server settings were not set!");
+                            }                        
+                        }
+                        catch (Exception ex)
+                        {
+                            object[] ad = new object[1];
+                            ad[0] = ex.Message;
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 529, "Error occurred during sending the License Server settings. Message: {0}", ad);
+                            failure = true;
+                        }
                     }
                 }
 

@@ -274,9 +274,9 @@ namespace DalroTo.DotPrint.MiroLin
                         string[] theNames = (string[])data.Value;
                         for (int i = 0; i < theNames.Length; i++)
                         {
-                            // Ordinal, case-sensitive comparison, although registry value names
-                            // are not case-sensitive; "EventLog" and "eventlog" do not match here.
-                            if (theNames[i] == ValueName)
+                            // Registry value names are not case-sensitive, so "EventLog" and
+                            // "eventlog" match here.
+                            if (String.Equals(theNames[i], ValueName, StringComparison.OrdinalIgnoreCase))
                                 return true;
                         }
 
