@@ -168,58 +168,58 @@ namespace DalroTo.DotPrint.MiroLin
 
                 if (entry != null)
                 {
-                    using (entry)
+                    // The class name is lowered so "Computer" and "computer" match the same way.
+                    string strClassType = entry.SchemaClassName.ToLower();
+
+                    if (strClassType.CompareTo("computer") == 0)
                     {
-                        // The class name is lowered so "Computer" and "computer" match the same way.
-                        string strClassType = entry.SchemaClassName.ToLower();
-
-                        if (strClassType.CompareTo("computer") == 0)
+                        // remove the prefix "CN=" from the entry
+                        if (entry.Name.Length > 3)
                         {
-                            // remove the prefix "CN=" from the entry
-                            if (entry.Name.Length > 3)
+                            // A two-letter prefix such as "CN=PC1" has '=' at index 2 and becomes
+                            // "PC1". Names of three characters or fewer, or without that prefix,
+                            // are added unchanged.
+                            if (entry.Name[2] == '=')
                             {
-                                // A two-letter prefix such as "CN=PC1" has '=' at index 2 and becomes
-                                // "PC1". Names of three characters or fewer, or without that prefix,
-                                // are added unchanged.
-                                if (entry.Name[2] == '=')
-                                {
-                                    ChildrenList.Add(entry.Name.Substring(3));
+                                ChildrenList.Add(entry.Name.Substring(3));
 
-                                    object[] ll = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)), ll);
-                                }
-                                else
-                                {
-                                    ChildrenList.Add(entry.Name);
-
-                                    object[] lm = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name), lm);
-                                }
+                                object[] ll = { };
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)), ll);
                             }
                             else
                             {
                                 ChildrenList.Add(entry.Name);
 
-                                object[] ln = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name), ln);
+                                object[] lm = { };
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name), lm);
                             }
                         }
                         else
-                            if (strClassType.CompareTo("group") == 0)
-                            {
-                                foreach (object property in entry.Properties["member"])
-                                {
-                                    object[] lo = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType), lo);
-                                    AddChildren(strAdRoot, strAdRoot + property.ToString(), ChildrenList);
+                        {
+                            ChildrenList.Add(entry.Name);
 
-                                    // Cancellation is checked after each member, so a large group
-                                    // stops early.
-                                    if(this.m_brWorker.CancellationPending)
-                                        break;
-                                }
-                            }
+                            object[] ln = { };
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name), ln);
+                        }
                     }
+                    else
+                        if (strClassType.CompareTo("group") == 0)
+                        {
+                            foreach (object property in entry.Properties["member"])
+                            {
+                                object[] lo = { };
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType), lo);
+                                AddChildren(strAdRoot, strAdRoot + property.ToString(), ChildrenList);
+
+                                // Cancellation is checked after each member, so a large group
+                                // stops early.
+                                if(this.m_brWorker.CancellationPending)
+                                    break;
+                            }
+                        }
+
+                    // Disposed once its name or its members are read.
+                    entry.Dispose();
                 }
             }
         }
