@@ -69,6 +69,19 @@ namespace DalroTo.Tests
 			Assert.Equal(30u, Setting("localhost", "SessionTO"));
 		}
 
+		[Fact]
+		public void ChangeDialogShowsAndReturnsAHostName()
+		{
+			Assert.Equal("PRINTSRV1", console.Console.Invoke(() =>
+			{
+				using (ChangeDialog dialog = new ChangeDialog(false))
+				{
+					dialog.SetValue("PRINTSRV1");
+					return dialog.GetValue();
+				}
+			}));
+		}
+
 		// The client list of a machine's Connection Service node, opened from its view.
 		EditClientListDialog ClientList(out MainResultPaneControl view)
 		{

@@ -57,13 +57,13 @@ namespace Dalroto.DotPrint.TPConnectMMC
         public void SetValue(String ipAddress)
         {
             if (!String.IsNullOrEmpty(ipAddress))
-                CD_IPMASK_EDIT.Address = IPAddress.Parse(ipAddress);
+                CD_IPMASK_EDIT.Text = ipAddress;
             else
                 CD_IPMASK_EDIT.Address = IPAddress.Parse("0.0.0.0");
         }
         public String GetValue()
         {
-            return CD_IPMASK_EDIT.Address.ToString();
+            return CD_IPMASK_EDIT.Text;
         }
 
         protected override void Dispose(bool disposing)

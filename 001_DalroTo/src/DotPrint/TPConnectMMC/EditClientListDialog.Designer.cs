@@ -446,7 +446,10 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                             result = conn.CreateInstance(client.TPUID, Convert.ToInt32(client.AuthId));
                             if (!result.IsSuccess())
                             {
-                                // Error while creating client, server says berzerk
+                                // Error while creating client, server says berzerk: the dialog stays open with the edits
+                                MessageBox.Show(this, result.ToString(), DalroTo.Common.Localization.LocalizedResources.GetString("TITLE_ERROR_Error"),
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                this.DialogResult = DialogResult.None;
                                 Cursor = oldCursor;
                                 return;
                             }

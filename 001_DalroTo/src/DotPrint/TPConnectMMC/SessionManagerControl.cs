@@ -150,6 +150,7 @@ namespace Dalroto.DotPrint.TPConnectMMC
                     }
                     SM_MAXCLIENTRECONN_EDIT.Text = moSetup["ReconnectTO"].ToString();                    
                 }
+                mocSetup.Dispose();
                 // This must run after all the boxes are filled, because every assignment to Text
                 // marks the page dirty.
                 sessionManagerPropPage.Dirty = false;
