@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -13,6 +14,9 @@ namespace DalroTo.Tests
 	[Collection("console")]
 	public class CommonTests
 	{
+		readonly ConsoleFixture console;
+		public CommonTests(ConsoleFixture fixture) { console = fixture; }
+
 		[Fact]
 		public void CollapsiblePanelRaisesTaskClickedWithTheClickedTask()
 		{
@@ -29,6 +33,32 @@ namespace DalroTo.Tests
 				.Invoke(link.Parent.Controls.OfType<PictureBox>().Single(), new object[] { EventArgs.Empty });
 
 			Assert.Same(second, clicked);
+		}
+
+		[Fact]
+		public void CollapsiblePanelThatCannotCollapseStaysExpandedOnExpand()
+		{
+			var panel = new CollapsiblePanel();
+			panel.CollapseEnabled = false;
+			panel.Expand();
+			Assert.False(panel.IsCollapsed);
+		}
+
+		// Animated, as the dashboard's panels are: the panels' timer runs on the console's thread.
+		[Fact]
+		public void CollapsiblePanelKeepsItsMinimumSizeThroughCollapseAndExpand()
+		{
+			CollapsiblePanel panel = console.Console.Invoke(() =>
+			{
+				var p = new CollapsiblePanel { MinimumSize = new Size(400, 200) };
+				p.AddTask(new CollapsiblePanel.Task(null, "First", 1));
+				p.Collapse();
+				return p;
+			});
+			console.WaitFor(() => !ConsoleFixture.Field<Timer>(panel, "animationTimer").Enabled);
+			console.Console.Invoke(() => panel.Expand());
+			console.WaitFor(() => !ConsoleFixture.Field<Timer>(panel, "animationTimer").Enabled);
+			Assert.Equal(new Size(400, 200), console.Console.Invoke(() => panel.MinimumSize));
 		}
 
 		[Fact]

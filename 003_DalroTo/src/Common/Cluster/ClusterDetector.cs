@@ -105,7 +105,7 @@ namespace DalroTo.Common.Cluster
 
 			check.isPartOfaCluster = true;
 
-			DnsComputerName dns = new DnsComputerName(strRemoteHost);
+			DnsComputerName dns = new DnsComputerName(strRemoteHost, strUser, strPassword);
 			// An empty name means the WMI query failed or returned nothing, and the node check is
 			// skipped in favour of the spooler search.
 			if (dns.DNSHostName.Length > 0)
@@ -140,7 +140,18 @@ namespace DalroTo.Common.Cluster
 			{
 				string strSpooler = arrSpooler[i];
 				IpHandler resHandler = new IpHandler();
-				string strQuorumName = config.GetNetworkName(strSpooler);
+				string strQuorumName;
+				try
+				{
+					strQuorumName = config.GetNetworkName(strSpooler);
+				}
+				catch (Exception)
+				{
+					// The dependencies are read from the cluster only here; the check is released
+					// before the error goes on to the caller.
+					this.UnlockObject();
+					throw;
+				}
 				// A spooler resource matches when its network name resolves to an address the
 				// requested host also resolves to; the first match wins.
 				if ((!string.IsNullOrEmpty(strQuorumName) && resHandler.Resolve(strQuorumName)) && handler.CompareIps(resHandler.IPs))
@@ -300,7 +311,7 @@ namespace DalroTo.Common.Cluster
 
 		protected string strName;
 
-		public DnsComputerName(string strHost)
+		public DnsComputerName(string strHost, string strUser, string strPassword)
 		{
 			strName = string.Empty;
 			try
@@ -310,6 +321,12 @@ namespace DalroTo.Common.Cluster
 				// Packet privacy encrypts the WMI traffic; some hosts refuse connections below
 				// that level.
 				options.Authentication = AuthenticationLevel.PacketPrivacy;
+				// The same user as for the cluster configuration, when the caller gave one.
+				if (!string.IsNullOrEmpty(strUser))
+				{
+					options.Username = strUser;
+					options.Password = strPassword;
+				}
 
 				path.Server = strHost;
 				path.NamespacePath = "root\\cimv2";

@@ -347,7 +347,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			// HandleCollapse toggles the state, so it is first forced to the opposite value.
 			// Setting false here makes the toggle land on collapsed and raise Collapsed. If
-			// collapsing is disabled, only this assignment takes effect and no event is raised.
+			// collapsing is disabled, nothing changes and no event is raised.
+			if (!isCollapseEnabled)
+			{
+				return;
+			}
 			isCollapsed = false;
 			HandleCollapse();
 		}
@@ -356,6 +360,10 @@ namespace DalroTo.Common.UIComponents
 		{
 			// Set to true so that the toggle in HandleCollapse lands on expanded and raises
 			// Expanded.
+			if (!isCollapseEnabled)
+			{
+				return;
+			}
 			isCollapsed = true;
 			HandleCollapse();
 		}
@@ -757,6 +765,7 @@ namespace DalroTo.Common.UIComponents
 
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
+			base.OnPaint(e);
 			// flag records a font change. Only font changes alter label sizes, so a colour-only
 			// change skips the relayout.
 			bool flag = false;
@@ -765,35 +774,40 @@ namespace DalroTo.Common.UIComponents
 			LinkLabelHotKey linkLabel2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
 			LinkLabelHotKey linkLabel3 = (LinkLabelHotKey)GetControl("lblHelp");
 			// The system fonts are reapplied on every paint so the header follows changes the user
-			// makes to the system fonts.
-			if (!((Control)linkLabel).Font.Equals(System.Drawing.SystemFonts.CaptionFont))
+			// makes to the system fonts. Each getter makes a new font: the ones only compared are
+			// disposed.
+			using (System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont)
+			using (System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont)
 			{
-				((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
-				flag = true;
-			}
-			if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
-			{
-				linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
-			}
-			if (!((Control)linkLabel2).Font.Equals(System.Drawing.SystemFonts.MenuFont))
-			{
-				((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
-				flag = true;
-			}
-			if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
-			{
-				linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
-			}
-			if (((Control)linkLabel3).Font.Equals(System.Drawing.SystemFonts.MenuFont))
-			{
-				if (!flag)
+				if (!((Control)linkLabel).Font.Equals(captionFont))
 				{
-					return;
+					((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
+					flag = true;
 				}
-			}
-			else
-			{
-				((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
+				if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
+				{
+					linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
+				}
+				if (!((Control)linkLabel2).Font.Equals(menuFont))
+				{
+					((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
+					flag = true;
+				}
+				if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
+				{
+					linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
+				}
+				if (((Control)linkLabel3).Font.Equals(menuFont))
+				{
+					if (!flag)
+					{
+						return;
+					}
+				}
+				else
+				{
+					((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
+				}
 			}
 			// A relayout happens only when a font was replaced. UpdatePanelHeader invalidates the
 			// control, so the next paint finds the fonts equal and stops.

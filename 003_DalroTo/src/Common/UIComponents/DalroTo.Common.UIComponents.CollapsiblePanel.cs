@@ -590,6 +590,9 @@ namespace DalroTo.Common.UIComponents
 			{
 				animationTimer.Tag = TimerAction.ActionExpand;
 				animationTimer.Enabled = true;
+				// Once the timer runs, so that a height the minimum forces is not taken as the
+				// expanded height.
+				MinimumSize = expandedMinSize;
 			}
 			else
 			{
@@ -603,7 +606,7 @@ namespace DalroTo.Common.UIComponents
 		/// <summary>
 		/// The expanded MinimumSize is saved before it is lowered to the header height plus
 		/// borders. Height could not drop below the old minimum otherwise, and InternalExpand
-		/// restores the saved value only on the non-animated path.
+		/// restores the saved value.
 		/// </summary>
 		protected void InternalCollapse()
 		{

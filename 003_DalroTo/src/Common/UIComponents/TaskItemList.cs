@@ -233,6 +233,10 @@ namespace DalroTo.Common.UIComponents
 				}
 				UpdateDimensions();
 			}
+			else
+			{
+				base.ResumeLayout(performLayout: false);
+			}
 		}
 
 		public void RemoveAllTaskItems()
