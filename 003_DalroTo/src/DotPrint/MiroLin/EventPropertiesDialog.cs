@@ -564,6 +564,7 @@ namespace DalroTo.DotPrint.MiroLin
                     }
                     aux = reader.ReadEvent();
             }      
+            reader.Dispose();
         }
 
         private void button_OK_Click(object sender, EventArgs e)

@@ -89,6 +89,7 @@ namespace DalroTo.DotPrint.MiroLin
 			//did user cancel filter dialog or open it without OK?
 			if (dlg_FilterEvents.ShowDialog() != DialogResult.OK)
 			{
+				dlg_FilterEvents.Dispose();
 				return false;
 			}
 
@@ -96,6 +97,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 			TPFilter fl_Result = null;
 			dlg_FilterEvents.GetFilter(ref fl_Result);
+			dlg_FilterEvents.Dispose();
 			m_Filter = new TPFilter(fl_Result);
 			// An accepted dialog always switches filtering on, whatever status the dialog
 			// returned.
@@ -272,15 +274,20 @@ namespace DalroTo.DotPrint.MiroLin
 				try
 				{
 					// The query is not run here. The reader is kept so GetNextEvent can pull one
-					// event per call. If creating it fails, m_eventLogReader keeps its previous
-					// value.
+					// event per call; the previous one is disposed once it is replaced. If creating
+					// it fails, m_eventLogReader keeps its previous value.
 					EventLogQuery eventsQuery = new EventLogQuery("", PathType.LogName, xmlQuery);
 					// Reverse direction makes the newest events come first, matching the order
 					// produced by inserting at index 0 when scanning.
 					eventsQuery.ReverseDirection = true; // descending = new events first
 					EventLogSession session = new EventLogSession(m_Server);
 					eventsQuery.Session = session;
+					EventLogReader previousReader = m_eventLogReader;
 					m_eventLogReader = new EventLogReader(eventsQuery);
+					if (previousReader != null)
+					{
+						previousReader.Dispose();
+					}
 				}
 				catch (Exception e)
 				{
@@ -820,6 +827,7 @@ namespace DalroTo.DotPrint.MiroLin
 				m_lstEvents.Insert(0, evt);
 				eventInstance = reader.ReadEvent();
 			}
+			reader.Dispose();
 		}
 
 		private string MakeFilteredQueryXML()

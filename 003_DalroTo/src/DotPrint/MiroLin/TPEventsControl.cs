@@ -200,6 +200,8 @@ namespace DalroTo.DotPrint.MiroLin
 			filter.WarningFilterDisabled = true;
 			filter.InformationFilterDisabled = true;
 			filter.EventID = -1L;
+			TPFilter assignResult = null;
+			m_Filter.op_Assign(ref assignResult, filter);
 			loadEvents(filter);
 			raise_ReloadStarted(this, null, null);
 		}
@@ -212,7 +214,7 @@ namespace DalroTo.DotPrint.MiroLin
 			FilterEventsDialog filterEventsDialog = new FilterEventsDialog();
 			// The dialog edits a copy of m_Filter. Its result is then copied onto a fresh default
 			// filter and marked active, so fields the dialog does not set take their default
-			// values.
+			// values, and kept in m_Filter for the header and later reloads.
 			TPFilter defaultFilter = null;
 			new TPEvents(ServerName).GetDefaultFilter(ref defaultFilter);
 			TPFilter newFilter = new TPFilter(m_Filter);
@@ -223,11 +225,13 @@ namespace DalroTo.DotPrint.MiroLin
 				TPFilter assignResult = null;
 				defaultFilter.op_Assign(ref assignResult, theFilter);
 				defaultFilter.FilterStatus = true;
+				m_Filter.op_Assign(ref assignResult, defaultFilter);
 				// The worker gets its own copy, so the UI thread can change filters while a load
 				// is running.
 				loadEvents(new TPFilter(defaultFilter));
 				raise_ReloadStarted(this, null, null);
 			}
+			filterEventsDialog.Dispose();
 		}
 
 		public void CancelOperation(object sender, System.EventArgs e)
@@ -390,9 +394,12 @@ namespace DalroTo.DotPrint.MiroLin
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, 
 			                         "TPEventsControl.cpp", 116, "Entering TPEventsControl::bgWorker_RunWorkerCompleted", 
 			                         logArgs);
-			// A cancelled run leaves the list empty, as loadEvents left it. If DoWork threw,
-			// reading e.Result rethrows that exception here on the UI thread.
-			if (!e.Cancelled) {
+			// A cancelled run leaves the list empty, as loadEvents left it. If DoWork threw, the
+			// list stays empty and the error is shown; e.Result would rethrow it.
+			if (e.Error != null) {
+				MessageBox.Show(this, LocalizedResources.GetString("MESSAGE_EventLogError") + "\n" + e.Error.Message, LocalizedResources.GetString("TITLE_ROOTNODE"),
+					MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			} else if (!e.Cancelled) {
 				List<TLogEvent> logEventList = (List<TLogEvent>) e.Result;
 				PutToListView(logEventList);
 				// Columns are resized and the header is rebuilt only after the items are in,

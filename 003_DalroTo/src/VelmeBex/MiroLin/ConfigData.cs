@@ -60,9 +60,9 @@ namespace DalroTo.DotPrint.MiroLin
         {
             try
             {
-                // This overwrites config.xml beside the assembly; any failure, such as no write
-                // access to that folder, is dropped and the settings stay unsaved.
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + "config.xml");
+                // This overwrites config.xml beside the assembly, where Load reads it; any failure,
+                // such as no write access to that folder, reaches the caller.
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "config.xml"));
                 try
                 {
                     XmlSerializer xmlS = new XmlSerializer(typeof(ConfigData));
@@ -75,6 +75,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
