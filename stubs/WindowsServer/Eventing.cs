@@ -37,11 +37,13 @@ namespace System.Diagnostics.Eventing.Reader
 		public EventLogNotFoundException(string message) : base(message) { }
 	}
 
-	public class EventLogSession
+	public class EventLogSession : IDisposable
 	{
 		internal readonly string Computer;
 
 		public EventLogSession(string server) { Computer = server; }
+
+		public void Dispose() { }
 
 		internal static Machine Open(EventLogSession session)
 		{
@@ -74,7 +76,7 @@ namespace System.Diagnostics.Eventing.Reader
 		public EventLogSession Session { get; set; }
 	}
 
-	public class EventRecord
+	public class EventRecord : IDisposable
 	{
 		static readonly XNamespace events = "http://schemas.microsoft.com/win/2004/08/events/event";
 		readonly EventLogEntry entry;
@@ -95,6 +97,8 @@ namespace System.Diagnostics.Eventing.Reader
 		public SecurityIdentifier UserId => null;
 
 		public string FormatDescription() => entry.Message;
+
+		public void Dispose() { }
 
 		public string ToXml() => Xml(events).ToString(SaveOptions.DisableFormatting);
 
@@ -168,7 +172,7 @@ namespace System.Diagnostics.Eventing.Reader
 		public void Dispose() { }
 	}
 
-	public class EventLogConfiguration
+	public class EventLogConfiguration : IDisposable
 	{
 		readonly Machine machine;
 		readonly XElement channel;
@@ -192,5 +196,7 @@ namespace System.Diagnostics.Eventing.Reader
 				machine.Save();
 			}
 		}
+
+		public void Dispose() { }
 	}
 }

@@ -562,9 +562,11 @@ namespace DalroTo.DotPrint.MiroLin
                         const string errorCategory = "N/A";
                         elog.m_sCategory = errorCategory;
                     }
+                    aux.Dispose();
                     aux = reader.ReadEvent();
             }      
             reader.Dispose();
+            session.Dispose();
         }
 
         private void button_OK_Click(object sender, EventArgs e)

@@ -828,6 +828,7 @@ namespace DalroTo.DotPrint.MiroLin
 				eventInstance = reader.ReadEvent();
 			}
 			reader.Dispose();
+			session.Dispose();
 		}
 
 		private string MakeFilteredQueryXML()
