@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -88,6 +89,38 @@ namespace DalroTo.Tests
 				console.WaitFor(() => done == round + 1 && !Application.OpenForms.OfType<FormProgress>().Any(f => f.Visible), 3);
 			}
 			jobs.Dispose();
+		}
+
+		// A task's work reports its progress through the worker that runs it, as DoWork's
+		// description says.
+		[Fact]
+		public void JobReportsProgressThroughItsWorker()
+		{
+			object reported = null;
+			RunWorkerCompletedEventArgs completed = null;
+			JobHandler jobs = console.Console.Invoke(() => new JobHandler((s, e) => ((BackgroundWorker)s).ReportProgress(50, "half"), (s, e) => reported = e.UserState, (s, e) => completed = e));
+			console.Console.Invoke(() => jobs.AddTask(BACKGROUND_WORKER_TASKS.BW_REFRESH_DATA, "PROGRESS_RefreshData", true));
+			console.WaitFor(() => completed != null);
+			jobs.Dispose();
+			Assert.Null(completed.Error);
+			Assert.Equal("half", reported);
+		}
+
+		// A progress form with another maximum than 100 finishes when its value reaches it.
+		[Fact]
+		public void ProgressFormFinishesAtItsMaximum()
+		{
+			console.Console.Invoke(() =>
+			{
+				using (FormProgress progress = new FormProgress())
+				{
+					progress.MaxValue = 200;
+					progress.ProgressValue = 100;
+					Assert.Equal(DialogResult.None, progress.DialogResult);
+					progress.ProgressValue = 200;
+					Assert.Equal(DialogResult.OK, progress.DialogResult);
+				}
+			});
 		}
 
 		// Collapsing and expanding a panel, as a click on its header does.

@@ -103,11 +103,11 @@ namespace DalroTo.DotPrint.MiroLin {
 			System.Drawing.Icon icon = (System.Drawing.Icon)LocalizedResources.GetObject("knoten_dotprint_32_icon");
             MemoryStream IconStream = new System.IO.MemoryStream();
             icon.Save(IconStream);
-            // GetBuffer still works after Close on a MemoryStream, but it returns the whole
-            // internal buffer, which may be longer than the written icon bytes.
+            // ToArray still works after Close on a MemoryStream and returns only the written
+            // icon bytes.
             IconStream.Close();
 
-			Registerer.RegisterExtension("DalroTo Engine", 0, attribute.Guid.ToString(), 2, IconStream.GetBuffer());
+			Registerer.RegisterExtension("DalroTo Engine", 0, attribute.Guid.ToString(), 2, IconStream.ToArray());
 		}
 
         protected override void OnShutdown(AsyncStatus status) {

@@ -107,7 +107,7 @@ namespace DalroTo.DotPrint.MiroLin
 			set
 			{
 				this.progressBar.Value = value;
-				if (this.progressBar.Value == 100)
+				if (this.progressBar.Value == this.progressBar.Maximum)
 				{
 					this.ProcessFinishedEvent?.Invoke(this, new EventArgs());
 				}
@@ -146,8 +146,10 @@ namespace DalroTo.DotPrint.MiroLin
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Rectangle clientRectangle = new Rectangle(base.ClientRectangle.Location, new Size(base.ClientRectangle.Width - 1, base.ClientRectangle.Height - 1));
-			Pen pen = new Pen(Color.FromArgb(92, 145, 206), 1.5f);
-			e.Graphics.DrawRectangle(pen, clientRectangle);
+			using (Pen pen = new Pen(Color.FromArgb(92, 145, 206), 1.5f))
+			{
+				e.Graphics.DrawRectangle(pen, clientRectangle);
+			}
 		}
 	}
 }

@@ -234,7 +234,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         /// <summary>
         /// Cancellation is enabled so that the dialog's cancel button can call CancelAsync on the
-        /// worker.
+        /// worker, and progress so that DoWork can report it through the worker.
         /// </summary>
         BackgroundWorker NeedNewWorker()
         {
@@ -245,6 +245,7 @@ namespace DalroTo.DotPrint.MiroLin
             newWorker.ProgressChanged += new ProgressChangedEventHandler(BackgroundHndlr_ProgressChanged);
             newWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BackgroundHndlr_RunWorkerCompleted);
             newWorker.WorkerSupportsCancellation = true;
+            newWorker.WorkerReportsProgress = true;
             return newWorker;
         }
 
@@ -275,17 +276,21 @@ namespace DalroTo.DotPrint.MiroLin
             IList<BackgroundTask> tasksToBeDone = ThreadSafeClone(m_Tasks);
             foreach (BackgroundTask task in tasksToBeDone)
             {
-                //Skip tasks which are already handled
-                if (task.AlreadyHandledBy != null)
+                // Check and claim under the list's lock, so two workers cannot claim one task.
+                lock (m_Tasks)
                 {
-                    // Another worker already claimed this task, so calling Start several times
-                    // splits the queue instead of running a task twice.
-                    continue;
-                }
+                    //Skip tasks which are already handled
+                    if (task.AlreadyHandledBy != null)
+                    {
+                        // Another worker already claimed this task, so calling Start several times
+                        // splits the queue instead of running a task twice.
+                        continue;
+                    }
 
-                // This mark is how the completion handler finds its own tasks and how the cancel
-                // button reaches this worker.
-                task.AlreadyHandledBy = (BackgroundWorker)sender;
+                    // This mark is how the completion handler finds its own tasks and how the cancel
+                    // button reaches this worker.
+                    task.AlreadyHandledBy = (BackgroundWorker)sender;
+                }
 
                 DoWorkEventHandler doWork = DoWork;
                 if (doWork != null)

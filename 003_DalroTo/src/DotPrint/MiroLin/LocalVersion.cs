@@ -16,7 +16,8 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "RemoteVersionCheck.cpp", 47, "DalroTo::DotPrint::MiroLin::LocalVersion::GetVersion", new object[0]);
 		    Version result = new Version("0.0.0.0");
-		    RegistryKey subKey = RegistryKey.OpenRemoteBaseKey( RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\");
+		    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey( RegistryHive.LocalMachine, "");
+		    RegistryKey subKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\");
 		    string[] subKeyNames = subKey.GetSubKeyNames();
 		    foreach (string str in subKeyNames)
 		    {
@@ -41,6 +42,7 @@ namespace DalroTo.DotPrint.MiroLin
 		                    {
 		                        str2 = (string) key3.GetValue("Version", "");
 		                        str3 = key3.GetValue("Install", "").ToString();
+		                        key3.Close();
 		                    }
 		                    if (str2 != string.Empty)
 		                    {
@@ -48,6 +50,7 @@ namespace DalroTo.DotPrint.MiroLin
 		                    }
 		                }
 		            }
+		            key2.Close();
 		            // A key counts only when it has a Version and an Install value that is neither
 		            // empty nor "0".
 		            if (!((str2 == string.Empty) || (!(str3 != string.Empty) || (str3 == "0"))))
@@ -69,6 +72,8 @@ namespace DalroTo.DotPrint.MiroLin
 		            }
 		        }
 		    }
+		    subKey.Close();
+		    baseKey.Close();
 		    if ((result.Major == 2) && (result.Minor == 0))
 		    {
 		        return FrameworkVersion.Net2_0;
@@ -81,7 +86,8 @@ namespace DalroTo.DotPrint.MiroLin
 		    {
 		        return FrameworkVersion.Net3_5;
 		    }
-		    if ((result.Major == 4) && (result.Minor == 0))
+		    // 4.5 to 4.7.x replace 4.0 in place, so they count as 4.0.
+		    if ((result.Major == 4) && (result.Minor < 8))
 		    {
 		        return FrameworkVersion.Net4_0;
 		    }

@@ -1572,8 +1572,10 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			try
 			{
-				RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(REGKEY_MIROLIN + m_strServer);
-				registryKey.SetValue(REGVAL_COLLPANELSTATUS, num, RegistryValueKind.DWord);
+				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(REGKEY_MIROLIN + m_strServer))
+				{
+					registryKey.SetValue(REGVAL_COLLPANELSTATUS, num, RegistryValueKind.DWord);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -1593,6 +1595,7 @@ namespace DalroTo.DotPrint.MiroLin
 				if (registryKey == null)
 				{
 					registryKey = Registry.CurrentUser.CreateSubKey(REGKEY_MIROLIN + m_strServer);
+					registryKey.Close();
 					collapsiblePanel_Events.Expand();
 					m_IsEventsCollapsed = false;
 					return;
@@ -1600,6 +1603,7 @@ namespace DalroTo.DotPrint.MiroLin
 				// A key without the value is handled the same way as a missing key.
 				if (registryKey.GetValue(REGVAL_COLLPANELSTATUS, null) == null)
 				{
+					registryKey.Close();
 					collapsiblePanel_Events.Expand();
 					m_IsEventsCollapsed = false;
 					return;
@@ -1608,6 +1612,7 @@ namespace DalroTo.DotPrint.MiroLin
 				// events expanded, 2 services, 4 settings. Example: 5 expands events and settings
 				// and collapses services.
 				array = BitConverter.GetBytes(Convert.ToUInt32(registryKey.GetValue(REGVAL_COLLPANELSTATUS)));
+				registryKey.Close();
 				if ((array[0] & 1) != 0)
 				{
 					collapsiblePanel_Events.Expand();

@@ -130,8 +130,8 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSettingsControl.cpp", 89, "Entering TPSettingsControl::CancelOperation");
 
-            // This only sets the cancellation flag. GetSettings never checks it, so a running load
-            // still completes and fills the list.
+            // This only sets the cancellation flag. GetSettings checks it when its fetches are
+            // done, and a cancelled load leaves the list as it was.
             m_bgWorker.CancelAsync();
         }
 
@@ -145,8 +145,13 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSettingsControl.cpp", 604, "Entering TPSettingsControl::SendConfiguration");
 
-            // Assumes a completed load; m_currentSettings is null until the first
-            // RunWorkerCompleted and trackingInfo[3] must hold an integer or Parse throws.
+            // m_currentSettings is null until the first RunWorkerCompleted: without it, nothing
+            // is sent. trackingInfo[3] must hold an integer or Parse throws.
+            if (m_currentSettings == null)
+            {
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPSettingsControl.cpp", 606, "No settings loaded");
+                return;
+            }
             int intTrackingInfo = Int32.Parse(m_currentSettings.trackingInfo[3]);
 
             MessageBoxParameters par = new MessageBoxParameters();
@@ -318,14 +323,16 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Cancelled)
+                return;
             // Items are cleared before the new rows are added so that repeated loads do not
             // duplicate rows. The same saLine array is reused for every row; this works only
             // because ListViewItem copies the strings when it is created.
             this.listView_Settings.Items.Clear();
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSettingsControl.cpp", 123, "Entering TPSettingsControl::bgWorker_RunWorkerCompleted");
 
-            // e.Result is cast without checking e.Error or e.Cancelled. If GetSettings threw,
-            // reading Result rethrows the exception here.
+            // e.Result is cast without checking e.Error. If GetSettings threw, reading Result
+            // rethrows the exception here.
             TPSettings settingsObj = (TPSettings)e.Result;
             m_currentSettings = settingsObj;
 
@@ -381,6 +388,8 @@ namespace DalroTo.DotPrint.MiroLin
             tpSettings.FetchThinShareInfo();
             worker.ReportProgress(100);
 
+            if (worker.CancellationPending)
+                e.Cancel = true;
             return tpSettings;
         }
 
@@ -644,9 +653,10 @@ namespace DalroTo.DotPrint.MiroLin
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSettingsControl.cpp", 453, "Entering TPSettingsControl::listView_Settings_DoubleClick");
 
             // The tracking type is parsed before LoadSettings, because LoadSettings only starts
-            // the worker and m_currentSettings still holds the previous result here. It throws if
-            // no load has completed yet.
-            int intTrackingInfo = Int32.Parse(m_currentSettings.trackingInfo[3]);
+            // the worker and m_currentSettings still holds the previous result here. Before the
+            // first load has completed the list has no rows, so only tab 0 can open, and the
+            // tracking type is not read.
+            int intTrackingInfo = (m_currentSettings == null) ? 0 : Int32.Parse(m_currentSettings.trackingInfo[3]);
             LoadSettings();
 
             if (listView_Settings.SelectedItems.Count > 0)

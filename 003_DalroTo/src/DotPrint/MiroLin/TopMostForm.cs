@@ -10,6 +10,8 @@ namespace DalroTo.DotPrint.MiroLin
     {
         // Dummy Form to get Top el in stack and position dialog correct.
         private static Form TopMostDummyForm = null;
+        // The "app" icon, loaded on the first call and shared by every form.
+        private static Icon mmcIcon = null;
         /// <summary>
         /// Each call builds a new top-most form with the "app" icon from the MiroLin resources, so
         /// dialogs owned by it show above other windows.
@@ -20,7 +22,10 @@ namespace DalroTo.DotPrint.MiroLin
             string mmcResourceManagerName = "DalroTo.DotPrint.MiroLin.MiroLin";
             ResourceManager currentCulture = new ResourceManager(mmcResourceManagerName, Assembly.GetExecutingAssembly());
 
-            Icon mmcIcon = (Icon)currentCulture.GetObject("app");
+            if (mmcIcon == null)
+            {
+                mmcIcon = (Icon)currentCulture.GetObject("app");
+            }
             TopMostDummyForm = new Form();
             TopMostDummyForm.Icon = mmcIcon;
             TopMostDummyForm.TopMost = true;
