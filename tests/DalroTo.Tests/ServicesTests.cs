@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Management;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Windows.Forms;
@@ -50,6 +51,10 @@ namespace DalroTo.Tests
 				return ConsoleFixture.Field<Label>(dialog, "label2").Text;
 			});
 		}
+
+		// The local server's Win32_Service instance of the service, to set its state.
+		static ManagementObject Service(string name) => new ManagementClass(new ManagementScope(@"\\localhost\root\cimv2"), new ManagementPath("Win32_Service"), null)
+			.GetInstances().Cast<ManagementObject>().First(s => (string)s["Name"] == name);
 
 		[Fact]
 		public void ListHoldsTheConfiguredServicesWithStatesAndDescriptions()
@@ -103,6 +108,29 @@ namespace DalroTo.Tests
 			console.WaitFor(() => console.Messages.Skip(seen).Any(m => m.Contains("disabled")));
 			Assert.Equal("Stopped", console.Console.Invoke(() => Row("TPLPDSrv").SubItems[2].Text));
 			Assert.Equal(ServiceControllerStatus.Stopped, new ServiceController("TPLPDSrv", "localhost").Status);
+		}
+
+		[Fact]
+		public void RestartOfAServiceThatCannotStopRestartsItsDependents()
+		{
+			// TPConnect hangs in its start, so it cannot be stopped; its dependent runs.
+			ManagementObject connect = Service("TPConnect");
+			connect["State"] = "Start Pending";
+			connect.Put();
+			try
+			{
+				int seen = console.Messages.Count;
+				Request("TPConnect", 2);
+				ConfirmDependents();
+				console.WaitFor(() => Row("TPAutoConnSvc").SubItems[2].Text == "Stopped", 20);
+				console.WaitFor(() => Row("TPAutoConnSvc").SubItems[2].Text == "Running", 20);
+				Assert.Empty(console.Messages.Skip(seen));
+			}
+			finally
+			{
+				connect["State"] = "Running";
+				connect.Put();
+			}
 		}
 	}
 }

@@ -92,6 +92,7 @@ namespace DalroTo.DotPrint.MiroLin
 					MainService  = new ServiceController(m_ServiceName);
 				}
 				ServiceController [] Dependents = MainService.DependentServices; 
+				MainService.Close();
 
 				for (int i=0; i < Dependents.Length; i++) 
 				{
@@ -228,12 +229,6 @@ namespace DalroTo.DotPrint.MiroLin
 					DependentService = new ServiceController(m_ServiceName);
 				}
 			
-				// If it canot stop, that means that its a drivers so all we have to do i pass the services which depend on it
-				// to stop them. No need to stop curuser32. se: http://msdn.microsoft.com/library/default.asp?url=/library/en-us/dnservice/html/service0113.asp?frame=true
-				if ( false == DependentService.CanStop  )
-				{
-					return true;
-				}
 				// Get all dependent services
 				ServiceController [] DependentDependentServices = DependentService.DependentServices;
 				for (int i=0; i < DependentDependentServices.Length; i++) 
@@ -244,6 +239,7 @@ namespace DalroTo.DotPrint.MiroLin
 					if (true != depDependent.StopServices())
 					{
 						m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + DependentService.DisplayName.ToString();
+						DependentService.Close();
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 279, "Dependent service could not be stopped", new object[0]);
 						return false;
 					}
@@ -256,6 +252,13 @@ namespace DalroTo.DotPrint.MiroLin
 					    return true;
 					}
                 }
+				// If it canot stop, that means that its a drivers so all we have to do i pass the services which depend on it
+				// to stop them, as done above. No need to stop curuser32. se: http://msdn.microsoft.com/library/default.asp?url=/library/en-us/dnservice/html/service0113.asp?frame=true
+				if ( false == DependentService.CanStop  )
+				{
+					DependentService.Close();
+					return true;
+				}
 				// Now we can stop DependentService
 				if (true != this.Stop(DependentService))
 				{

@@ -86,6 +86,7 @@ namespace DalroTo.DotPrint.MiroLin
 				if (ServiceControllerStatus.Running == Service.Status)
 				{
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TPServices.cpp", 81, "nothing to do, the service is already running");
+					Service.Close();
 					return true; // nothing to do the service is running
 				}
 				// start the service
@@ -122,6 +123,7 @@ namespace DalroTo.DotPrint.MiroLin
 					if (!WaitForStatus(Service, ServiceControllerStatus.Paused, jobHandler))
 					{
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPServices.cpp", 119, "Timeout while service pausing");
+						m_ActErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning");
 						return false; // timeout value exceeded
 					}
 
@@ -205,6 +207,7 @@ namespace DalroTo.DotPrint.MiroLin
 				if (ServiceControllerStatus.Stopped == Service.Status)
 				{
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TPServices.cpp", 317, "nothing to do, the service is already stopped");
+					Service.Close();
 					return true; // nothing to do the service is stopped
 				}
 				// Sending stop command
@@ -277,6 +280,8 @@ namespace DalroTo.DotPrint.MiroLin
 					Service.Close();
 					return false;
 				}
+
+				Service.Close();
 			}
 			catch (System.Exception e)
 			{

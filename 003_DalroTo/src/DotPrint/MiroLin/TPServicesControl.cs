@@ -84,11 +84,11 @@ namespace DalroTo.DotPrint.MiroLin
             DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 85, "Entering TPServicesControl::loadServices", args_TPServicesControl_loadServices_0);
             // Loads only while the panel is expanded. The config is read again each time so that
             // changes to the service filter take effect. A load is skipped while a service action
-            // is running.
+            // or another load is running.
             if ((this.collapsiblePanel_Services.IsCollapsed == false))
             {
                 this.m_configData = DalroTo.DotPrint.MiroLin.ConfigData.Load();
-                if ((this.m_bgWorker.IsBusy == false))
+                if ((this.m_bgWorker.IsBusy == false && this.m_isRunning == false))
                 {
                     this.GetServices();
                 }
@@ -292,7 +292,7 @@ namespace DalroTo.DotPrint.MiroLin
             if ((this.collapsiblePanel_Services.IsCollapsed == false))
             {
                 this.m_configData = DalroTo.DotPrint.MiroLin.ConfigData.Load();
-                if ((this.m_bgWorker.IsBusy == false))
+                if ((this.m_bgWorker.IsBusy == false && this.m_isRunning == false))
                 {
                     this.GetServices();
                 }
@@ -309,8 +309,8 @@ namespace DalroTo.DotPrint.MiroLin
         /// <summary>
         /// Builds one list row from a Win32_Service object and adds it to m_items. Column order is
         /// display name, service name, state, start mode. ExecuteServiceAction reads SubItems[1] as
-        /// the service name, so that order must stay the same. A null DisplayName, Name, State,
-        /// StartMode or Description throws from ToString.
+        /// the service name, so that order must stay the same. A null DisplayName, Name, State or
+        /// StartMode throws from ToString; a null Description is kept as an empty text.
         /// </summary>
         private void LocalizeServiceItem(System.Management.ManagementBaseObject newObject)
         {
@@ -383,7 +383,7 @@ namespace DalroTo.DotPrint.MiroLin
             // The description is kept in Tag. The selection handler reads it from m_items by the
             // same index, which assumes m_items and the list view hold the same items in the same
             // order.
-            item.Tag = newObject.GetPropertyValue("Description").ToString();
+            item.Tag = System.Convert.ToString(newObject.GetPropertyValue("Description"));
             this.m_items.Add(item);
         }
 
@@ -458,8 +458,8 @@ namespace DalroTo.DotPrint.MiroLin
 
         /// <summary>
         /// The fallback loader. It runs on its own thread, so it must touch the list view only
-        /// through GetServicesSyncComplete. Any exception is only logged, and in that case
-        /// m_isRunning stays true.
+        /// through its thread. An exception is logged, and the loading state and progress are reset
+        /// as when both load paths fail.
         /// </summary>
         private void GetServicesSync()
         {
@@ -471,8 +471,15 @@ namespace DalroTo.DotPrint.MiroLin
                 DalroTo.DotPrint.MiroLin.WMIMethods WMIM = new DalroTo.DotPrint.MiroLin.WMIMethods(this.ServerName, "");
                 System.Collections.ArrayList services = DalroTo.DotPrint.MiroLin.WMIMethods.GetServices(this.ServerName);
                 this.m_items.Clear();
-                // This clears the list view from a non-UI thread.
-                this.listView_Services.Items.Clear();
+                // The list view is cleared on its own thread.
+                if ((this.listView_Services.InvokeRequired == true))
+                {
+                    this.listView_Services.Invoke(new SyncCompleteDelegate(this.listView_Services.Items.Clear));
+                }
+                else
+                {
+                    this.listView_Services.Items.Clear();
+                }
                 for (System.Int32 i = 0; (i < services.Count); i = (i + 1))
                 {
                     System.Management.ManagementObject test = ((System.Management.ManagementObject)(services[i]));
@@ -494,6 +501,8 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 System.Object[] args_TPServicesControl_GetServicesSync_1 = new System.Object[0];
                 DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 193, ("Exception while GetServiceSync: " + we.ToString()), args_TPServicesControl_GetServicesSync_1);
+                this.m_isRunning = false;
+                this.raise_ProgressMade2(this, 100);
             }
         }
 
@@ -646,11 +655,10 @@ namespace DalroTo.DotPrint.MiroLin
         {
             System.Object[] args_TPServicesControl_ExecuteServiceAction_0 = new System.Object[0];
             DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 483, "Entering TPServicesControl::ExecuteServiceAction", args_TPServicesControl_ExecuteServiceAction_0);
-            this.m_errorMsg = System.String.Empty;
             if ((this.listView_Services.SelectedItems.Count > 0))
             {
-                this.m_selectedServiceName = this.listView_Services.SelectedItems[0].SubItems[1].Text;
-                System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(this.m_selectedServiceName, this.ServerName);
+                System.String selectedServiceName = this.listView_Services.SelectedItems[0].SubItems[1].Text;
+                System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(selectedServiceName, this.ServerName);
                 if ((service.DependentServices.Length > 0 && action != 0))
                 {
                     System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependantServivecs = this.GetDependentServices(service);
@@ -673,9 +681,12 @@ namespace DalroTo.DotPrint.MiroLin
                 }
 
                 // If the worker is already busy, the request is dropped, but ReloadStarted is
-                // still raised below with the message for this action.
+                // still raised below with the message for this action. The fields the worker reads
+                // are set only for a request that runs.
                 if ((this.m_bgWorker.IsBusy == false))
                 {
+                    this.m_errorMsg = System.String.Empty;
+                    this.m_selectedServiceName = selectedServiceName;
                     this.m_bgWorker.RunWorkerAsync(action);
                 }
 
