@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Management;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DalroTo.DotPrint.MiroLin;
 using Microsoft.ManagementConsole;
@@ -46,6 +47,8 @@ namespace DalroTo.Tests
 		}
 
 		T Part<T>(PropertyPage page, string name) { return ConsoleFixture.Field<T>(page.Control, name); }
+
+		static object Call(object owner, string method) { return owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, null); }
 
 		bool Shows(string name, string value)
 		{
@@ -111,6 +114,24 @@ namespace DalroTo.Tests
 			}
 		}
 
+		// The pages' other constructor, given the dashboard: Apply and Cancel refresh it.
+		[Fact]
+		public void PagesBuiltWithTheDashboardRefreshItOnApplyAndCancel()
+		{
+			TPPrintControl2 dashboard = console.ShowDashboard(console.AddMachine("PRINTSRV1"));
+			int flags = new WMISpoolerFlags("PRINTSRV1").GetSpoolerFlagsValue();
+			console.Console.Invoke(() =>
+			{
+				Call(new TrackingPropPage(dashboard, "PRINTSRV1", null, 2), "OnCancel");
+				TPSpoolerFlagsPropPage spooler = new TPSpoolerFlagsPropPage(dashboard, "PRINTSRV1", null, 1);
+				spooler.Control = new TPSpoolerFlagsControl(spooler, "PRINTSRV1");
+				spooler.Dirty = true;
+				// without the dashboard the progress dialog stays open
+				Assert.True((bool)Call(spooler, "OnApply"));
+			});
+			Assert.Equal(flags, new WMISpoolerFlags("PRINTSRV1").GetSpoolerFlagsValue());
+		}
+
 		[Fact]
 		public void TrackingPageWritesTheConnectionStringWhenTheServerHasPremiumLicences()
 		{
@@ -147,6 +168,42 @@ namespace DalroTo.Tests
 		}
 
 		[Fact]
+		public void TrackingCancelAfterAServerSearchStopsTheDatabaseListing()
+		{
+			ManagementObject global = Instance("PRINTSRV2", "TPSrvGlobal");
+			// the test's own grant of premium licences, taken back below
+			global["ProductType"] = 1u;
+			global.Put();
+			try
+			{
+				TrackingPropPage page = Open<TrackingPropPage>("PRINTSRV2", "m_GroupTracking");
+				Button refresh = Part<Button>(page, "BTN_Refresh");
+				console.Console.Invoke(() =>
+				{
+					Part<CheckBox>(page, "CB_EnableDBConnect").Checked = true;
+					refresh.PerformClick();
+				});
+				// the search finds no server here; one is picked as from its list
+				console.WaitFor(() => refresh.Enabled);
+				console.Console.Invoke(() =>
+				{
+					ComboBox servers = Part<ComboBox>(page, "COMBO_Server");
+					servers.Items.Add("SQLSRV2");
+					servers.SelectedIndex = 0;
+					Part<Button>(page, "BTN_CancelSearch").PerformClick();
+					Assert.True(Part<System.ComponentModel.BackgroundWorker>(page, "m_brWorkerDatabases").CancellationPending);
+				});
+				console.WaitFor(() => refresh.Enabled);
+			}
+			finally
+			{
+				global["ProductType"] = 16u;
+				global["UseBilling"] = 0;
+				global.Put();
+			}
+		}
+
+		[Fact]
 		public void TrackingCannotBeSwitchedOnWithoutPremiumLicences()
 		{
 			TrackingPropPage page = Open<TrackingPropPage>("PRINTSRV2", "m_GroupTracking");
@@ -168,6 +225,9 @@ namespace DalroTo.Tests
 			TPThinShareFlagsPropPage page = Open<TPThinShareFlagsPropPage>("PRINTSRV1", "m_GroupThinShare");
 			CheckBox status = Part<CheckBox>(page, "chkThinShareStatus");
 			Label applied = Part<Label>(page, "lAppliedTo");
+			// the page's controls are touched on the console's thread only
+			int writer = 0;
+			applied.TextChanged += delegate { writer = Thread.CurrentThread.ManagedThreadId; };
 			Assert.False(console.Console.Invoke(() => status.Checked));
 			// the status pushed to the server's two printers
 			console.Console.Invoke(() =>
@@ -176,6 +236,7 @@ namespace DalroTo.Tests
 				Part<Button>(page, "btnApplyStatus").PerformClick();
 			});
 			console.WaitFor(() => applied.Text == "Applied to 2 printers.");
+			Assert.Equal(console.Console.Invoke(() => Thread.CurrentThread.ManagedThreadId), writer);
 			console.Console.Invoke(() => Assert.True(sheet.Ok()));
 			Assert.Equal(1u, new ThinShareHelper("PRINTSRV1").GetThinShareSettings());
 			console.WaitFor(() => settings.Items.Cast<ListViewItem>().Last().SubItems[2].Text == "on");

@@ -64,7 +64,7 @@ namespace DalroTo.DotPrint.MiroLin
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TPSpoolerFlagsControl::UpdateSpoolerFlagsCheckBoxes");
 
             // The checkboxes and fields are cleared first, so a read failure leaves everything
-            // unchecked and disabled rather than showing stale values.
+            // unchecked and disabled rather than showing stale values; a good read enables them.
             this.checkBox_SpoolerErrors.Checked = false;
             this.checkBox_SpoolerWarnings.Checked = false;
             this.checkBox_SpoolerInformation.Checked = false;
@@ -85,6 +85,9 @@ namespace DalroTo.DotPrint.MiroLin
                 // With little-endian byte order, bytes[0] is the low byte, which holds bits 1, 2
                 // and 4. For example, a value of 5 checks Errors and Information.
                 byte[]  bytes = BitConverter.GetBytes(SpoolerFlags);
+                this.checkBox_SpoolerErrors.Enabled = true;
+                this.checkBox_SpoolerWarnings.Enabled = true;
+                this.checkBox_SpoolerInformation.Enabled = true;
 
                 if (0 != (bytes[0] & 1)) { this.checkBox_SpoolerErrors.Checked = true; m_SpoolerErrorsEnabled = true; }
 

@@ -55,6 +55,7 @@ namespace DalroTo.DotPrint.MiroLin
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 61, "Entering TPSpoolerFlagsPropPage::TPSpoolerFlagsPropPage", p);
             m_TPPrintControl2 = PrintControl;
+            m_RootControl = PrintControl;
             m_Server = server;
             m_ActivePage = ActivePage;
             m_FirstLaunch = false;
@@ -76,6 +77,7 @@ namespace DalroTo.DotPrint.MiroLin
             // DialogResult, which closes the modal dialog and returns control here.
             m_brWorker.RunWorkerAsync();
             m_Progress.ShowDialog();
+            m_Progress.Dispose();
         }
         //
         // .ctor for Pin Node
@@ -142,6 +144,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // This blocks until RunWorkerCompleted closes the dialog, so Apply returns only
                 // after the flags are written and the refresh is triggered.
                 m_Progress.ShowDialog();
+                m_Progress.Dispose();
             }
             return (true);
         }
@@ -195,7 +198,7 @@ namespace DalroTo.DotPrint.MiroLin
             if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
             {
                 // If localization fails here, the exception goes to RunWorkerCompleted through
-                // e.Error. That handler never reads e.Error, so the dialog still closes.
+                // e.Error. That handler tells the user that the flags were not set.
                 throw new Exception("Localization failed!");
             }
             switch (m_ThreadStatus)
@@ -222,6 +225,14 @@ namespace DalroTo.DotPrint.MiroLin
                 case 0: break;
                 case 1:
                     {
+                        if (null != e.Error)
+                        {
+                            MessageBox.Show(TopMostForm.get(),
+                                    LocalizedResources.GetString("STRING_SpoolerFlagsNotSet"),
+                                    LocalizedResources.GetString("TITLE_ROOTNODE"),
+                                    MessageBoxButtons.OK,
+                                    MessageBoxIcon.Warning);
+                        }
                         (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(1);
                         (m_RootControl.GetParentView().ScopeNode as CRootNode).TriggerRefreshServerSettings(0);
                         break;

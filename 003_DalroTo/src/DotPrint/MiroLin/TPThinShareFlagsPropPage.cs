@@ -34,6 +34,8 @@ namespace DalroTo.DotPrint.MiroLin
         int m_ThreadStatus = 0;
         // result of the last status request
         object m_CurrentState;
+        // check-box value read on the console's thread for commands 2 and 4
+        int m_ThinShareStatus;
 
         TabActivationHelper m_ActivationHelper = null;
 
@@ -49,6 +51,7 @@ namespace DalroTo.DotPrint.MiroLin
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 61, "TPThinShareFlagsPropPage::TPThinShareFlagsPropPage", p);
             m_TPPrintControl2 = PrintControl;
+            m_RootControl = PrintControl;
             m_Server = server;
             m_IsActive = false;
             m_ActivePage = ActivePage;
@@ -70,8 +73,8 @@ namespace DalroTo.DotPrint.MiroLin
             m_RootControl = rootControl;
             m_Server = server;
 
-            // Only this constructor sets Control and m_RootControl. The worker and completion code
-            // need both of them.
+            // Only this constructor sets Control. The worker and completion code need it and
+            // m_RootControl.
             Control = new TPThinShareFlagsControl(this, server);
             Control.Dock = DockStyle.Fill;
 
@@ -128,10 +131,8 @@ namespace DalroTo.DotPrint.MiroLin
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 216, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_DoWork", p);
             TPLocal.SetCurrentUICulture(false);
-            // The control is read from the worker thread. ThinShareStatus reads the check box
-            // there, and AppliedToPrinterCount writes a label from that thread.
-            TPThinShareFlagsControl c = Control as TPThinShareFlagsControl;
-
+            // The control is not touched on this thread: the check-box value was read before the
+            // start, and the printer count goes to the label in RunWorkerCompleted.
             if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
             {
                 throw new Exception("Localization failed!");
@@ -153,7 +154,7 @@ namespace DalroTo.DotPrint.MiroLin
                         if (m_RootControl.IsAdministrator())
                         {
                             ThinShareHelper tsHelper = new ThinShareHelper(m_Server);
-                            UInt32 settings = (UInt32)c.ThinShareStatus;
+                            UInt32 settings = (UInt32)m_ThinShareStatus;
                             tsHelper.SetThinShareSettings(settings);
                         }
                         else
@@ -176,7 +177,7 @@ namespace DalroTo.DotPrint.MiroLin
                             bool value = tsHelper.GetThinShareSettings() != 0 ? true : false;
                             // The printer count is cast from the helper's result to int. That
                             // value is then shown in the label.
-                            c.AppliedToPrinterCount = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
+                            e.Result = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
                         }
                         else
                         {
@@ -193,8 +194,8 @@ namespace DalroTo.DotPrint.MiroLin
                             ThinShareHelper tsHelper = new ThinShareHelper(m_Server);
                             // Command 4 uses the check box as it is now, even if those edits have
                             // not been applied.
-                            bool value = c.ThinShareStatus > 0 ? true : false;
-                            c.AppliedToPrinterCount = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
+                            bool value = m_ThinShareStatus > 0 ? true : false;
+                            e.Result = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
                         }
                         else
                         {
@@ -212,6 +213,14 @@ namespace DalroTo.DotPrint.MiroLin
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 290, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_RunWorkerCompleted", p);
             TPThinShareFlagsControl c = Control as TPThinShareFlagsControl;
+            if (null != e.Error)
+            {
+                // A failed command changes nothing on the page, so a failed write leaves it dirty.
+                object[] p1 = { e.Error.ToString() };
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPThinSharePropPage.cpp", 292, "Background worker failed: {0}", p1);
+                m_Progress.DialogResult = DialogResult.OK;
+                return;
+            }
             switch (m_ThreadStatus)
             {
                 case 0: break;
@@ -236,9 +245,14 @@ namespace DalroTo.DotPrint.MiroLin
                         Dirty = false;
                         break;
                     }
+                case 3:
+                case 4:
+                    {
+                        c.AppliedToPrinterCount = (int)e.Result;
+                        break;
+                    }
                 default: break;
             }
-            // Commands 3 and 4 have no completion step apart from closing the dialog.
             m_Progress.DialogResult = DialogResult.OK;
         }
 
@@ -295,6 +309,8 @@ namespace DalroTo.DotPrint.MiroLin
                 object[] p1 = { exc.ToString() };
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPThinSharePropPage.cpp", 137, "Exception occured while showing progress dialog: {0}", p1);
             }
+            m_Progress.Dispose();
+            m_brWorker.Dispose();
         }
 
         //   APPLY THINSHARE SETTING 
@@ -304,6 +320,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 145, "TPThinShareFlagsPropPage::Async_ApplyThinShareSetting", p);
+            m_ThinShareStatus = (Control as TPThinShareFlagsControl).ThinShareStatus;
             PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), 2);
         }
 
@@ -327,7 +344,8 @@ namespace DalroTo.DotPrint.MiroLin
         {
             object[] p = {};
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 175, "TPThinShareFlagsPropPage::Async_ApplyThinShareSettingToPrinters", p);
-            PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), 4);
+            m_ThinShareStatus = (Control as TPThinShareFlagsControl).ThinShareStatus;
+            PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), applyVirtualValue ? 4 : 3);
         }
 
         /// <summary>

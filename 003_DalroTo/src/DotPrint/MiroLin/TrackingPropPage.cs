@@ -37,6 +37,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
 
             m_TPPrintControl2 = PrintControl;
+            m_RootControl = PrintControl;
             m_Server = server;
             m_ActivePage = ActivePage;
             m_FirstLaunch = false;
@@ -170,12 +171,14 @@ namespace DalroTo.DotPrint.MiroLin
                 try
                 {
                     // Blocks until the completion handler closes the dialog. Any exception from
-                    // the dialog is discarded, and the method still returns true.
+                    // the dialog is discarded.
                     m_Progress.ShowDialog();
                 }
                 catch (Exception)
                 {
                 }
+                // A failed or cancelled apply keeps the sheet open with the user's input.
+                return m_applystatus;
             }
             else
             {

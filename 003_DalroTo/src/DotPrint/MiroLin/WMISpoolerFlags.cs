@@ -266,12 +266,13 @@ namespace DalroTo.DotPrint.MiroLin
                 {
                     inParams["sSubKeyName"] = "SYSTEM\\CurrentControlSet\\Control\\Print\\Providers";
                     inParams["sValueName"] = "EventLog";
-                    // FlagsValue is passed as a boxed int into a uint32 parameter, and the
-                    // provider's return code is not checked, so a refused write still returns
-                    // true.
+                    // FlagsValue is passed as a boxed int into a uint32 parameter; a refused
+                    // write returns false.
                     inParams["uValue"] = FlagsValue;
                     //call it
                     ManagementBaseObject MethodOut = m_mc.InvokeMethod("SetDWORDValue", inParams, null);
+                    if (0 != Convert.ToUInt32(MethodOut["ReturnValue"]))
+                        return false;
                 }
 
                 // True means no exception was thrown; in the event-log branch a channel that was

@@ -1196,35 +1196,37 @@ namespace DalroTo.DotPrint.MiroLin
 
             try
             {
-                SqlConnection conn = new SqlConnection(builder.ConnectionString);
-                conn.Open();
-                if (m_brWorkerDatabases.CancellationPending)
+                using (SqlConnection conn = new SqlConnection(builder.ConnectionString))
                 {
-                    e.Cancel = true;
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 700, "Background worker canceled");
-                }
-                else
-                {
-                    // The "Databases" schema collection lists one row per database, with the name
-                    // in the database_name column.
-                    DataTable schema = conn.GetSchema("Databases");
-                    e.Result = null; // indicates fail
-                    int i = 0;
-                    string[] r = new string[schema.Rows.Count];
-
-                    foreach (DataRow row in schema.Rows)
+                    conn.Open();
+                    if (m_brWorkerDatabases.CancellationPending)
                     {
-                        r[i] = row["database_name"].ToString();
-                        i++;
-                        if (m_brWorkerDatabases.CancellationPending)
-                        {
-                            e.Cancel = true;
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 718, "Background worker canceled");
-                            return;
-                        }
+                        e.Cancel = true;
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 700, "Background worker canceled");
                     }
+                    else
+                    {
+                        // The "Databases" schema collection lists one row per database, with the name
+                        // in the database_name column.
+                        DataTable schema = conn.GetSchema("Databases");
+                        e.Result = null; // indicates fail
+                        int i = 0;
+                        string[] r = new string[schema.Rows.Count];
 
-                    e.Result = r;
+                        foreach (DataRow row in schema.Rows)
+                        {
+                            r[i] = row["database_name"].ToString();
+                            i++;
+                            if (m_brWorkerDatabases.CancellationPending)
+                            {
+                                e.Cancel = true;
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 718, "Background worker canceled");
+                                return;
+                            }
+                        }
+
+                        e.Result = r;
+                    }
                 }
             }
             catch (Exception ex)
@@ -1395,9 +1397,9 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TrackingUserControl.cpp", 778, "Entering TrackingUserControl::BTN_CancelSearch_Click");
             BTN_CancelSearch.Enabled = false;
-            // Only one worker is cancelled. Once a server search has created m_brWorkerServer, the
-            // field stays set, so it is always the one chosen.
-            if (m_brWorkerServer != null)
+            // Only one worker is cancelled: the server search while it runs, else the database
+            // listing.
+            if (m_brWorkerServer != null && m_brWorkerServer.IsBusy)
             {
                 m_brWorkerServer.CancelAsync();
             }
