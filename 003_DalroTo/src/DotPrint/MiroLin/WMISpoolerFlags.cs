@@ -51,7 +51,7 @@ namespace DalroTo.DotPrint.MiroLin
 
                     // The session opens against the remote server so that the channel
                     // configuration is read there and not on the local machine.
-                    EventLogSession eventLogSession = new EventLogSession(m_server);
+                    using EventLogSession eventLogSession = new EventLogSession(m_server);
 
                     String eventLogName = null;
                     EventLogConfiguration eventLogConfiguration = null;
@@ -74,6 +74,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 74, "'{0}' on '{1}' is not an administrative log! No configuration was read.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
@@ -99,6 +100,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 105, "'{0}' on '{1}' is not an operational log! No configuration was read.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
@@ -122,6 +124,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 137, "'{0}' on '{1}' is not a debug log! No configuration was read.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
@@ -169,7 +172,7 @@ namespace DalroTo.DotPrint.MiroLin
 
                 if (bLogginInEventLog)
                 {
-                    EventLogSession eventLogSession = new EventLogSession(m_server);
+                    using EventLogSession eventLogSession = new EventLogSession(m_server);
 
                     String eventLogName = null;
                     EventLogConfiguration eventLogConfiguration = null;
@@ -198,6 +201,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 215, "'{0}' on '{1}' is not an administrative log! No changes were made.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
@@ -228,6 +232,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 252, "'{0}' on '{1}' is not an operational log! No changes were made.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
@@ -255,6 +260,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMISpoolerFlags.cpp", 289, "'{0}' on '{1}' is not a debug log! No changes were made.", eventLogName, m_server);
                         }
+                        eventLogConfiguration.Dispose();
                     }
                     catch (Exception e)
                     {
