@@ -211,38 +211,37 @@ namespace DalroTo.Common.Cluster
 
             System.Management.ObjectQuery query = new System.Management.ObjectQuery(WQL_QUERY_SPOOLER);
 
-            using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query))
-            using (System.Management.ManagementObjectCollection moCollection = searcher.Get())
+            using System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query);
+
+            using System.Management.ManagementObjectCollection moCollection = searcher.Get();
+
+            // No spoolers still counts as success, but printSpooler stays null.
+            if (moCollection.Count == 0)
             {
-
-                // No spoolers still counts as success, but printSpooler stays null.
-                if (moCollection.Count == 0)
-                {
-                    return true;
-                }
-
-                printSpooler = new string[moCollection.Count];
-
-                uint idx = 0;
- 
-                using(System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moCollection.GetEnumerator())
-                {
- 
-                    while(enumerator.MoveNext()) 
-                    {
-                        System.Management.ManagementObject resource = (System.Management.ManagementObject)enumerator.Current;
-
-                        // idx cannot exceed the array, which was sized from the same collection's
-                        // Count.
-                        printSpooler[idx] = (string)resource.GetPropertyValue("Name");
-
-                        idx++;
-                    }
-
-                }
-        	
-    	        return true;
+                return true;
             }
+
+            printSpooler = new string[moCollection.Count];
+
+            uint idx = 0;
+ 
+            using(System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moCollection.GetEnumerator())
+            {
+ 
+                while(enumerator.MoveNext()) 
+                {
+                    System.Management.ManagementObject resource = (System.Management.ManagementObject)enumerator.Current;
+
+                    // idx cannot exceed the array, which was sized from the same collection's
+                    // Count.
+                    printSpooler[idx] = (string)resource.GetPropertyValue("Name");
+
+                    idx++;
+                }
+
+            }
+        	
+	        return true;
         }
 
         protected bool ReadNetworkNameConfig(System.Management.ManagementScope scope)
@@ -251,38 +250,37 @@ namespace DalroTo.Common.Cluster
 
             System.Management.ObjectQuery query = new System.Management.ObjectQuery(WQL_QUERY_NETWORK);
 
-            using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query))
-            using (System.Management.ManagementObjectCollection moCollection = searcher.Get())
+            using System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query);
+
+            using System.Management.ManagementObjectCollection moCollection = searcher.Get();
+
+            // Unlike spoolers, a cluster without any network name fails the whole Read.
+            if (moCollection.Count == 0)
+            {
+                return false;
+            }
+
+            clusterNetworks = new ClusterNetworkName[moCollection.Count];
+
+            uint idx = 0;
+
+
+            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moCollection.GetEnumerator())
             {
 
-                // Unlike spoolers, a cluster without any network name fails the whole Read.
-                if (moCollection.Count == 0)
+                while (enumerator.MoveNext())
                 {
-                    return false;
+                    System.Management.ManagementObject resource = (System.Management.ManagementObject)enumerator.Current;
+
+                    clusterNetworks[idx] = new ClusterNetworkName(resource);
+
+                    idx++;
                 }
 
-                clusterNetworks = new ClusterNetworkName[moCollection.Count];
 
-                uint idx = 0;
-
-
-                using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moCollection.GetEnumerator())
-                {
-
-                    while (enumerator.MoveNext())
-                    {
-                        System.Management.ManagementObject resource = (System.Management.ManagementObject)enumerator.Current;
-
-                        clusterNetworks[idx] = new ClusterNetworkName(resource);
-
-                        idx++;
-                    }
-
-
-                }
-
-                return true;
             }
+
+            return true;
         }
 
         protected ClusterNetworkName FindAppropriateNetworkName(string strDependent)

@@ -776,38 +776,36 @@ namespace DalroTo.Common.UIComponents
 			// The system fonts are reapplied on every paint so the header follows changes the user
 			// makes to the system fonts. Each getter makes a new font: the ones only compared are
 			// disposed.
-			using (System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont)
-			using (System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont)
+			using System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont;
+			using System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont;
+			if (!((Control)linkLabel).Font.Equals(captionFont))
 			{
-				if (!((Control)linkLabel).Font.Equals(captionFont))
+				((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
+				flag = true;
+			}
+			if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
+			{
+				linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
+			}
+			if (!((Control)linkLabel2).Font.Equals(menuFont))
+			{
+				((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
+				flag = true;
+			}
+			if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
+			{
+				linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
+			}
+			if (((Control)linkLabel3).Font.Equals(menuFont))
+			{
+				if (!flag)
 				{
-					((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
-					flag = true;
+					return;
 				}
-				if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
-				{
-					linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
-				}
-				if (!((Control)linkLabel2).Font.Equals(menuFont))
-				{
-					((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
-					flag = true;
-				}
-				if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
-				{
-					linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
-				}
-				if (((Control)linkLabel3).Font.Equals(menuFont))
-				{
-					if (!flag)
-					{
-						return;
-					}
-				}
-				else
-				{
-					((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
-				}
+			}
+			else
+			{
+				((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
 			}
 			// A relayout happens only when a font was replaced. UpdatePanelHeader invalidates the
 			// control, so the next paint finds the fonts equal and stops.

@@ -295,30 +295,29 @@ namespace DalroTo.DotPrint.MiroLin
                 // collection rewindable. Rewindable matters because Count enumerates the results
                 // once and the foreach below enumerates them again.
                 EnumerationOptions queryOptions = new EnumerationOptions(null, enumerationTimeout, 1, true, true, false, true, false, false, false);
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(m_scope, query, queryOptions))
-                using (ManagementObjectCollection collection = searcher.Get())
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(m_scope, query, queryOptions);
+                using ManagementObjectCollection collection = searcher.Get();
+
+                // If the class has no instance, null is returned. This is not remembered as a
+                // failure, so the query runs again on the next call.
+                if (collection.Count == 0)
                 {
-                    // If the class has no instance, null is returned. This is not remembered as a
-                    // failure, so the query runs again on the next call.
-                    if (collection.Count == 0)
-                    {
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 246, "Query returned 0 results. [GetManagementObject]");
-                        return null;
-                    }
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 246, "Query returned 0 results. [GetManagementObject]");
+                    return null;
+                }
 
-                    else
+                else
+                {
+                    // Only the first instance is used, even if the class has several.
+                    foreach (ManagementObject current in collection)
                     {
-                        // Only the first instance is used, even if the class has several.
-                        foreach (ManagementObject current in collection)
-                        {
-                            m_CachedManagementObject = current;
-                            return m_CachedManagementObject; //just return the first in the list
-                        }
-                        //we should not come here: Obtaining the management-object was not successfull:
-
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 255, "Error getting ManagementObject",new object[0]);
-                        return null;
+                        m_CachedManagementObject = current;
+                        return m_CachedManagementObject; //just return the first in the list
                     }
+                    //we should not come here: Obtaining the management-object was not successfull:
+
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, LogFileName, 255, "Error getting ManagementObject",new object[0]);
+                    return null;
                 }
             }
             catch (Exception e)

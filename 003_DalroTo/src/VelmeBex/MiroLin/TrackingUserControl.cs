@@ -1196,37 +1196,35 @@ namespace DalroTo.DotPrint.MiroLin
 
             try
             {
-                using (SqlConnection conn = new SqlConnection(builder.ConnectionString))
+                using SqlConnection conn = new SqlConnection(builder.ConnectionString);
+                conn.Open();
+                if (m_brWorkerDatabases.CancellationPending)
                 {
-                    conn.Open();
-                    if (m_brWorkerDatabases.CancellationPending)
-                    {
-                        e.Cancel = true;
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 700, "Background worker canceled");
-                    }
-                    else
-                    {
-                        // The "Databases" schema collection lists one row per database, with the name
-                        // in the database_name column.
-                        DataTable schema = conn.GetSchema("Databases");
-                        e.Result = null; // indicates fail
-                        int i = 0;
-                        string[] r = new string[schema.Rows.Count];
+                    e.Cancel = true;
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 700, "Background worker canceled");
+                }
+                else
+                {
+                    // The "Databases" schema collection lists one row per database, with the name
+                    // in the database_name column.
+                    DataTable schema = conn.GetSchema("Databases");
+                    e.Result = null; // indicates fail
+                    int i = 0;
+                    string[] r = new string[schema.Rows.Count];
 
-                        foreach (DataRow row in schema.Rows)
+                    foreach (DataRow row in schema.Rows)
+                    {
+                        r[i] = row["database_name"].ToString();
+                        i++;
+                        if (m_brWorkerDatabases.CancellationPending)
                         {
-                            r[i] = row["database_name"].ToString();
-                            i++;
-                            if (m_brWorkerDatabases.CancellationPending)
-                            {
-                                e.Cancel = true;
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 718, "Background worker canceled");
-                                return;
-                            }
+                            e.Cancel = true;
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 718, "Background worker canceled");
+                            return;
                         }
-
-                        e.Result = r;
                     }
+
+                    e.Result = r;
                 }
             }
             catch (Exception ex)
