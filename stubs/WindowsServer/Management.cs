@@ -152,10 +152,12 @@ namespace System.Management
 		public object Value { get; }
 	}
 
-	public class ManagementBaseObject
+	public class ManagementBaseObject : IDisposable
 	{
 		internal readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, Type> types = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+
+		public void Dispose() { }
 
 		/// <summary>An object with the properties of a spec "P=Boolean Q" (System type names, default String), all null.</summary>
 		internal ManagementBaseObject(string spec)

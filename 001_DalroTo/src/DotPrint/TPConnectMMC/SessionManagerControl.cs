@@ -149,6 +149,7 @@ namespace Dalroto.DotPrint.TPConnectMMC
                         SM_MAXTOFIRST_EDIT.Text = moSetup["FirstConnectTO"].ToString();                    
                     }
                     SM_MAXCLIENTRECONN_EDIT.Text = moSetup["ReconnectTO"].ToString();                    
+                    moSetup.Dispose();
                 }
                 mocSetup.Dispose();
                 // This must run after all the boxes are filled, because every assignment to Text
