@@ -235,7 +235,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
         private CreateNewContentGeneratorDelegate m_content;
         private MainResultPaneControl m_main;
         private string m_serverName;
-        private int m_selectedRow;
+        private int m_selectedTPUID;
 
         private int m_oldValue;
         private bool m_invalidCidVal;
@@ -251,12 +251,12 @@ namespace Dalroto.DotPrint.TPConnectMMC {
             
         }
 
-        public EditClientListDialog(MainResultPaneControl main, CreateNewContentGeneratorDelegate content, string strServerName, int selectedIndex)
+        public EditClientListDialog(MainResultPaneControl main, CreateNewContentGeneratorDelegate content, string strServerName, int selectedTPUID)
         {
             m_content = content;
             m_main = main;
             m_serverName = strServerName;
-            m_selectedRow = selectedIndex;
+            m_selectedTPUID = selectedTPUID;
             bool initialized = false;
             try
             {
@@ -510,19 +510,19 @@ namespace Dalroto.DotPrint.TPConnectMMC {
         private void ApplyContent(IContentGenerator content)
         {
             DataGridViewColumn sortedColumn = dgvMain.SortedColumn;
-            ListSortDirection sortDirection = new ListSortDirection();
+            ListSortDirection sortDirection = ListSortDirection.Ascending;
             if (sortedColumn != null)
             {
                 sortDirection = (dgvMain.SortOrder == SortOrder.Ascending) ? ListSortDirection.Ascending : ListSortDirection.Descending;
             }
 
             m_datasource = new BindingSourceList();
-            IClient[] var_clients = content.Clients;
-            if (var_clients != null)
+            IClient[] clients = content.Clients;
+            if (clients != null)
             {
-                for (int i = 0; i < var_clients.Length; i++)
+                for (int i = 0; i < clients.Length; i++)
                 {
-                    m_datasource.Add(new BindingSourceClient(var_clients[i]));
+                    m_datasource.Add(new BindingSourceClient(clients[i]));
                 }
             }
             m_source = new BindingSource(m_datasource, null);
@@ -537,18 +537,18 @@ namespace Dalroto.DotPrint.TPConnectMMC {
             }
         }
 
-        private void SelectRowAtIndex(int index)
+        private void SelectRowOfTPUID(int tpuid)
         {
-            if (index > 0)
+            if (tpuid > 0)
             {
                 try
                 {
                     dgvMain.ClearSelection();
                     foreach (DataGridViewRow row in dgvMain.Rows)
                     {
-                        int var_id = 0;
-                        int.TryParse(row.Cells[1].Value.ToString(), out var_id);
-                        if (var_id == index)
+                        int id = 0;
+                        int.TryParse(row.Cells[1].Value.ToString(), out id);
+                        if (id == tpuid)
                         {
                             row.Selected = true;
                             break;
@@ -593,13 +593,13 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                 DataGridView dgv = (DataGridView)sender;
                 if (dgv[1, e.RowIndex].Value != null)
                 {
-                    uint temprow = 1;
-                    uint.TryParse(dgv[1, e.RowIndex].Value.ToString(), out temprow);
+                    uint rowTPUID = 1;
+                    uint.TryParse(dgv[1, e.RowIndex].Value.ToString(), out rowTPUID);
                     uint val;
                     bool successful = uint.TryParse(e.FormattedValue.ToString(), out val);
 
                     //if row is empty, edit TPUID, then enter old value, this will delete the row
-                    if (e.ColumnIndex == 1 && temprow == 0 && val == 0 && successful == true && dgv.RowCount > 1)
+                    if (e.ColumnIndex == 1 && rowTPUID == 0 && val == 0 && successful && dgv.RowCount > 1)
                     {
                         e.Cancel = true;
                         dgv.CancelEdit();
@@ -607,7 +607,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                     }
 
                     //else if not successful and we are not editing the commandline row...
-                    else if (e.ColumnIndex == 1 && (successful == false) && dgv.RowCount > 1)
+                    else if (e.ColumnIndex == 1 && !successful && dgv.RowCount > 1)
                     {
                         MessageBox.Show(this, DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ERROR_OnlyNumbers"), DalroTo.Common.Localization.LocalizedResources.GetString("TITLE_ERROR_Error"),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -615,7 +615,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                     }
 
                     //if not filled out (on valid row)...
-                    else if (e.ColumnIndex != 1 && temprow == 0 && dgv.RowCount > 1 && m_invalidCidVal == false)
+                    else if (e.ColumnIndex != 1 && rowTPUID == 0 && dgv.RowCount > 1 && !m_invalidCidVal)
                     {
                         e.Cancel = true;
                         m_invalidCidVal = true; //so we don't get infinate loop
@@ -624,7 +624,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
                     }
 
                     //There? ...but the new value is zero.
-                    else if (temprow > 0 && val == 0 && e.ColumnIndex == 1)
+                    else if (rowTPUID > 0 && val == 0 && e.ColumnIndex == 1)
                     {
                         MessageBox.Show(this, DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ERROR_OnlyNumbers"), DalroTo.Common.Localization.LocalizedResources.GetString("TITLE_ERROR_Error"),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -641,7 +641,7 @@ namespace Dalroto.DotPrint.TPConnectMMC {
 
         private void EditClientListDialog_Shown(object sender, EventArgs e)
         {
-            SelectRowAtIndex(m_selectedRow);
+            SelectRowOfTPUID(m_selectedTPUID);
         }
 
         private void dgvMain_CellStateChanged(object sender, DataGridViewCellStateChangedEventArgs e)
