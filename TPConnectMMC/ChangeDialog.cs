@@ -59,7 +59,7 @@ namespace Dalroto.DotPrint.TPConnectMMC
             if (!String.IsNullOrEmpty(ipAddress))
                 CD_IPMASK_EDIT.Text = ipAddress;
             else
-                CD_IPMASK_EDIT.Address = IPAddress.Parse("0.0.0.0");
+                CD_IPMASK_EDIT.Address = IPAddress.Any;
         }
         public String GetValue()
         {

@@ -37,13 +37,12 @@ namespace Dalroto.DotPrint.TPConnectMMC
 				System.Windows.Forms.ListViewItem lvy = (System.Windows.Forms.ListViewItem)y;
 				if (lvx.SubItems.Count - 1 >= m_Column)
 				{
-					int col  = m_Column;
-					if(lvy.SubItems.Count - 1 >= col)
+					if(lvy.SubItems.Count - 1 >= m_Column)
 					{
 						Type t;
 						// The Tag type is used only when both sub-items share the same Tag object;
 						// otherwise the column sorts as text.
-						if (lvx.SubItems[col].Tag as System.Type != null && lvy.SubItems[m_Column].Tag == lvx.SubItems[m_Column].Tag)
+						if (lvx.SubItems[m_Column].Tag as System.Type != null && lvy.SubItems[m_Column].Tag == lvx.SubItems[m_Column].Tag)
 						{
 							t = (System.Type)lvx.SubItems[m_Column].Tag;
 						}

@@ -93,25 +93,19 @@ namespace Dalroto.DotPrint.TPConnectMMC
             // the same result. Text that is not a number, or that is too large for an int, makes
             // Convert.ToInt32 throw.
             if (string.IsNullOrEmpty(SM_MAXCLIENTRECONN_EDIT.Text)) return 80;
-            return Convert.ToInt32(SM_MAXCLIENTRECONN_EDIT.Text) == 80
-                ? 80
-                : Convert.ToInt32(SM_MAXCLIENTRECONN_EDIT.Text);
+            return Convert.ToInt32(SM_MAXCLIENTRECONN_EDIT.Text);
         }
         public int GetSessionTo()
         {
             // An empty box gives 600. Otherwise the typed value is returned as it stands.
             if (string.IsNullOrEmpty(SM_MAXSESSIONINACT_EDIT.Text)) return 600;
-            return Convert.ToInt32(SM_MAXSESSIONINACT_EDIT.Text) == 600
-                ? 600
-                : Convert.ToInt32(SM_MAXSESSIONINACT_EDIT.Text);
+            return Convert.ToInt32(SM_MAXSESSIONINACT_EDIT.Text);
         }
         public int GetFirstConnTo()
         {
             // An empty box gives 600, just like the session timeout.
             if (string.IsNullOrEmpty(SM_MAXTOFIRST_EDIT.Text)) return 600;
-            return Convert.ToInt32(SM_MAXTOFIRST_EDIT.Text) == 600
-                ? 600
-                : Convert.ToInt32(SM_MAXTOFIRST_EDIT.Text);
+            return Convert.ToInt32(SM_MAXTOFIRST_EDIT.Text);
         }
         /// <summary>
         /// Loads the current settings from WMI into the boxes. If the query gives null, the boxes
@@ -131,12 +125,10 @@ namespace Dalroto.DotPrint.TPConnectMMC
                 // one decides what is shown.
                 foreach (ManagementObject moSetup in mocSetup)
                 {
-                    m_standalone = Convert.ToBoolean(moSetup["Standalone"]) ? 
-                        (true) :
-                        (false);
+                    m_standalone = Convert.ToBoolean(moSetup["Standalone"]);
                     // In standalone mode the session and first-connect timeouts are locked and
                     // shown as 0. OnApply then skips writing them.
-                    if (m_standalone == true)
+                    if (m_standalone)
                     {
                         SM_MAXSESSIONINACT_EDIT.Enabled = false; 
                         SM_MAXSESSIONINACT_EDIT.Text="0";

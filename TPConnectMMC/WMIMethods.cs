@@ -25,7 +25,7 @@ namespace Dalroto.DotPrint.TPConnectMMC
         public bool IsSuccess()
         {
             // A result with code 0 still counts as failed once a cause is set.
-            return (errorCode == 0 && (string.IsNullOrEmpty(causeString))) ? true : false;
+            return errorCode == 0 && string.IsNullOrEmpty(causeString);
         }
 
         public override String ToString()
@@ -71,7 +71,7 @@ namespace Dalroto.DotPrint.TPConnectMMC
             m_class = new ManagementClass(m_path);
 
             ManagementBaseObject inParams = m_class.GetMethodParameters("CreateSession");
-            inParams["TPUID"] = Convert.ToUInt32(TPUID);
+            inParams["TPUID"] = TPUID;
             // A negative AuthKey makes Convert.ToUInt32 throw OverflowException before the try
             // block, so it reaches the caller instead of a WMIResult.
             inParams["AuthKey"] = Convert.ToUInt32(AuthKey);
@@ -203,11 +203,10 @@ namespace Dalroto.DotPrint.TPConnectMMC
 
             try
             {
-                ManagementObjectCollection retCollection = searcher.Get();
-                m_retCollection = retCollection;
+                m_retCollection = searcher.Get();
                 // An empty result returns null and is logged as an error, so callers must check
                 // for null, not for a count of zero.
-                if (retCollection.Count == 0)
+                if (m_retCollection.Count == 0)
                 {
                     CDbgLog.GetInstance().Log("WMIMethods.cpp", 187, LogLevel._ERROR, "Query returned 0 results" );
                     return null;
@@ -269,11 +268,10 @@ namespace Dalroto.DotPrint.TPConnectMMC
 
             try
             {
-                ManagementObjectCollection retCollection = searcher.Get();
-                m_retCollection = retCollection;
+                m_retCollection = searcher.Get();
 
                 // Unlike GetInstances, an empty result here returns null without a log entry.
-                if (retCollection.Count == 0)
+                if (m_retCollection.Count == 0)
                 {
                     return null;
                 }
