@@ -69,28 +69,26 @@ namespace DalroTo.Common
                         sLocation = String.Concat(sLocation.Substring(0, iIndex + 1), "NLog.dll");
                         // NLog is bound by reflection, so the console runs without the library and
                         // only loses its diagnostics.
-                        Assembly pNLog = Assembly.LoadFile(sLocation);
-                        m_NLog = pNLog;
-                        Module pModule = pNLog.GetModule("NLog.dll");
-                        Type t1 = pModule.GetType("NLog.LogManager");
-                        Type t2 = pModule.GetType("NLog.Logger");
+                        m_NLog = Assembly.LoadFile(sLocation);
+                        Module pModule = m_NLog.GetModule("NLog.dll");
+                        Type logManagerType = pModule.GetType("NLog.LogManager");
+                        Type loggerType = pModule.GetType("NLog.Logger");
                         Type[] argsTypes = { typeof(String) };
-                        MethodInfo pMethod = t1.GetMethod("GetLogger", argsTypes);
+                        MethodInfo pMethod = logManagerType.GetMethod("GetLogger", argsTypes);
                         Object[] args = { "TpNativeLogger" };
-                        Object pObj = pMethod.Invoke(null, args);
-                        m_Logger = pObj;
-                        if (pObj == null)
+                        m_Logger = pMethod.Invoke(null, args);
+                        if (m_Logger == null)
                         {
                             // A null logger leaves the handles empty, which turns Log into a
                             // no-op.
                             InitMembers();
                             return;
                         }
-                        m_LogTrace = t2.GetMethod("Trace", argsTypes);
-                        m_LogInfo = t2.GetMethod("Info", argsTypes);
-                        m_LogWarn = t2.GetMethod("Warn", argsTypes);
-                        m_LogError = t2.GetMethod("Error", argsTypes);
-                        m_LogFatal = t2.GetMethod("Fatal", argsTypes);
+                        m_LogTrace = loggerType.GetMethod("Trace", argsTypes);
+                        m_LogInfo = loggerType.GetMethod("Info", argsTypes);
+                        m_LogWarn = loggerType.GetMethod("Warn", argsTypes);
+                        m_LogError = loggerType.GetMethod("Error", argsTypes);
+                        m_LogFatal = loggerType.GetMethod("Fatal", argsTypes);
                     }
                 }
                 catch (Exception)
