@@ -45,7 +45,7 @@ namespace DalroTo.VelmeBex
 			}
 			finally
 			{
-				if (succeeded == false)
+				if (!succeeded)
 				{
 					base.Dispose(true);
 				}

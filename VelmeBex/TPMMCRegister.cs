@@ -148,14 +148,14 @@ namespace DalroTo.VelmeBex
 			{
 				// The native icon handle crosses the COM boundary as a 64-bit integer and is
 				// turned back into a pointer for Icon.FromHandle.
-				System.IntPtr item = new System.IntPtr((long)hImage);
-				Icon icon = Icon.FromHandle(item);
+				System.IntPtr hIcon = new System.IntPtr((long)hImage);
+				Icon icon = Icon.FromHandle(hIcon);
 				// A wrong size is only logged. Registration still goes on with the icon as it is.
 				if (icon.Size.Height != SIZE_SNAP_IN_ICON || icon.Size.Width != SIZE_SNAP_IN_ICON)
 				{
-					var normHeightOrWidthValueMessage = string.Format("Icon format is wrong. Excepted are {0} x {0} pixel. The current dimension is: {1} x {2}",
+					var message = string.Format("Icon format is wrong. Excepted are {0} x {0} pixel. The current dimension is: {1} x {2}",
 						SIZE_SNAP_IN_ICON, icon.Height, icon.Width);
-					DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPMMCRegister.cpp", 78, normHeightOrWidthValueMessage.ToString());
+					DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPMMCRegister.cpp", 78, message);
 				}
 
 				// Dictionary.Add throws on a GUID that is already registered. The catch logs it,
@@ -165,8 +165,8 @@ namespace DalroTo.VelmeBex
 			}
 			catch (Exception ex)
 			{
-				var normHeightOrWidthValueMessage = string.Format("Extension could not registered. Original exception: {0}.", ex.ToString());
-				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPMMCRegister.cpp", 87, normHeightOrWidthValueMessage.ToString());
+				var message = string.Format("Extension could not registered. Original exception: {0}.", ex.ToString());
+				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPMMCRegister.cpp", 87, message);
 			}
 
 			// Raised after the try/catch, so subscribers are notified even when registration
@@ -192,7 +192,7 @@ namespace DalroTo.VelmeBex
 			foreach (MachineNode node in TPMMCRegister.Instance.MountedExtensions)
 			{
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPMMCRegister.cpp", 193, "___ node: {0}; {1}; {2}",
-					System.Convert.ToString(node._guid), System.Convert.ToString(node._hNode), System.Convert.ToString(node._machine));
+					node._guid, System.Convert.ToString(node._hNode), node._machine);
 
 				// The loop does not stop on a match, so with several equal pairs the last one is
 				// removed. With no match machineForDel stays null and the dictionary lookup below
@@ -216,10 +216,10 @@ namespace DalroTo.VelmeBex
 			else
 			{
 				// build the connection to remote object
-				INC.ITPSnapInExt iITPSnapInExt = RemotingManager.ConnectRemoteObject(machineForDel._guid);
+				INC.ITPSnapInExt remoteSnapInExt = RemotingManager.ConnectRemoteObject(machineForDel._guid);
 
 				// RemoveMachine will be call remote
-				iITPSnapInExt.RemoveMachine(machineForDel._hNode);
+				remoteSnapInExt.RemoveMachine(machineForDel._hNode);
 			}
 
 			// remove MachineNode instance from internal collection
@@ -249,7 +249,7 @@ namespace DalroTo.VelmeBex
 
 			// An unregistered GUID returns false before any extension call, and the mounted list
 			// is left unchanged.
-			if (false == TPMMCRegister.Instance.RegisteredExtensions.ContainsKey(guid))
+			if (!TPMMCRegister.Instance.RegisteredExtensions.ContainsKey(guid))
 			{
 				String strErr = String.Format("The extension with the GUID: {0}, which you try to mount, is not registered.", guid);
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPMMCRegister.cpp", 119, strErr);
@@ -258,7 +258,7 @@ namespace DalroTo.VelmeBex
 
 			// A GUID/machine pair that is already mounted skips the extension call and still
 			// returns true, because returnValue starts as true.
-			if (false == TPMMCRegister.Instance.Contains(guid, machine))
+			if (!TPMMCRegister.Instance.Contains(guid, machine))
 			{
 				try
 				{
@@ -279,10 +279,10 @@ namespace DalroTo.VelmeBex
 					else
 					{
 						// build the connection to the remote object
-						INC.ITPSnapInExt iITPSnapInExt = RemotingManager.ConnectRemoteObject(guid);
+						INC.ITPSnapInExt remoteSnapInExt = RemotingManager.ConnectRemoteObject(guid);
 
 						// AddMachine will be execute remote
-						iITPSnapInExt.AddMachine(machine, ref ulInternalHandle);
+						remoteSnapInExt.AddMachine(machine, ref ulInternalHandle);
 					}
 
 					// add the new instance of machine node to collection
@@ -297,8 +297,8 @@ namespace DalroTo.VelmeBex
 				catch (Exception ex)
 				{
 					// log that the machine could not be added
-					var normHeightOrWidthValueMessage = string.Format("The extension with the GUID: '{0}', could not mount.\nOriginal exception: {1}.", guid, ex.ToString());
-					DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPMMCRegister.cpp", 169, normHeightOrWidthValueMessage.ToString());
+					var message = string.Format("The extension with the GUID: '{0}', could not mount.\nOriginal exception: {1}.", guid, ex.ToString());
+					DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPMMCRegister.cpp", 169, message);
 
 					// On failure nothing is added. The mounted list only holds machines that the
 					// extension accepted.
