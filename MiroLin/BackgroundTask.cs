@@ -18,12 +18,11 @@ namespace DalroTo.DotPrint.MiroLin
             TaskType = taskType;
         }
         /// <summary>
-        /// A plain method despite its name, not a C# operator; it is true when the task type's
-        /// integer value equals t.
+        /// True when the task type's integer value equals t.
         /// </summary>
-        public Boolean op_Equality(Int32 t)
+        public Boolean HasTaskType(Int32 t)
         {
-            return ((Int32)TaskType == t) ? (true) : (false);
+            return (Int32)TaskType == t;
         }
         public String Caption;
         public Boolean Succeeded;

@@ -1,5 +1,3 @@
-using System.ComponentModel;
-
 namespace DalroTo.DotPrint.MiroLin
 {
 	/// <summary>
@@ -59,8 +57,6 @@ namespace DalroTo.DotPrint.MiroLin
 		Net4_8,
 		Net5_0orGreater
 	}
-
-	public delegate void DelTest(object sender, ProgressChangedEventArgs e);
 }
 
 namespace DalroTo.DotPrint.MiroLin.ServiceManager

@@ -177,7 +177,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public void SetFilter(TPFilter filter)
 		{
 			TPFilter filter2 = default(TPFilter);
-			m_Filter.op_Assign(ref filter2, filter);
+			m_Filter.Assign(ref filter2, filter);
 			checkBox_Error.Checked = m_Filter.ErrorFilterDisabled;
 			checkBox_Warning.Checked = m_Filter.WarningFilterDisabled;
 			checkBox_Information.Checked = m_Filter.InformationFilterDisabled;

@@ -201,7 +201,7 @@ namespace DalroTo.DotPrint.MiroLin
 			filter.InformationFilterDisabled = true;
 			filter.EventID = -1L;
 			TPFilter assignResult = null;
-			m_Filter.op_Assign(ref assignResult, filter);
+			m_Filter.Assign(ref assignResult, filter);
 			loadEvents(filter);
 			raise_ReloadStarted(this, null, null);
 		}
@@ -223,9 +223,9 @@ namespace DalroTo.DotPrint.MiroLin
 				TPFilter theFilter = null;
 				filterEventsDialog.GetFilter(ref theFilter);
 				TPFilter assignResult = null;
-				defaultFilter.op_Assign(ref assignResult, theFilter);
+				defaultFilter.Assign(ref assignResult, theFilter);
 				defaultFilter.FilterStatus = true;
-				m_Filter.op_Assign(ref assignResult, defaultFilter);
+				m_Filter.Assign(ref assignResult, defaultFilter);
 				// The worker gets its own copy, so the UI thread can change filters while a load
 				// is running.
 				loadEvents(new TPFilter(defaultFilter));
@@ -351,12 +351,12 @@ namespace DalroTo.DotPrint.MiroLin
 			//create Sorter for listView_Events
 			m_EventSorter = new EventListSorter();
 			m_cancelPending = false;
-			// m_Filter starts as a copy of the server's default filter. op_Assign copies into the
+			// m_Filter starts as a copy of the server's default filter. Assign copies into the
 			// existing readonly instance instead of replacing it.
 			TPFilter defaultFilter = null;
 			new TPEvents(ServerName).GetDefaultFilter(ref defaultFilter);
 			TPFilter assignResult = null;
-			m_Filter.op_Assign(ref assignResult, defaultFilter);
+			m_Filter.Assign(ref assignResult, defaultFilter);
 		}
 		
 		

@@ -40,10 +40,9 @@ namespace DalroTo.DotPrint.MiroLin
         {
         }
         //
-        // assignment operator
+        // assignment
         //
-        [System.Runtime.CompilerServices.SpecialName]
-        public void op_Assign(ref TPFilter b, TPFilter rhs)
+        public void Assign(ref TPFilter copy, TPFilter rhs)
         {
             ErrorFilterDisabled = rhs.ErrorFilterDisabled;
             WarningFilterDisabled = rhs.WarningFilterDisabled;
@@ -53,9 +52,9 @@ namespace DalroTo.DotPrint.MiroLin
             TimeSpan = rhs.TimeSpan;
             TimeUnit = rhs.TimeUnit;
             EventID = rhs.EventID;
-            // b receives a fresh copy of this instance after the fields are overwritten, so b and
-            // this hold equal values but are separate objects.
-            b = new TPFilter(this);
+            // copy receives a fresh copy of this instance after the fields are overwritten, so copy
+            // and this hold equal values but are separate objects.
+            copy = new TPFilter(this);
         }
 
         public bool ErrorFilterDisabled;

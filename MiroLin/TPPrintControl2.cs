@@ -333,7 +333,7 @@ namespace DalroTo.DotPrint.MiroLin
 				return;
 			}
 			// Write permission is evaluated again on every settings refresh.
-			bool hasWritePermission = (m_hasWritePermission = Module1.IsAdministrator());
+			bool hasWritePermission = (m_hasWritePermission = NativeMethods.IsAdministrator());
 			if (!hasWritePermission)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Error, "TPPrintControl2.cpp", 897, "Deactivating write permissions for server settings, because user is not admin.");
@@ -398,7 +398,7 @@ namespace DalroTo.DotPrint.MiroLin
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool IsAdministrator()
 		{
-			return Module1.IsAdministrator();
+			return NativeMethods.IsAdministrator();
 		}
 
 		public void AutoResizeAllColumns(ListView listView)
@@ -903,7 +903,7 @@ namespace DalroTo.DotPrint.MiroLin
 			case 1:
 				if (InvokeRequired)
 				{
-					Invoke(new DelTest(OnBackgroundWorker_ProgressChanged), sender, e);
+					Invoke(new ProgressChangedEventHandler(OnBackgroundWorker_ProgressChanged), sender, e);
 				}
 				else
 				{
@@ -914,7 +914,7 @@ namespace DalroTo.DotPrint.MiroLin
 				// Drawn on the control's thread, once: each report redraws all settings rows.
 				if (InvokeRequired)
 				{
-					Invoke(new DelTest(OnBackgroundWorker_ProgressChanged), sender, e);
+					Invoke(new ProgressChangedEventHandler(OnBackgroundWorker_ProgressChanged), sender, e);
 					break;
 				}
 				listView_Settings.Items.Clear();

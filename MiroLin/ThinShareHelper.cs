@@ -69,12 +69,12 @@ namespace DalroTo.DotPrint.MiroLin
 			uint needed = 0;
 			uint returned = 0;
 			uint count = 0;
-			Module1.EnumPrintersW(PRINTER_ENUM_NAME, name, 1, IntPtr.Zero, 0, ref needed, ref returned);
+			NativeMethods.EnumPrintersW(PRINTER_ENUM_NAME, name, 1, IntPtr.Zero, 0, ref needed, ref returned);
 			IntPtr printers = Marshal.AllocHGlobal((int)Math.Max(needed, 1));
 			IntPtr data = Marshal.AllocHGlobal(4);
 			try
 			{
-				if (Module1.EnumPrintersW(PRINTER_ENUM_NAME, name, 1, printers, needed, ref needed, ref returned) == 0)
+				if (NativeMethods.EnumPrintersW(PRINTER_ENUM_NAME, name, 1, printers, needed, ref needed, ref returned) == 0)
 				{
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "ThinShareHelper.cpp", 82, "Could not list the printers of {0}: {1}", m_server, Marshal.GetLastWin32Error());
 					return 0;
@@ -84,16 +84,16 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					PRINTER_INFO_1 info = (PRINTER_INFO_1)Marshal.PtrToStructure(printers + i * Marshal.SizeOf(typeof(PRINTER_INFO_1)), typeof(PRINTER_INFO_1));
 					IntPtr printer;
-					if (Module1.OpenPrinterW(Marshal.PtrToStringUni(info.pName), out printer, IntPtr.Zero) == 0)
+					if (NativeMethods.OpenPrinterW(Marshal.PtrToStringUni(info.pName), out printer, IntPtr.Zero) == 0)
 					{
 						continue;
 					}
 					// ERROR_SUCCESS is 0
-					if (Module1.SetPrinterDataW(printer, ThinShareValue, REG_DWORD, data, 4) == 0)
+					if (NativeMethods.SetPrinterDataW(printer, ThinShareValue, REG_DWORD, data, 4) == 0)
 					{
 						count++;
 					}
-					Module1.ClosePrinter(printer);
+					NativeMethods.ClosePrinter(printer);
 				}
 			}
 			finally

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
-internal class Module1
+internal class NativeMethods
 {
 	/// <summary>
 	/// FixedAddressValueType keeps each of these statics at one fixed address for the process, so
