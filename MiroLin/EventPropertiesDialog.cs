@@ -33,7 +33,7 @@ namespace DalroTo.DotPrint.MiroLin
 
             // Set only after InitializeComponent returns, so a throwing constructor disposes the
             // partly built form before the exception propagates.
-            bool cont = false;
+            bool constructed = false;
             try
             {
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "EventPropertiesDialog.cpp", 26, "Entering EventPropertiesDialog::EventPropertiesDialog", new object[0]);
@@ -42,11 +42,11 @@ namespace DalroTo.DotPrint.MiroLin
                 //
                 InitializeComponent();
 
-                cont = true;
+                constructed = true;
             }
             finally
             {
-                if (!cont)
+                if (!constructed)
                 {
                     base.Dispose(true);
                 }
@@ -65,7 +65,7 @@ namespace DalroTo.DotPrint.MiroLin
             if (disposing)
                 try
                 {
-                    m();
+                    DisposeComponents();
                 }
                 finally
                 {
@@ -75,7 +75,7 @@ namespace DalroTo.DotPrint.MiroLin
                 base.Dispose(false);
         }
 
-        private void m()
+        private void DisposeComponents()
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "EventPropertiesDialog.cpp", 35, "Entering EventPropertiesDialog::~EventPropertiesDialog", new object[0]);
             if (components != null)
@@ -252,7 +252,7 @@ namespace DalroTo.DotPrint.MiroLin
             this.button_Close.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.button_Close.Name = "button_Close";
             this.button_Close.UseVisualStyleBackColor = true;
-            this.button_Close.Click += new System.EventHandler(this.button_OK_Click);
+            this.button_Close.Click += new System.EventHandler(this.button_Close_Click);
             // 
             // panel1
             // 
@@ -524,20 +524,20 @@ namespace DalroTo.DotPrint.MiroLin
             query.Session = session;
 
             EventLogReader reader = new EventLogReader(query);           
-            EventRecord aux = reader.ReadEvent();
-            while (null != aux)
+            EventRecord record = reader.ReadEvent();
+            while (null != record)
             {                
                     // The cast throws InvalidCastException if the reader returns a record of
                     // another type.
-                    var eventLogRecord = (EventLogRecord)aux;
+                    var eventLogRecord = (EventLogRecord)record;
 
                     //try to get message text directly
-                    string message = aux.FormatDescription();
+                    string message = record.FormatDescription();
 
                     //if that fails, parse the XML to extract the message and other data
                     if ((message == null) || (message == String.Empty))
                     {
-                        message = GetEventMessageFromEventXMLData(aux.ToXml());
+                        message = GetEventMessageFromEventXMLData(record.ToXml());
                     }
 
                     // Trim needs a non-null string; GetEventMessageFromEventXMLData returns "" on
@@ -549,8 +549,7 @@ namespace DalroTo.DotPrint.MiroLin
                     try
                     {
                         //try to get the event category string
-                        string category = eventLogRecord.TaskDisplayName;
-                        elog.m_sCategory = category;
+                        elog.m_sCategory = eventLogRecord.TaskDisplayName;
                     }
                     catch (EventLogNotFoundException enfe)
                     {
@@ -562,14 +561,14 @@ namespace DalroTo.DotPrint.MiroLin
                         const string errorCategory = "N/A";
                         elog.m_sCategory = errorCategory;
                     }
-                    aux.Dispose();
-                    aux = reader.ReadEvent();
+                    record.Dispose();
+                    record = reader.ReadEvent();
             }      
             reader.Dispose();
             session.Dispose();
         }
 
-        private void button_OK_Click(object sender, EventArgs e)
+        private void button_Close_Click(object sender, EventArgs e)
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "EventPropertiesDialog.cpp", 47, "Entering EventPropertiesDialog::button_OK_Click", new object[0]);
             // Hides instead of closing, so the same dialog instance can be shown again with
