@@ -126,8 +126,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public void SetTimeSpan(int TimeSpan)
 		{
 			DbgLog.GetInstance().Log( DbgLog.LogLevel.Trace, "FilterDialog.cpp", 129, "Entering FilterEventsDialog::SetTimeSpan" );
-			decimal X2 = new decimal(TimeSpan);
-			numericUpDown_TimePeriod.Value = X2;
+			numericUpDown_TimePeriod.Value = new decimal(TimeSpan);
 		}
 
 		public void SetTimeUnit(int TimeUnit)
@@ -176,38 +175,37 @@ namespace DalroTo.DotPrint.MiroLin
 
 		public void SetFilter(TPFilter filter)
 		{
-			TPFilter filter2 = default(TPFilter);
-			m_Filter.Assign(ref filter2, filter);
+			TPFilter unusedCopy = default(TPFilter);
+			m_Filter.Assign(ref unusedCopy, filter);
 			checkBox_Error.Checked = m_Filter.ErrorFilterDisabled;
 			checkBox_Warning.Checked = m_Filter.WarningFilterDisabled;
 			checkBox_Information.Checked = m_Filter.InformationFilterDisabled;
 			int TimeSpan = m_Filter.TimeSpan;
-			int val;
+			int span;
 			// The up-down control's minimum is 1, so a stored span below 1 is raised to 1 here;
 			// assigning a value out of range would throw.
 			if (TimeSpan < 1)
 			{
-				val = 1;
+				span = 1;
 			}
 			else
 			{
-				val = TimeSpan;
+				span = TimeSpan;
 			}
-			decimal X2 = new decimal(val);
-			numericUpDown_TimePeriod.Value = X2;
+			numericUpDown_TimePeriod.Value = new decimal(span);
 			int TimeUnit = m_Filter.TimeUnit;
-			int val2;
+			int unit;
 			// A negative unit means none was stored and falls back to index 3. An index at or
 			// above the six items would still throw.
 			if (TimeUnit < 0)
 			{
-				val2 = 3;
+				unit = 3;
 			}
 			else
 			{
-				val2 = TimeUnit;
+				unit = TimeUnit;
 			}
-			comboBox_TimePeriod.SelectedIndex = val2;
+			comboBox_TimePeriod.SelectedIndex = unit;
 			// Setting Checked raises CheckedChanged, but the enabled states are also set directly
 			// so they hold even when the value does not change and no event fires.
 			CB_TimePeriod.Checked = m_Filter.TimeSpanActive;
@@ -217,8 +215,7 @@ namespace DalroTo.DotPrint.MiroLin
 			// A negative event number means no filter and shows as an empty box.
 			if (eventID >= 0L)
 			{
-				long X3 = eventID;
-				textBox_EventIDs.Text = X3.ToString();
+				textBox_EventIDs.Text = eventID.ToString();
 			}
 			else
 			{
@@ -230,13 +227,12 @@ namespace DalroTo.DotPrint.MiroLin
 		/// Copies the controls into the held filter and hands the caller a new TPFilter built from
 		/// it, so the caller's instance is not the dialog's own.
 		/// </summary>
-		public void GetFilter(ref TPFilter b)
+		public void GetFilter(ref TPFilter filter)
 		{
 			m_Filter.ErrorFilterDisabled = checkBox_Error.Checked;
 			m_Filter.WarningFilterDisabled = checkBox_Warning.Checked;
 			m_Filter.InformationFilterDisabled = checkBox_Information.Checked;
-			decimal value = numericUpDown_TimePeriod.Value;
-			m_Filter.TimeSpan = (int) value;
+			m_Filter.TimeSpan = (int) numericUpDown_TimePeriod.Value;
 			m_Filter.TimeUnit = comboBox_TimePeriod.SelectedIndex;
 			m_Filter.TimeSpanActive = CB_TimePeriod.Checked;
 			// The key filter admits only digits, but pasted text, an empty box or a number too
@@ -250,7 +246,7 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				m_Filter.EventID = -1L;
 			}
-			b = new TPFilter(m_Filter);
+			filter = new TPFilter(m_Filter);
 		}
 
 		private void InitializeComponent()
@@ -423,14 +419,10 @@ namespace DalroTo.DotPrint.MiroLin
 		/// </summary>
 		private void PostInitializeComponent()
 		{
-			int Maximum = 999;
-			int Minimum = 1;
 			DbgLog.GetInstance().Log( DbgLog.LogLevel.Trace, "FilterDialog.cpp", 39, "Entering FilterEventsDialog::PostInitializeComponent" );
 			comboBox_TimePeriod.SelectedIndex = 1;
-			decimal num = new decimal(Maximum);
-			numericUpDown_TimePeriod.Maximum = num;
-			decimal num2 = new decimal(Minimum);
-			numericUpDown_TimePeriod.Minimum = num2;
+			numericUpDown_TimePeriod.Maximum = 999;
+			numericUpDown_TimePeriod.Minimum = 1;
 		}
 
 		private void button_OK_Click(object sender, EventArgs e)
@@ -457,14 +449,7 @@ namespace DalroTo.DotPrint.MiroLin
 		private void textBox_EventIDs_KeyPress(object sender, KeyPressEventArgs e)
 		{
 			DbgLog.GetInstance().Log( DbgLog.LogLevel.Trace, "FilterDialog.cpp", 182, "Entering FilterEventsDialog::textBox_EventIDs_KeyPress" );
-			if (!Char.IsDigit(e.KeyChar) && !char.IsControl(e.KeyChar))
-			{
-				e.Handled = true;
-			}
-			else
-			{
-				e.Handled = false;
-			}
+			e.Handled = !Char.IsDigit(e.KeyChar) && !char.IsControl(e.KeyChar);
 		}
 
 		private void CB_TimePeriod_CheckedChanged(object sender, EventArgs e)
