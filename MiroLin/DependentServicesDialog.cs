@@ -27,17 +27,17 @@ namespace DalroTo.DotPrint.MiroLin
     {
       // Stays false until both setup steps finish, so a throw from either disposes the half-built
       // form before the exception leaves the constructor.
-      bool disposing = false;
+      bool constructed = false;
       try
       {
         DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "DependentServicesDialog.cpp", 20, "Entering DependentServicesDialog::DependentServicesDialog");
         InitializeComponent();
         PostInitializeComponent(opmode, service);
-        disposing = true;
+        constructed = true;
       }
       finally
       {
-        if (!disposing)
+        if (!constructed)
           base.Dispose(true);
       }
     }
@@ -55,11 +55,10 @@ namespace DalroTo.DotPrint.MiroLin
       {
         for (int index = 0; index < this.m_ServiceList.Count; ++index)
         {
-          string str = ((System.ServiceProcess.ServiceController) this.m_ServiceList[index]).DisplayName.ToString();
-          Label label = this.label2;
+          string displayName = ((System.ServiceProcess.ServiceController) this.m_ServiceList[index]).DisplayName;
           // Every name ends with a newline, so the box shows one service per line, with a trailing
           // break.
-          label.Text = label.Text + str + Environment.NewLine;
+          this.label2.Text = this.label2.Text + displayName + Environment.NewLine;
         }
       }
     }
@@ -83,37 +82,36 @@ namespace DalroTo.DotPrint.MiroLin
       this.label2 = new Label();
       ((ISupportInitialize) this.pictureBox1).BeginInit();
       this.SuspendLayout();
-      componentResourceManager.ApplyResources((object) this.pictureBox1, "pictureBox1");
+      componentResourceManager.ApplyResources(this.pictureBox1, "pictureBox1");
       this.pictureBox1.Name = "pictureBox1";
       this.pictureBox1.TabStop = false;
-      componentResourceManager.ApplyResources((object) this.label_Header, "label_Header");
+      componentResourceManager.ApplyResources(this.label_Header, "label_Header");
       this.label_Header.Name = "label_Header";
-      componentResourceManager.ApplyResources((object) this.button_Yes, "button_Yes");
+      componentResourceManager.ApplyResources(this.button_Yes, "button_Yes");
       this.button_Yes.Name = "button_Yes";
       this.button_Yes.UseVisualStyleBackColor = true;
       this.button_Yes.Click += new EventHandler(this.button_Yes_Click);
       this.button_No.DialogResult = DialogResult.Cancel;
-      componentResourceManager.ApplyResources((object) this.button_No, "button_No");
+      componentResourceManager.ApplyResources(this.button_No, "button_No");
       this.button_No.Name = "button_No";
       this.button_No.UseVisualStyleBackColor = true;
       this.button_No.Click += new EventHandler(this.button_No_Click);
-      componentResourceManager.ApplyResources((object) this.label1, "label1");
+      componentResourceManager.ApplyResources(this.label1, "label1");
       this.label1.Name = "label1";
-      Color window = SystemColors.Window;
-      this.label2.BackColor = window;
+      this.label2.BackColor = SystemColors.Window;
       this.label2.BorderStyle = BorderStyle.FixedSingle;
-      componentResourceManager.ApplyResources((object) this.label2, "label2");
+      componentResourceManager.ApplyResources(this.label2, "label2");
       this.label2.Name = "label2";
-      this.AcceptButton = (IButtonControl) this.button_Yes;
-      componentResourceManager.ApplyResources((object) this, "$this");
+      this.AcceptButton = this.button_Yes;
+      componentResourceManager.ApplyResources(this, "$this");
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.CancelButton = (IButtonControl) this.button_No;
-      this.Controls.Add((Control) this.label2);
-      this.Controls.Add((Control) this.label1);
-      this.Controls.Add((Control) this.button_No);
-      this.Controls.Add((Control) this.button_Yes);
-      this.Controls.Add((Control) this.label_Header);
-      this.Controls.Add((Control) this.pictureBox1);
+      this.CancelButton = this.button_No;
+      this.Controls.Add(this.label2);
+      this.Controls.Add(this.label1);
+      this.Controls.Add(this.button_No);
+      this.Controls.Add(this.button_Yes);
+      this.Controls.Add(this.label_Header);
+      this.Controls.Add(this.pictureBox1);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
       this.MaximizeBox = false;
       this.MinimizeBox = false;
@@ -131,7 +129,7 @@ namespace DalroTo.DotPrint.MiroLin
       DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "DependentServicesDialog.cpp", 66, "Entering DependentServicesDialog::PostInitializeComponent");
       if (0 == opmode)
       {
-        this.label_Header.Text = string.Format(LocalizedResources.GetString("STRING_DependentServicesWillRestart"), (object) service);
+        this.label_Header.Text = string.Format(LocalizedResources.GetString("STRING_DependentServicesWillRestart"), service);
         this.label1.Text = LocalizedResources.GetString("STRING_RestartTheseServices");
         this.Text = LocalizedResources.GetString("STRING_RestartOtherServices");
       }
@@ -139,7 +137,7 @@ namespace DalroTo.DotPrint.MiroLin
       {
         if (1 != opmode)
           return;
-        this.label_Header.Text = string.Format(LocalizedResources.GetString("STRING_DependentServicesWillStop"), (object) service);
+        this.label_Header.Text = string.Format(LocalizedResources.GetString("STRING_DependentServicesWillStop"), service);
         this.label1.Text = LocalizedResources.GetString("STRING_StopTheseServices");
         this.Text = LocalizedResources.GetString("STRING_StopOtherServices");
       }
