@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
-using global::System.Drawing;
-using global::System.Windows.Forms;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace DalroTo.DotPrint.MiroLin
 {
@@ -9,17 +9,17 @@ namespace DalroTo.DotPrint.MiroLin
 	{
 		public FormProgress()
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				this.InitializeComponent();
 				this.ProcessFinishedEvent += this.OnProcessFinishedEvent;
 				this.CancelButtonPressedEvent += this.OnCancelButtonPressedEvent;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
