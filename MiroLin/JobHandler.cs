@@ -112,7 +112,7 @@ namespace DalroTo.DotPrint.MiroLin
 
             // With autoRun false, the task waits until Start is called. Once started, it runs
             // together with any other unclaimed tasks.
-            if (autoRun == true)
+            if (autoRun)
             {
                 //Start task
                 Start();
@@ -257,8 +257,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             lock (instance)
             {
-                IList<BackgroundTask> newInstance = new List<BackgroundTask>(instance);
-                return newInstance;
+                return new List<BackgroundTask>(instance);
             }
         }
 
