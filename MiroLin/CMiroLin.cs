@@ -46,11 +46,9 @@ namespace DalroTo.DotPrint.MiroLin {
                 throw new Exception("Localization failed!");
             }
 
-            Color color = System.Drawing.Color.Magenta;
-            LargeImages.Add((Image)LocalizedResources.GetObject("knoten_dotprint_32"), color);
+            LargeImages.Add((Image)LocalizedResources.GetObject("knoten_dotprint_32"), Color.Magenta);
 
-            color = System.Drawing.Color.Magenta;
-            SmallImages.Add((Image)LocalizedResources.GetObject("knoten_dotprint_16"), color);
+            SmallImages.Add((Image)LocalizedResources.GetObject("knoten_dotprint_16"), Color.Magenta);
         }
         #endregion
 
@@ -60,7 +58,7 @@ namespace DalroTo.DotPrint.MiroLin {
             
             // An empty or null name means the local computer.
             if(String.IsNullOrEmpty(strMachineName))
-                m_strServer = System.Windows.Forms.SystemInformation.ComputerName.ToString();
+                m_strServer = System.Windows.Forms.SystemInformation.ComputerName;
             else             
                 m_strServer = strMachineName;
            
@@ -160,10 +158,10 @@ namespace DalroTo.DotPrint.MiroLin {
 			
 			DalroTo.DotPrint.INC.ITPMMCRegisterNET Registerer = ConnectToRemotingObject();
 
-			SnapInSettingsAttribute attribute1 = (SnapInSettingsAttribute) (GetType().GetCustomAttributes(typeof(SnapInSettingsAttribute), false)[0]);
+			SnapInSettingsAttribute attribute = (SnapInSettingsAttribute) (GetType().GetCustomAttributes(typeof(SnapInSettingsAttribute), false)[0]);
 			UInt64 Id = (UInt64)node.Tag;
 
-			Registerer.RemoveMachine(attribute1.Guid.ToString(), Id);
+			Registerer.RemoveMachine(attribute.Guid.ToString(), Id);
 		}
 
 		private void EnableRemoting(string strGUID)
