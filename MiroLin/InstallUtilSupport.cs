@@ -27,8 +27,7 @@ namespace DalroTo.DotPrint.MiroLin
 			// The key name depends on the Guid in the SnapInSettings attribute of CMiroLin;
 			// if that type or attribute is absent, this line throws and the install fails.
 			SnapInSettingsAttribute sia = (SnapInSettingsAttribute )(Assembly.GetExecutingAssembly().GetType("DalroTo.DotPrint.MiroLin.CMiroLin")).GetCustomAttributes(typeof(SnapInSettingsAttribute), false)[0];
-			Guid ID = sia.Guid;
-			String sID = ID.ToString();
+			String sID = sia.Guid.ToString();
 			String sVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 			Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\MMC\\SnapIns\\FX:{" + sID + "}", "Version",  sVersion);
 			Registry.SetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\MMC\\SnapIns\\FX:{" + sID + "}", "SuppressActionsPane", "1");
