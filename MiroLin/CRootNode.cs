@@ -24,29 +24,29 @@ namespace DalroTo.DotPrint.MiroLin
 
 		#region public delegates
 		public static event EventHandler RefreshEvent;
-		protected static void raise_RefreshEvent(object value0, EventArgs value1)
+		protected static void raise_RefreshEvent(object sender, EventArgs e)
 		{
 			EventHandler h = RefreshEvent;
 
 			if (h != null)
-				h(value0, value1);
+				h(sender, e);
 		}
 
 		public static event EventHandler RefreshServerSettingsEvent;
-		protected static void raise_RefreshServerSettingsEvent(object value0, EventArgs value1)
+		protected static void raise_RefreshServerSettingsEvent(object sender, EventArgs e)
 		{
 			EventHandler h = RefreshServerSettingsEvent;
 
 			if (h != null)
-				h(value0, value1);
+				h(sender, e);
 		}
 
 		public static event EventHandler SetServerNameEvent;
-		protected static void raise_SetServerNameEvent(object value0, EventArgs value1)
+		protected static void raise_SetServerNameEvent(object sender, EventArgs e)
 		{
 			EventHandler h = SetServerNameEvent;
 			if (h != null)
-				h(value0, value1);
+				h(sender, e);
 		}
 		#endregion	//public delegates
 
