@@ -19,47 +19,47 @@ namespace DalroTo.DotPrint.MiroLin
 		    RegistryKey baseKey = RegistryKey.OpenRemoteBaseKey( RegistryHive.LocalMachine, "");
 		    RegistryKey subKey = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\");
 		    string[] subKeyNames = subKey.GetSubKeyNames();
-		    foreach (string str in subKeyNames)
+		    foreach (string keyName in subKeyNames)
 		    {
 		        // Only keys named like "v4" or "v3.5" are read. Other subkeys under NDP are
 		        // skipped.
-		        if (str.StartsWith("v"))
+		        if (keyName.StartsWith("v"))
 		        {
-		            RegistryKey key2 = subKey.OpenSubKey(str);
-		            string str2 = (string) key2.GetValue("Version", "");
-		            string str3 = key2.GetValue("Install", "").ToString();
+		            RegistryKey versionKey = subKey.OpenSubKey(keyName);
+		            string versionText = (string) versionKey.GetValue("Version", "");
+		            string installValue = versionKey.GetValue("Install", "").ToString();
 		            // Some version keys keep Version and Install in a "Full" or "Client" subkey
 		            // instead of on the key itself. Full is tried first, and the loop stops at the
 		            // first subkey that has a Version.
-		            if (str2 == string.Empty)
+		            if (versionText == string.Empty)
 		            {
-		                string[] strArray2 = new string[] { "Full", "Client" };
-		                for (int i = 0; i < strArray2.Length; i++)
+		                string[] profileNames = new string[] { "Full", "Client" };
+		                for (int i = 0; i < profileNames.Length; i++)
 		                {
-		                    string name = strArray2[i];
-		                    RegistryKey key3 = key2.OpenSubKey(name);
-		                    if (key3 != null)
+		                    string name = profileNames[i];
+		                    RegistryKey profileKey = versionKey.OpenSubKey(name);
+		                    if (profileKey != null)
 		                    {
-		                        str2 = (string) key3.GetValue("Version", "");
-		                        str3 = key3.GetValue("Install", "").ToString();
-		                        key3.Close();
+		                        versionText = (string) profileKey.GetValue("Version", "");
+		                        installValue = profileKey.GetValue("Install", "").ToString();
+		                        profileKey.Close();
 		                    }
-		                    if (str2 != string.Empty)
+		                    if (versionText != string.Empty)
 		                    {
 		                        break;
 		                    }
 		                }
 		            }
-		            key2.Close();
+		            versionKey.Close();
 		            // A key counts only when it has a Version and an Install value that is neither
 		            // empty nor "0".
-		            if (!((str2 == string.Empty) || (!(str3 != string.Empty) || (str3 == "0"))))
+		            if (!((versionText == string.Empty) || ((installValue == string.Empty) || (installValue == "0"))))
 		            {
 		                try
 		                {
 		                    // A Version string that cannot be parsed is logged and skipped, so the
 		                    // scan goes on with the other keys.
-		                    Version version = new Version(str2);
+		                    Version version = new Version(versionText);
 		                    if (version > result)
 		                    {
 		                        result = version;
@@ -67,7 +67,7 @@ namespace DalroTo.DotPrint.MiroLin
 		                }
 		                catch (Exception exception)
                         {
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RemoteVersionCheck.cpp", 109, "Framework check: Could not convert string to version object: '" + str2 + "'. " + exception + ". Ignoring...", new object[0]);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RemoteVersionCheck.cpp", 109, "Framework check: Could not convert string to version object: '" + versionText + "'. " + exception + ". Ignoring...", new object[0]);
                         }
 		            }
 		        }
