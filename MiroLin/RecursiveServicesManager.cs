@@ -98,8 +98,8 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					// Each child works on the shared list, so entries appear deepest dependent
 					// first.
-					RecursiveServicesManager depDependent = new RecursiveServicesManager(Dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
-					if (true != depDependent.GetDependentServices() )
+					RecursiveServicesManager childManager = new RecursiveServicesManager(Dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
+					if (!childManager.GetDependentServices())
 					{
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 223, "GetDependentServices in GetDependentServicesFromMainService returned an error", new object[0]);
 						m_ServicesList.Clear();
@@ -140,7 +140,7 @@ namespace DalroTo.DotPrint.MiroLin
             //clear the list because it should contain only the list for the recursive call
             this.m_ServicesList.Clear();
 
-            if( true == this.StopServices())
+            if (this.StopServices())
             {
                 JobHandler jobhandler = m_JobHandler;
                 if(null != jobhandler && null != GUIUpdateObject)
@@ -178,9 +178,9 @@ namespace DalroTo.DotPrint.MiroLin
 				try 
 				{
 					ServiceController svcDependent = (ServiceController) m_ServicesList[i];
-					if (true != Start(svcDependent))
+					if (!Start(svcDependent))
 					{
-						m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + svcDependent.DisplayName.ToString();
+						m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + svcDependent.DisplayName;
 						return false;
 					}
 
@@ -219,27 +219,27 @@ namespace DalroTo.DotPrint.MiroLin
 
 			try 
 			{
-				ServiceController DependentService = null;
+				ServiceController service = null;
 				if (m_MachineName != "") 
 				{
-					DependentService = new ServiceController(m_ServiceName, m_MachineName);
+					service = new ServiceController(m_ServiceName, m_MachineName);
 				} 
 				else
 				{
-					DependentService = new ServiceController(m_ServiceName);
+					service = new ServiceController(m_ServiceName);
 				}
 			
 				// Get all dependent services
-				ServiceController [] DependentDependentServices = DependentService.DependentServices;
-				for (int i=0; i < DependentDependentServices.Length; i++) 
+				ServiceController [] dependents = service.DependentServices;
+				for (int i=0; i < dependents.Length; i++) 
 				{
-					RecursiveServicesManager depDependent = 
-						new RecursiveServicesManager(DependentDependentServices[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
+					RecursiveServicesManager childManager = 
+						new RecursiveServicesManager(dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
 
-					if (true != depDependent.StopServices())
+					if (!childManager.StopServices())
 					{
-						m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + DependentService.DisplayName.ToString();
-						DependentService.Close();
+						m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + service.DisplayName;
+						service.Close();
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 279, "Dependent service could not be stopped", new object[0]);
 						return false;
 					}
@@ -254,23 +254,23 @@ namespace DalroTo.DotPrint.MiroLin
                 }
 				// If it canot stop, that means that its a drivers so all we have to do i pass the services which depend on it
 				// to stop them, as done above. No need to stop curuser32. se: http://msdn.microsoft.com/library/default.asp?url=/library/en-us/dnservice/html/service0113.asp?frame=true
-				if ( false == DependentService.CanStop  )
+				if (!service.CanStop)
 				{
-					DependentService.Close();
+					service.Close();
 					return true;
 				}
-				// Now we can stop DependentService
-				if (true != this.Stop(DependentService))
+				// Now we can stop service
+				if (!this.Stop(service))
 				{
-					m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + DependentService.DisplayName.ToString();
-					DependentService.Close();
+					m_ErrorMessage = LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning") + " " + LocalizedResources.GetString("STRING_ServiceName") + service.DisplayName;
+					service.Close();
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 298, "Dependent service has not stopped", new object[0]);
 					return false;
 				}
 				// The controller is closed after it is added, so StartServicesFromList works with
 				// a closed controller, which ServiceController reopens when used.
-				m_ServicesList.Add(DependentService);
-				DependentService.Close();
+				m_ServicesList.Add(service);
+				service.Close();
 			}
 			catch(Exception ex)
 			{
@@ -304,9 +304,9 @@ namespace DalroTo.DotPrint.MiroLin
 
 				for (int i=0; i < Dependents.Length; i++) 
 				{
-					RecursiveServicesManager depDependent = new RecursiveServicesManager(Dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
+					RecursiveServicesManager childManager = new RecursiveServicesManager(Dependents[i].ServiceName, m_MachineName, m_ServicesList, m_JobHandler); 
 					// A failed child stops the walk with false, a cancel request with true.
-					if (true != depDependent.GetDependentServices())
+					if (!childManager.GetDependentServices())
 					{
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "RecursiveServicesManager.cpp", 154, "GetDependentServices returned an error", new object[0]);
 						return false;
@@ -320,7 +320,7 @@ namespace DalroTo.DotPrint.MiroLin
 				}
 				
 				// If the service can be stopped it is a normal service and not a driver
-				if (true == MainService.CanStop)
+				if (MainService.CanStop)
 				{
 					m_ServicesList.Add(MainService);
 				}
@@ -394,7 +394,7 @@ namespace DalroTo.DotPrint.MiroLin
 							return false;
 						}
 						abort_counter++;
-						if (true == status)
+						if (status)
 						{
 							break;
 						}
@@ -430,7 +430,7 @@ namespace DalroTo.DotPrint.MiroLin
 							return false;
 						}
 						abort_counter++;
-						if (true == status)
+						if (status)
 						{
 							break;
 						}
@@ -469,7 +469,7 @@ namespace DalroTo.DotPrint.MiroLin
 					return false;
 				}
 				abort_counter++;
-				if (true == status)
+				if (status)
 				{
 					break;
 				}
@@ -533,7 +533,7 @@ namespace DalroTo.DotPrint.MiroLin
 							return false;
 						}
 						abort_counter++;
-						if (true == status)
+						if (status)
 						{
 							break;
 						}
@@ -572,7 +572,7 @@ namespace DalroTo.DotPrint.MiroLin
 							return false;
 						}
 						abort_counter++;
-						if (true == status)
+						if (status)
 						{
 							break;
 						}
@@ -605,7 +605,7 @@ namespace DalroTo.DotPrint.MiroLin
 							return false;
 						}
 						abort_counter++;
-						if (true == status)
+						if (status)
 						{
 							break;
 						}
@@ -644,7 +644,7 @@ namespace DalroTo.DotPrint.MiroLin
 					return false;
 				}
 				abort_counter++;
-				if (true == status)
+				if (status)
 				{
 					break;
 				}
