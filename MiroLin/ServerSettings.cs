@@ -65,7 +65,7 @@ namespace DalroTo.DotPrint.MiroLin
 
                 // A value of -1 marks a failed read, so all three switches show the error text
                 // instead of on or off.
-                if (-1 != nSpoolerFlags)
+                if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR != nSpoolerFlags)
                 {
                     // The flag value is read byte by byte; only the low byte matters here, with
                     // bit 1 for errors, bit 2 for warnings and bit 4 for information. For example,
@@ -94,48 +94,48 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "ServerSettings.cpp", 90, "Entering ServerSettings::DisplaySpoolerFlags");
             // set up a data structure for the listview control
-            string[] strListViewItem1 = new string[3];
-            string[] strListViewItem2 = new string[3];
-            string[] strListViewItem3 = new string[3];
+            string[] errorRow = new string[3];
+            string[] warningRow = new string[3];
+            string[] informationRow = new string[3];
 
             // spooler flags
             if (m_IsWindows2008R2)
             {
-                strListViewItem1[1] = LocalizedResources.GetString("STRING_Spooler2008R2_LogFlag_Admin");
-                strListViewItem2[1] = LocalizedResources.GetString("STRING_Spooler2008R2_LogFlag_Operational");
+                errorRow[1] = LocalizedResources.GetString("STRING_Spooler2008R2_LogFlag_Admin");
+                warningRow[1] = LocalizedResources.GetString("STRING_Spooler2008R2_LogFlag_Operational");
                 // The third label is left blank on 2008 R2 because only two rows are shown for
                 // that system.
-                strListViewItem3[1] = "";
+                informationRow[1] = "";
             }
             else
             {
-                strListViewItem1[1] = LocalizedResources.GetString("STRING_SpoolerErrorFlag");
-                strListViewItem2[1] = LocalizedResources.GetString("STRING_SpoolerWarningFlag");
-                strListViewItem3[1] = LocalizedResources.GetString("STRING_SpoolerInformationFlag");
+                errorRow[1] = LocalizedResources.GetString("STRING_SpoolerErrorFlag");
+                warningRow[1] = LocalizedResources.GetString("STRING_SpoolerWarningFlag");
+                informationRow[1] = LocalizedResources.GetString("STRING_SpoolerInformationFlag");
             }
 
             // On 2008 R2 only two rows are added, drawn in gray with no value column, because
             // these switches are not read there.
-            if (m_IsWindows2008R2 == false)
+            if (!m_IsWindows2008R2)
             {
                 // display the current flags
-                strListViewItem1[2] = m_SpoolerErrorStatus;
-                strListViewItem2[2] = m_SpoolerWarningStatus;
-                strListViewItem3[2] = m_SpoolerInformationStatus;
+                errorRow[2] = m_SpoolerErrorStatus;
+                warningRow[2] = m_SpoolerWarningStatus;
+                informationRow[2] = m_SpoolerInformationStatus;
 
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem1, 5, m_GroupSpoolerFlags));
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem2, 5, m_GroupSpoolerFlags));
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem3, 5, m_GroupSpoolerFlags));
+                m_listView_Settings.Items.Add(new ListViewItem(errorRow, 5, m_GroupSpoolerFlags));
+                m_listView_Settings.Items.Add(new ListViewItem(warningRow, 5, m_GroupSpoolerFlags));
+                m_listView_Settings.Items.Add(new ListViewItem(informationRow, 5, m_GroupSpoolerFlags));
             }
             else
             {
                 // set color of grayed out items
-                Color colorBackground = (Color)m_listView_Settings.BackColor;
-                Color colorGray = (Color)System.Drawing.Color.Gray;
+                Color colorBackground = m_listView_Settings.BackColor;
+                Color colorGray = Color.Gray;
 
                 // display info for unsupported flags
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem1, 5, colorGray, colorBackground, m_listView_Settings.Font, m_GroupSpoolerFlags));
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem2, 5, colorGray, colorBackground, m_listView_Settings.Font, m_GroupSpoolerFlags));
+                m_listView_Settings.Items.Add(new ListViewItem(errorRow, 5, colorGray, colorBackground, m_listView_Settings.Font, m_GroupSpoolerFlags));
+                m_listView_Settings.Items.Add(new ListViewItem(warningRow, 5, colorGray, colorBackground, m_listView_Settings.Font, m_GroupSpoolerFlags));
             }
         }
 
@@ -153,38 +153,38 @@ namespace DalroTo.DotPrint.MiroLin
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "ServerSettings.cpp", 175, "Entering ServerSettings::DisplayTrackingInfo");
 
             // set up a data structure for the listview control
-            string[] strListViewItem4 = new string[3];
+            string[] row = new string[3];
 
             // An empty status means the tracking settings could not be read; then only an error
             // row is shown and the server and database rows are skipped.
             if (string.IsNullOrEmpty(m_TrackingInfo[0]))
             {
-                strListViewItem4[1] = LocalizedResources.GetString("STRING_Status");
-                strListViewItem4[2] = LocalizedResources.GetString("STRING_Error");
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem4, 5, m_GroupTracking));
+                row[1] = LocalizedResources.GetString("STRING_Status");
+                row[2] = LocalizedResources.GetString("STRING_Error");
+                m_listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupTracking));
             }
             else
             {
-                strListViewItem4[1] = LocalizedResources.GetString("STRING_Status");
-                strListViewItem4[2] = m_TrackingInfo[0];
+                row[1] = LocalizedResources.GetString("STRING_Status");
+                row[2] = m_TrackingInfo[0];
                 // The same array is reused for the following rows, which works because
                 // ListViewItem is built from it at once, before the next values are written.
-                m_listView_Settings.Items.Add(new ListViewItem(strListViewItem4, 5, m_GroupTracking));
+                m_listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupTracking));
 
                 // TargetServer
-                if (false == string.IsNullOrEmpty(m_TrackingInfo[1]))
+                if (!string.IsNullOrEmpty(m_TrackingInfo[1]))
                 {
-                    strListViewItem4[1] = LocalizedResources.GetString("STRING_DatabaseServer");
-                    strListViewItem4[2] = m_TrackingInfo[1];
-                    m_listView_Settings.Items.Add(new ListViewItem(strListViewItem4, 5, m_GroupTracking));
+                    row[1] = LocalizedResources.GetString("STRING_DatabaseServer");
+                    row[2] = m_TrackingInfo[1];
+                    m_listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupTracking));
                 }
 
                 // Database
-                if (false == string.IsNullOrEmpty(m_TrackingInfo[2]))
+                if (!string.IsNullOrEmpty(m_TrackingInfo[2]))
                 {
-                    strListViewItem4[1] = LocalizedResources.GetString("STRING_Database");
-                    strListViewItem4[2] = m_TrackingInfo[2];
-                    m_listView_Settings.Items.Add(new ListViewItem(strListViewItem4, 5, m_GroupTracking));
+                    row[1] = LocalizedResources.GetString("STRING_Database");
+                    row[2] = m_TrackingInfo[2];
+                    m_listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupTracking));
                 }
             }
 
@@ -193,7 +193,7 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 // A width of -2 sizes each column to fit both its header and its widest item, so
                 // this runs after all rows are added.
-                m_listView_Settings.Columns[i].Width = (int)(-2);
+                m_listView_Settings.Columns[i].Width = -2;
                 i++;
             }
         }
