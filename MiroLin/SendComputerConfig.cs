@@ -17,7 +17,7 @@ namespace DalroTo.DotPrint.MiroLin
         private string m_SourceServer;
         private string m_Password;
         private string m_failedServer;
-        private bool m_flags_changeable;
+        private bool m_spoolerFlagsReadOnly;
         private CLUSTER_STATE m_ClusterState;
         private bool m_wasCanceled;
         private bool m_hasFailed;
@@ -30,17 +30,16 @@ namespace DalroTo.DotPrint.MiroLin
         /// Throws when the localization resources cannot be loaded, so no instance exists without
         /// them. This overload keeps the parent control; the other one leaves it null.
         /// </summary>
-        public SendComputerConfig(String server, bool flagschangeable, CLUSTER_STATE clusterstate, IFormViewControl parentControl)
+        public SendComputerConfig(String server, bool spoolerFlagsReadOnly, CLUSTER_STATE clusterstate, IFormViewControl parentControl)
         {
             m_SourceServer = server;
             m_Password = "";
             m_failedServer = "";
-            m_flags_changeable = flagschangeable;
+            m_spoolerFlagsReadOnly = spoolerFlagsReadOnly;
             m_ClusterState = clusterstate;
             m_ParentControl = parentControl;                    
             
-            object[] hk = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 48, "Entering SendComputerConfig::SendComputerConfig", hk);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 48, "Entering SendComputerConfig::SendComputerConfig");
 
             TPLocal.SetCurrentUICulture(false);
             if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
@@ -52,16 +51,15 @@ namespace DalroTo.DotPrint.MiroLin
         /// <summary>
         /// Same setup as the other constructor, but without a parent control.
         /// </summary>
-        public SendComputerConfig(String server, bool flagschangeable, CLUSTER_STATE clusterstate)
+        public SendComputerConfig(String server, bool spoolerFlagsReadOnly, CLUSTER_STATE clusterstate)
         {
             m_SourceServer = server;
             m_Password = "";
             m_failedServer = "";
-            m_flags_changeable = flagschangeable;
+            m_spoolerFlagsReadOnly = spoolerFlagsReadOnly;
             m_ClusterState = clusterstate;
 
-            object[] kp = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 29, "Entering SendComputerConfig::SendComputerConfig", kp);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 29, "Entering SendComputerConfig::SendComputerConfig");
 
             TPLocal.SetCurrentUICulture(false);
             if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
@@ -75,8 +73,7 @@ namespace DalroTo.DotPrint.MiroLin
         public Int32 SendConfig(Microsoft.ManagementConsole.Advanced.Console messageTarget, out string connSt)
         {
             
-            object[] l = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 61, "Entering SendComputerConfig::SendConfig", l);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 61, "Entering SendComputerConfig::SendConfig");
 
             m_failedServer = "";
             ComputerPicker objComputerPicker = new ComputerPicker(false);
@@ -90,11 +87,9 @@ namespace DalroTo.DotPrint.MiroLin
             string SendServer = String.Empty;
             try
             {
-                System.IntPtr ptr = curProcess.MainWindowHandle;
-                System.IntPtr ptr2 = ptr;
                 // A null result means the picker was closed without a selection. That case returns
                 // 3 and starts no worker.
-                ObjectPicker.ADItem[] selectedADItems = objComputerPicker.ShowComputerPickerAD(ptr2);
+                ObjectPicker.ADItem[] selectedADItems = objComputerPicker.ShowComputerPickerAD(curProcess.MainWindowHandle);
                 if (selectedADItems != null)
                 {
                     foreach (ObjectPicker.ADItem item in selectedADItems)
@@ -111,7 +106,7 @@ namespace DalroTo.DotPrint.MiroLin
                     
                     // A fresh worker and dialog are created for each call, so flags and handlers
                     // from an earlier run do not carry over.
-                    InitBackroundWorker();                    
+                    InitBackgroundWorker();                    
                     InitProgressForm();                    
                     // The worker must be started before ShowDialog, because ShowDialog blocks this
                     // thread until RunWorkerCompleted sets the dialog result.
@@ -122,8 +117,7 @@ namespace DalroTo.DotPrint.MiroLin
                 } 
                 else
                 {                    
-                    object[] li = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 94, "No machine selected", li);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 94, "No machine selected");
                     
                     return 3;
                 }
@@ -131,8 +125,7 @@ namespace DalroTo.DotPrint.MiroLin
             catch (Exception e)
             {
                 
-                object[] lj = { };
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 100, "Fail to open ComputerPicker: " + e.ToString(), lj);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 100, "Fail to open ComputerPicker: " + e.ToString());
                 m_actRetValue = 2;
                 // Nothing was recorded as failed yet, so the whole selection is reported.
                 if(string.IsNullOrEmpty(m_failedServer)) m_failedServer = SendServer;
@@ -162,8 +155,7 @@ namespace DalroTo.DotPrint.MiroLin
                 }
                 catch (System.Exception e)
                 {
-                    object[] lk = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 141, String.Format("AddChildren failed with {0}, EntryPath was {1}", e.Message, strEntryPath), lk);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 141, String.Format("AddChildren failed with {0}, EntryPath was {1}", e.Message, strEntryPath));
                 }
 
                 if (entry != null)
@@ -183,23 +175,20 @@ namespace DalroTo.DotPrint.MiroLin
                             {
                                 ChildrenList.Add(entry.Name.Substring(3));
 
-                                object[] ll = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)), ll);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 156, String.Format("Add Computer {0}", entry.Name.Substring(3)));
                             }
                             else
                             {
                                 ChildrenList.Add(entry.Name);
 
-                                object[] lm = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name), lm);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 161, String.Format("Add Computer {0}", entry.Name));
                             }
                         }
                         else
                         {
                             ChildrenList.Add(entry.Name);
 
-                            object[] ln = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name), ln);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 167, String.Format("Add Computer {0}", entry.Name));
                         }
                     }
                     else
@@ -207,8 +196,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             foreach (object property in entry.Properties["member"])
                             {
-                                object[] lo = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType), lo);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 177, String.Format("Found group {0}", strClassType));
                                 AddChildren(strAdRoot, strAdRoot + property.ToString(), ChildrenList);
 
                                 // Cancellation is checked after each member, so a large group
@@ -233,8 +221,7 @@ namespace DalroTo.DotPrint.MiroLin
         ///<remarks>---MT-SAVE---</remarks>
         private bool SendConfigToComputer(String computer, int SpoolerFlags, int TrackingStatus, String connSt, uint thinShare, LicenseServerAddress licAddr)
         {
-            object[] hm = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 364, "Entering SendComputerConfig::SendConfigToComputer", hm);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 364, "Entering SendComputerConfig::SendConfigToComputer");
 
             int TargetSpoolerFlags = 0;
             int TargetTrackingStatus = 0;
@@ -244,8 +231,7 @@ namespace DalroTo.DotPrint.MiroLin
             // written when they cannot be read.
             if (!GetTargetComputerConfig(computer, out TargetSpoolerFlags, out TargetTrackingStatus, out TargetTrackingConnStr, out TargetThinShare))
             {
-                object[] hn = { };
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 377, "Settings on target computer could not be read. Computer: " + computer, hn);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 377, "Settings on target computer could not be read. Computer: " + computer);
                 return false;
             }
 
@@ -261,20 +247,19 @@ namespace DalroTo.DotPrint.MiroLin
 
             try
             {
-                if (!m_flags_changeable)
+                if (!m_spoolerFlagsReadOnly)
                 {
                     // -1 is the "read failed" value from GetLocalComputerConfig. Sending it is
                     // refused, and this return happens before anything is written, so the finally
                     // block has nothing to restore.
-                    if (-1 != SpoolerFlags)
+                    if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR != SpoolerFlags)
                     {
                         try
                         {
                             WMISpoolerFlags wmi = new WMISpoolerFlags(computer);
                             if (!wmi.SetSpoolerFlagsValue(SpoolerFlags))
                             {
-                                object[] ho = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 405, "Error occurred during sending the spooler event flags.", ho);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 405, "Error occurred during sending the spooler event flags.");
                                 failure = true;
                             }
                             else
@@ -285,15 +270,13 @@ namespace DalroTo.DotPrint.MiroLin
                         }
                         catch (Exception e)
                         {
-                            object[] hp = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 416, "Error occurred during sending the spooler event flags. Message:" + e, hp);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 416, "Error occurred during sending the spooler event flags. Message:" + e);
                             failure = true;
                         }
                     }
                     else
                     {
-                        object[] hq = { };
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 423, "Spooler settings on the local machine are not valid", hq);
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 423, "Spooler settings on the local machine are not valid");
                         return false;
                     }
                 }
@@ -332,8 +315,7 @@ namespace DalroTo.DotPrint.MiroLin
                     {
                         if(!WMITrackingHelper.SetTrackingStatus(computer, TrackingStatus, false))
                         {
-                            object[] hr = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 451, "Error occurred during sending the tracking status.", hr);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 451, "Error occurred during sending the tracking status.");
                             failure = true;
                         }
                         else
@@ -343,8 +325,7 @@ namespace DalroTo.DotPrint.MiroLin
                     }
                     catch (Exception e)
                     {
-                        object[] hs = { };
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 463, "Error occurred during sending the tracking status. Message:" + e, hs);
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 463, "Error occurred during sending the tracking status. Message:" + e);
                         failure = true;
                     }
 
@@ -362,16 +343,14 @@ namespace DalroTo.DotPrint.MiroLin
                             {
                                 if (!String.IsNullOrEmpty(m_Password) && !wmiMethods.SetPassword(m_Password))
                                 {
-                                    object[] ht = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 489, "SQL Password couldn't be set", ht);
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 489, "SQL Password couldn't be set");
                                     failure = true;
                                 }
                             }
                         }
                         catch (Exception e)
                         {
-                            object[] hu = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 497, "Error occurred during sending the tracking connection string. Message:" + e, hu);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 497, "Error occurred during sending the tracking connection string. Message:" + e);
                             failure = true;
                         }
 
@@ -424,7 +403,7 @@ namespace DalroTo.DotPrint.MiroLin
                         ts.SetThinShareSettings(thinShare);
                         // The same read-back check is done for the ThinShare flags, e.g. sent 3
                         // but read 0 counts as failure.
-                        thinshare_flags_sent = ts.GetThinShareSettings() == thinShare ? true : false;
+                        thinshare_flags_sent = ts.GetThinShareSettings() == thinShare;
                         if (!thinshare_flags_sent)
                         {
                             throw new Exception("ThinShare flags were not set!");
@@ -432,16 +411,14 @@ namespace DalroTo.DotPrint.MiroLin
                     }
                     catch (Exception ex)
                     {
-                        object[] ae = new object[1];
-                        ae[0] = ex.Message;
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 555, "Error occurred during sending the ThinShare flags. Message: {0}", ae);
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 555, "Error occurred during sending the ThinShare flags. Message: {0}", ex.Message);
                         failure = true;
                     }
                 }
 
                 // The finally block runs after this return and after the early returns above. It
                 // restores only when failure is set or cancellation is pending.
-                return failure ? false : true;
+                return !failure;
             }
             finally 
             {
@@ -451,7 +428,7 @@ namespace DalroTo.DotPrint.MiroLin
                     // sent. It stops the later dependent restores.
                     bool any_settings_revert_failure = false;
 
-                    if (!m_flags_changeable && -1 != SpoolerFlags)
+                    if (!m_spoolerFlagsReadOnly && WMISpoolerFlags.SPOOLER_FLAGS_ERROR != SpoolerFlags)
                     {
                         try
                         {
@@ -460,25 +437,22 @@ namespace DalroTo.DotPrint.MiroLin
                             // source value.
                             if (!wmi.SetSpoolerFlagsValue(TargetSpoolerFlags))
                             {
-                                object[] af = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 582, "Error occurred during restoring the spooler event flags.", af);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 582, "Error occurred during restoring the spooler event flags.");
                             }
                         }
                         catch (Exception e)
                         {
-                            object[] ag = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 587, "Error occurred during restoring the spooler event flags. Message:" + e, ag);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 587, "Error occurred during restoring the spooler event flags. Message:" + e);
                         }
                     }
 
                     bool restore_tracking_status = false;
-                    // While m_flags_changeable is true the flags are never sent, so this branch is
+                    // While m_spoolerFlagsReadOnly is true the flags are never sent, so this branch is
                     // always taken in that mode. The full status (2) is then not restored, and
                     // neither are the connection string and ThinShare flags.
                     if (!spooler_flags_sent)
                     {
-                        object[] ah = { };
-                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 594, "Send configuration aborted because spooler_flags_sent = false", ah);
+                        DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 594, "Send configuration aborted because spooler_flags_sent = false");
                         any_settings_revert_failure = true;
                     }
                     else if (!any_settings_revert_failure && (TrackingStatus == 2 /*TRACKING_STATUS_FULL*/))
@@ -508,20 +482,17 @@ namespace DalroTo.DotPrint.MiroLin
                             // when the target is read. The send path passes false.
                             if (!WMITrackingHelper.SetTrackingStatus(computer, TargetTrackingStatus, true))
                             {
-                                object[] aj = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 610, "Error occurred during restoring the tracking status.", aj);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 610, "Error occurred during restoring the tracking status.");
                             }
                         }
                         catch (Exception e)
                         {
-                            object[] ak = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 615, "Error occurred during restoring the tracking status. Message:" + e, ak);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 615, "Error occurred during restoring the tracking status. Message:" + e);
                         }
 
                         if (!tracking_status_sent)
                         {
-                            object[] al = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 620, "Send configuration aborted because tracking_status_sent = false", al);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 620, "Send configuration aborted because tracking_status_sent = false");
                             any_settings_revert_failure = true;
                         }
                         else if (!any_settings_revert_failure && !string.IsNullOrEmpty(connSt))
@@ -532,14 +503,12 @@ namespace DalroTo.DotPrint.MiroLin
                                 WMIMethods wmiMethods = new WMITracking(computer);
                                 if (!wmiMethods.SetConnectionString(TargetTrackingConnStr))
                                 {
-                                    object[] am = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 633, "Error occurred while restoring the tracking connection string.", am);
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 633, "Error occurred while restoring the tracking connection string.");
                                 }
                             }
                             catch (Exception e)
                             {
-                                object[] an = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 638, "Error occurred while restoring the tracking connection string. Message:" + e, an);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 638, "Error occurred while restoring the tracking connection string. Message:" + e);
                             }
                         }
                     }
@@ -551,8 +520,7 @@ namespace DalroTo.DotPrint.MiroLin
                         // target. Otherwise the target still holds its own value.
                         if (!thinshare_flags_sent)
                         {
-                            object[] ao = { };
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 647, "Send configuration aborted because thinshare_flags_sent = false", ao);
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "SendComputerConfig.cpp", 647, "Send configuration aborted because thinshare_flags_sent = false");
                         }
                         else
                         {
@@ -563,9 +531,7 @@ namespace DalroTo.DotPrint.MiroLin
                             }
                             catch (Exception ex)
                             {
-                                object[] ap = new object[1];
-                                ap[0] = ex.Message;
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 659, "Error occurred while restoring the thin share flags. Message: {0}", ap);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 659, "Error occurred while restoring the thin share flags. Message: {0}", ex.Message);
                             }
                         } 
                     }
@@ -582,12 +548,11 @@ namespace DalroTo.DotPrint.MiroLin
         private bool IsSQLServerAuth(string connStr)
         {
             
-            object[] aq = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 673, "Entering SendComputerConfig::IsSQLServerAuth", aq);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 673, "Entering SendComputerConfig::IsSQLServerAuth");
 
-            bool ret = false;
-            char[] seperator = { ';' };
-            string[] connArr = connStr.Split(seperator);
+            bool hasIntegratedSecurity = false;
+            char[] separator = { ';' };
+            string[] connArr = connStr.Split(separator);
             int i = 0;
             if (0 < connArr.Length)
             {
@@ -595,12 +560,12 @@ namespace DalroTo.DotPrint.MiroLin
                 {
                     if (connArr[i].Contains("Integrated Security"))
                     {
-                        ret = true;
+                        hasIntegratedSecurity = true;
                     }
                     ++i;
                 }
                 while(i < connArr.Length);
-                if (ret) { return false; }
+                if (hasIntegratedSecurity) { return false; }
             }
             return true;
         }
@@ -613,8 +578,7 @@ namespace DalroTo.DotPrint.MiroLin
         private bool GetLocalComputerConfig(out int SpoolerFlags, out int TrackingStatus, out string connSt, out uint thinShareFlags, out LicenseServerAddress licSrv)
         {
             
-            object[] ar = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 258, "Entering SendComputerConfig::GetLocalComputerConfig", ar);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 258, "Entering SendComputerConfig::GetLocalComputerConfig");
 
             bool ret = true;
             SpoolerFlags = -1;
@@ -623,15 +587,14 @@ namespace DalroTo.DotPrint.MiroLin
             thinShareFlags = 0;
             licSrv = null;
 
-            if (!m_flags_changeable)
+            if (!m_spoolerFlagsReadOnly)
             {
                 int value = new WMISpoolerFlags(m_SourceServer).GetSpoolerFlagsValue();
                 SpoolerFlags = value;
 
-                if (-1 == value)
+                if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR == value)
                 {
-                    object[] as1 = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 276, "The spooler event flags request returned an error.", as1);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 276, "The spooler event flags request returned an error.");
                     ret = false;
                 }
 
@@ -646,16 +609,14 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (Exception ex)
             {
-                object[] at = { };
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 292, "Tracking status is faulty. Message: " + ex.Message, at);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 292, "Tracking status is faulty. Message: " + ex.Message);
                 ret = false;
             }
             switch (TrackingStatus)
             {
                 case 0: // TRACKING_STATUS_NOT_SPECIFIED:
                 {
-                    object[] au = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 299, "Tracking status error", au);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 299, "Tracking status error");
                     ret = false;
                     break;
                 }
@@ -664,20 +625,17 @@ namespace DalroTo.DotPrint.MiroLin
                 case 5: // TRACKING_STATUS_COUNTER_ONLINE:                                    
                 case 6: // TRACKING_STATUS_COUNTER_ONLINE_HANDOVER
                 {
-                    string str = TrackingInfo[4];
-
-                    connSt = str;
+                    connSt = TrackingInfo[4];
                     // An empty connection string is an error for statuses 2 and 5 only. Statuses 1
                     // and 6 may be sent without one.
-                    if (string.IsNullOrEmpty(str))
+                    if (string.IsNullOrEmpty(connSt))
                     {
                         switch (TrackingStatus)
                         {
                             case 2: // TRACKING_STATUS_FULL
                             case 5: // TRACKING_STATUS_COUNTER_ONLINE
                             {
-                                object[] av = { };
-                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 316, "tracking switched on but no a connection string", av);
+                                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 316, "tracking switched on but no a connection string");
                                 ret = false;
                                 break;
                             }
@@ -689,8 +647,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // SendConfigToComputer.
                 default:
                 {
-                    object[] aw = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 325, "The tracking status is not valid to be sent", aw);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 325, "The tracking status is not valid to be sent");
                     break;
                 }
             }
@@ -715,9 +672,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (Exception ex)
             {
-                object[] ay = new object[1];
-                ay[0] = ex.Message;
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 350, "The ThinShare statis is not valid and cannot be sent: {0}", ay);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 350, "The ThinShare statis is not valid and cannot be sent: {0}", ex.Message);
                 ret = false;
             }
 
@@ -731,24 +686,22 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private bool GetTargetComputerConfig(String Computer, out int SpoolerFlags, out int TrackingStatus, out string connSt, out uint thinShareFlags)
         {
-            object[] le = { };
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 197, "Entering SendComputerConfig::GetTargetComputerConfig", le);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "SendComputerConfig.cpp", 197, "Entering SendComputerConfig::GetTargetComputerConfig");
 
             bool ret = true;
             SpoolerFlags = -1;
             TrackingStatus = 0;
             connSt = "";
          
-            if(!m_flags_changeable) 
+            if(!m_spoolerFlagsReadOnly) 
             {
                 // get spooler flags from target computer
                 int value = new WMISpoolerFlags(Computer).GetSpoolerFlagsValue();
                 SpoolerFlags = value;
 
-                if (-1 == value)
+                if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR == value)
                 {
-                    object[] lf = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 216, "The spooler event flags request returned an error.", lf);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 216, "The spooler event flags request returned an error.");
                     ret = false;
                 }
             }
@@ -770,7 +723,7 @@ namespace DalroTo.DotPrint.MiroLin
             String password = "";
             TrackingPasswordDlg pwDlg = new TrackingPasswordDlg(connSt);
 
-            while (String.IsNullOrEmpty(password) == true)
+            while (String.IsNullOrEmpty(password))
             {
                 System.Windows.Forms.IWin32Window parent = null;
 
@@ -784,7 +737,7 @@ namespace DalroTo.DotPrint.MiroLin
                     if (pwDlg.ShowDialog(parent) == DialogResult.OK)
                     {
                         password = pwDlg.GetPassword();
-                        if (String.IsNullOrEmpty(password) == true)
+                        if (String.IsNullOrEmpty(password))
                         {
                             TopMostMessageBox.Show(LocalizedResources.GetString("MESSAGE_TypeInPassword"),
                                 LocalizedResources.GetString("TITLE_ROOTNODE"),
@@ -817,11 +770,10 @@ namespace DalroTo.DotPrint.MiroLin
         ///init backroundworker fpr threaded sending configuration
         ///</summary>
         ///<remarks>---MT-SAVE---</remarks>
-        private void InitBackroundWorker()
+        private void InitBackgroundWorker()
         {
             // The worker is replaced on every run. Cancellation handlers always act on the current
             // one through m_brWorker.
-            this.m_brWorker = null;
             this.m_brWorker = new BackgroundWorker();            
             this.m_brWorker.DoWork += new DoWorkEventHandler(OnBackgroundWorker_DoWork);
             this.m_brWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnBackgroundWorker_RunWorkerCompleted);
@@ -840,7 +792,6 @@ namespace DalroTo.DotPrint.MiroLin
         ///<remarks>---MT-SAVE---</remarks>
         private void InitProgressForm()
         {
-            this.m_Progress = null;
             this.m_Progress = new FormProgress();
             this.m_Progress.Text = LocalizedResources.GetString("PROGRESS_PleaseWait"); 
             this.m_Progress.TitleText = LocalizedResources.GetString("PROGRESS_SendConfig");
@@ -892,11 +843,9 @@ namespace DalroTo.DotPrint.MiroLin
                 }
                 catch (System.Exception ex)
                 {                    
-                    object[] ba = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 767, ex.ToString(), ba);
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 767, ex.ToString());
                     
-                    object[] bb = { };
-                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 768, String.Format("AddChildren started with AdRoot: {0} and Path: {1}", AdRoot, item.Path), bb);                    
+                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "SendComputerConfig.cpp", 768, String.Format("AddChildren started with AdRoot: {0} and Path: {1}", AdRoot, item.Path));                    
                     // Any non-null Result makes RunWorkerCompleted report failure. The loop still
                     // goes on with the remaining items.
                     e.Result = "failed";
@@ -937,8 +886,7 @@ namespace DalroTo.DotPrint.MiroLin
                                 m_Password = pw;
                                 if (String.IsNullOrEmpty(pw))
                                 {
-                                    object[] bc = { };
-                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 814, "Sending configuration canceled", bc);
+                                    DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 814, "Sending configuration canceled");
                                     // An empty password means the prompt was cancelled. 3 is
                                     // returned and no computer is contacted.
                                     m_actRetValue = 3;
@@ -1007,22 +955,19 @@ namespace DalroTo.DotPrint.MiroLin
         {
             if (e.Cancelled)
             {
-                object[] bd = { };
-	            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 894, "Send Config was canceled", bd);
+	            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 894, "Send Config was canceled");
                 this.m_wasCanceled = true;
             }
             else
                 // Result throws when DoWork threw, so the error is looked at first.
                 if (null != e.Error || null != e.Result)
                 {
-                    object[] be = { };
-	                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 899, "Send Config failed", be);
+	                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 899, "Send Config failed");
                     this.m_hasFailed = true;
                 }
                 else
                 {
-                    object[] bf = { };
-	                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 904, "Send Config finished successfully", bf);
+	                DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "SendComputerConfig.cpp", 904, "Send Config finished successfully");
                 }
                 // Runs in every branch. Without it, ShowDialog in SendConfig would never return.
                 this.m_Progress.DialogResult = DialogResult.OK; 
