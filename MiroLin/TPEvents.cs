@@ -43,10 +43,10 @@ namespace DalroTo.DotPrint.MiroLin
 			this.m_Filter.FilterStatus = true;
 		}
  
-		public void GetFilter(ref TPFilter b)
+		public void GetFilter(ref TPFilter copy)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPEvents.cpp", 118, "Entering TPEvents::GetFilter", new object[] { });
-			b = new TPFilter(this.m_Filter);
+			copy = new TPFilter(this.m_Filter);
 		}
 
 		public void SetFilterStatus([MarshalAs(UnmanagedType.U1)]  bool Status)
@@ -138,8 +138,8 @@ namespace DalroTo.DotPrint.MiroLin
 					// The XML query API is used only when both the target server and the local
 					// machine report 2008 R2 or later. In every other case the whole log is
 					// scanned.
-					bool is_after_2008 = WMIMethods.IsServer2008R2OrAbove(this.m_Server) && WMIMethods.IsServer2008R2OrAbove("localhost");
-					if (is_after_2008)
+					bool is2008R2OrAbove = WMIMethods.IsServer2008R2OrAbove(this.m_Server) && WMIMethods.IsServer2008R2OrAbove("localhost");
+					if (is2008R2OrAbove)
 					{
 						this.FetchEventsWithXML();
 					}
@@ -266,9 +266,9 @@ namespace DalroTo.DotPrint.MiroLin
 		public void QueryEvents()
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPEvents.cpp", 1059, "Entering TPEvents::OpenEventViewer", new object[] { });
-			bool is_after_2008 = WMIMethods.IsServer2008R2OrAbove(m_Server) && WMIMethods.IsServer2008R2OrAbove("localhost");
-			m_is2008R2OrAbove = is_after_2008;
-			if (is_after_2008)
+			bool is2008R2OrAbove = WMIMethods.IsServer2008R2OrAbove(m_Server) && WMIMethods.IsServer2008R2OrAbove("localhost");
+			m_is2008R2OrAbove = is2008R2OrAbove;
+			if (is2008R2OrAbove)
 			{
 				var xmlQuery = this.MakeFilteredQueryXML();
 				try
@@ -376,12 +376,10 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					if (null != eventRecord.UserId)
 					{
-						IdentityReference userReference = null;
-						userReference = eventRecord.UserId.Translate(typeof(NTAccount));
+						IdentityReference userReference = eventRecord.UserId.Translate(typeof(NTAccount));
 						if (null != userReference)
 						{
-							string userName = userReference.ToString();
-							evt.m_sUserName = userName;
+							evt.m_sUserName = userReference.ToString();
 						}
 					}
 				}
@@ -425,7 +423,7 @@ namespace DalroTo.DotPrint.MiroLin
 		/// These values must stay in step with RestoreFilterDefaults. This method also sets
 		/// FilterStatus to true.
 		/// </summary>
-		public void GetDefaultFilter(ref TPFilter b)
+		public void GetDefaultFilter(ref TPFilter defaultFilter)
 		{
 			TPFilter filter = new TPFilter();
 			filter.FilterStatus = true;
@@ -436,7 +434,7 @@ namespace DalroTo.DotPrint.MiroLin
 			filter.TimeSpan = 1;
 			filter.TimeUnit = 3;
 			filter.EventID = -1L;
-			b = new TPFilter(filter);
+			defaultFilter = new TPFilter(filter);
 		}
 
 		public void SetBackgroundWorker(JobHandler handler)
@@ -452,11 +450,10 @@ namespace DalroTo.DotPrint.MiroLin
 		private string BuildListviewHeader(int ErrorCounter, int WarningCounter, int InformationCounter)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPEvents.cpp", 738, "Entering TPEvents::BuildListviewHeader", new object[] { });
-			bool result = true;
 			string msg = "";
 
 			var filter = m_Filter;
-			if ((filter.FilterStatus == true) && (filter.TimeSpanActive == true))
+			if (filter.FilterStatus && filter.TimeSpanActive)
 			{
 				if (filter.TimeUnit == 0)
 				{
@@ -473,7 +470,6 @@ namespace DalroTo.DotPrint.MiroLin
 					}
 				}
 
-				filter = m_Filter;
 				// This is a separate if rather than an else-if, so unit 0 is handled above and is
 				// not overwritten by the chain below.
 				if (filter.TimeUnit == 1)
@@ -554,53 +550,52 @@ namespace DalroTo.DotPrint.MiroLin
 								filterid.ToString();
 			}
 
-			string a = "";
-			bool flag = false;
-			if (m_Filter.ErrorFilterDisabled == result)
+			string summary = "";
+			bool hasCount = false;
+			if (m_Filter.ErrorFilterDisabled)
 			{
-				a = a +
+				summary = summary +
 						ErrorCounter.ToString() +
 						" " + LocalizedResources.GetString("STRING_errors");
-				flag = true;
+				hasCount = true;
 			}
-			if (m_Filter.WarningFilterDisabled == result)
+			if (m_Filter.WarningFilterDisabled)
 			{
-				if (flag)
+				if (hasCount)
 				{
-					a = a + ", ";
+					summary = summary + ", ";
 				}
-				a = a +
+				summary = summary +
 						WarningCounter.ToString() +
 						" " + LocalizedResources.GetString("STRING_warnings");
-				flag = true;
+				hasCount = true;
 			}
-			if (m_Filter.InformationFilterDisabled == result)
+			if (m_Filter.InformationFilterDisabled)
 			{
-				if (flag)
+				if (hasCount)
 				{
-					a = a + ", ";
+					summary = summary + ", ";
 				}
-				a = a +
+				summary = summary +
 						InformationCounter.ToString() +
 						" " + LocalizedResources.GetString("STRING_informational");
 			}
-			a += msg;
+			summary += msg;
 
-			string result2;
-			if (m_Filter.FilterStatus == false)
+			string header;
+			if (!m_Filter.FilterStatus)
 			{
-				result2 = "       " + a;
+				header = "       " + summary;
 			}
 			else
 			{
-				result2 = "       " + LocalizedResources.GetString("STRING_Filtered") + " " + a;
+				header = "       " + LocalizedResources.GetString("STRING_Filtered") + " " + summary;
 			}
-			return result2;
+			return header;
 		}
 
 		private void FetchEventsByScanning()
 		{
-			const bool result = true;
 			EventLog[] eventLogs = null;
 			try
 			{
@@ -617,11 +612,11 @@ namespace DalroTo.DotPrint.MiroLin
 				EventLog eventLog = eventLogs[j];
 				if (eventLog.Log == "Application" || eventLog.Log == "System")
 				{
-					EventLogEntry[] array = new EventLogEntry[eventLog.Entries.Count];
-					eventLog.Entries.CopyTo(array, 0);
-					for (int k = 0; k < array.Length; k++)
+					EventLogEntry[] entries = new EventLogEntry[eventLog.Entries.Count];
+					eventLog.Entries.CopyTo(entries, 0);
+					for (int k = 0; k < entries.Length; k++)
 					{
-						EventLogEntry eventLogEntry = array[k];
+						EventLogEntry eventLogEntry = entries[k];
 						if (0 == string.Compare(eventLogEntry.Source, "TPVLSvc", true) ||
 								0 == string.Compare(eventLogEntry.Source, "TPWinPrint", true) ||
 								0 == string.Compare(eventLogEntry.Source, "TPAutoConnSvc", true) ||
@@ -649,11 +644,11 @@ namespace DalroTo.DotPrint.MiroLin
 							// These nested conditions skip any entry whose type's flag is not
 							// true. An entry of another type is kept only while
 							// InformationFilterDisabled is true.
-							if (eventLogEntry.EntryType != EventLogEntryType.Error || m_Filter.ErrorFilterDisabled != result)
+							if (eventLogEntry.EntryType != EventLogEntryType.Error || !m_Filter.ErrorFilterDisabled)
 							{
-								if (eventLogEntry.EntryType != EventLogEntryType.Warning || m_Filter.WarningFilterDisabled != result)
+								if (eventLogEntry.EntryType != EventLogEntryType.Warning || !m_Filter.WarningFilterDisabled)
 								{
-									if (eventLogEntry.EntryType != EventLogEntryType.Information || m_Filter.InformationFilterDisabled != result)
+									if (eventLogEntry.EntryType != EventLogEntryType.Information || !m_Filter.InformationFilterDisabled)
 									{
 										if (eventLogEntry.EntryType == EventLogEntryType.Error ||
 												eventLogEntry.EntryType == EventLogEntryType.Warning ||
@@ -671,8 +666,7 @@ namespace DalroTo.DotPrint.MiroLin
 							var filter = m_Filter;
 							if (filter.EventID >= 0L)
 							{
-								long eventID = eventLogEntry.EventID;
-								if (filter.EventID == eventID)
+								if (filter.EventID == eventLogEntry.EventID)
 								{
 									printevent = true;
 								}
@@ -681,42 +675,41 @@ namespace DalroTo.DotPrint.MiroLin
 							{
 								printevent = true;
 							}
-							filter = m_Filter;
-							if ((filter.FilterStatus == true) && (filter.TimeSpanActive == true))
+							if (filter.FilterStatus && filter.TimeSpanActive)
 							{
 								DateTime pastDate = new DateTime();
 
-								int span = filter.TimeUnit;
-								if (span == 0)
+								int unit = filter.TimeUnit;
+								if (unit == 0)
 								{
 									pastDate = currentDateTime.AddYears(-filter.TimeSpan);
 								}
-								else if (span == 1)
+								else if (unit == 1)
 								{
 									pastDate = currentDateTime.AddMonths(-filter.TimeSpan);
 								}
-								else if (span == 2)
+								else if (unit == 2)
 								{
 									pastDate = currentDateTime.AddDays(-filter.TimeSpan);
 								}
-								else if (span == 3)
+								else if (unit == 3)
 								{
 									pastDate = currentDateTime.AddHours(-filter.TimeSpan);
 
 								}
-								else if (span == 4)
+								else if (unit == 4)
 								{
 									pastDate = currentDateTime.AddMinutes(-filter.TimeSpan);
 								}
-								else if (span == 5)
+								else if (unit == 5)
 								{
 									pastDate = currentDateTime.AddSeconds(-filter.TimeSpan);
 								}
 
-								DateTime tim = eventLogEntry.TimeGenerated;
+								DateTime generated = eventLogEntry.TimeGenerated;
 								// Entries at or before the window start are dropped. Example: with
 								// 1 hour, an entry logged exactly 60 minutes ago is excluded.
-								if (DateTime.Compare(pastDate, tim) >= 0)
+								if (DateTime.Compare(pastDate, generated) >= 0)
 								{
 									continue;
 								}
@@ -809,12 +802,10 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					if (null != eventRecord.UserId)
 					{
-						IdentityReference userReference = null;
-						userReference = eventRecord.UserId.Translate(typeof(NTAccount));
+						IdentityReference userReference = eventRecord.UserId.Translate(typeof(NTAccount));
 						if (null != userReference)
 						{
-							string userName = userReference.ToString();
-							evt.m_sUserName = userName;
+							evt.m_sUserName = userReference.ToString();
 						}
 					}
 				}
@@ -864,34 +855,33 @@ namespace DalroTo.DotPrint.MiroLin
 				if (evtID >= 0)
 				{
 					evtIDQuery += "and (" +
-							"EventID=" + Convert.ToString(evtID + ") ");
+							"EventID=" + evtID + ") ";
 				}
 
 				//
 				// compose time query
 				//
-				filter = m_Filter;
 				if (filter.TimeSpanActive)
 				{
 					// The time window is sent as seconds and "000" is appended to make
 					// milliseconds for timediff. Example: TimeSpan 2 with TimeUnit 3 gives 2 *
 					// 3600 = 7200, so the query keeps events no older than 7200000 ms. An unknown
 					// unit leaves the raw TimeSpan as seconds.
-					var nowTicks = (UInt64)filter.TimeSpan;
+					var windowSeconds = (UInt64)filter.TimeSpan;
 					switch (filter.TimeUnit)
 					{
 						// A year counts as 365.25 days (31557600 seconds), while a month always
 						// counts as 31 days, so month windows can be slightly wider than calendar
 						// months.
-						case 0: nowTicks *= 31557600;
+						case 0: windowSeconds *= 31557600;
 							break;
-						case 1: nowTicks *= 31 * 24 * 60 * 60;
+						case 1: windowSeconds *= 31 * 24 * 60 * 60;
 							break;
-						case 2: nowTicks *= 24 * 60 * 60;
+						case 2: windowSeconds *= 24 * 60 * 60;
 							break;
-						case 3: nowTicks *= 60 * 60;
+						case 3: windowSeconds *= 60 * 60;
 							break;
-						case 4: nowTicks *= 60;
+						case 4: windowSeconds *= 60;
 							break;
 						case 5:
 							break;
@@ -901,7 +891,7 @@ namespace DalroTo.DotPrint.MiroLin
 					}
 					evtIDQuery += "and (" +
 							@"TimeCreated[timediff(@SystemTime) &lt;= " +
-							nowTicks + "000]) ";
+							windowSeconds + "000]) ";
 				}
 				queryString = queryLevel + evtIDQuery + ")";
 			}
@@ -1036,8 +1026,7 @@ namespace DalroTo.DotPrint.MiroLin
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TPEvents.cpp", 603, "using text from user data: '{0}'", new object[] { msgString });
 					}
 				}
-				var message = msgString;
-				return message;
+				return msgString;
 			}
 			catch (Exception e)
 			{
