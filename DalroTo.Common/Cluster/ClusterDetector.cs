@@ -140,10 +140,10 @@ namespace DalroTo.Common.Cluster
 			{
 				string strSpooler = arrSpooler[i];
 				IpHandler resHandler = new IpHandler();
-				string strQuorumName;
+				string strNetworkName;
 				try
 				{
-					strQuorumName = config.GetNetworkName(strSpooler);
+					strNetworkName = config.GetNetworkName(strSpooler);
 				}
 				catch (Exception)
 				{
@@ -154,9 +154,9 @@ namespace DalroTo.Common.Cluster
 				}
 				// A spooler resource matches when its network name resolves to an address the
 				// requested host also resolves to; the first match wins.
-				if ((!string.IsNullOrEmpty(strQuorumName) && resHandler.Resolve(strQuorumName)) && handler.CompareIps(resHandler.IPs))
+				if ((!string.IsNullOrEmpty(strNetworkName) && resHandler.Resolve(strNetworkName)) && handler.CompareIps(resHandler.IPs))
 				{
-					check.strSpoolerResourceNetworkName = strQuorumName;
+					check.strSpoolerResourceNetworkName = strNetworkName;
 					check.isSpoolerResource = true;
 
 					this.UnlockObject();
@@ -176,7 +176,7 @@ namespace DalroTo.Common.Cluster
 		public ClusterDetectionResult ProcessCheck(string strRemoteHost)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "ClusterDetector.cpp", 37, "{0}", "Entering ClusterDetector::ProcessCheck");
-			return this.ProcessCheck(strRemoteHost, (string)null, (string)null);
+			return this.ProcessCheck(strRemoteHost, null, null);
 		}
 
 		public void Cancel()
