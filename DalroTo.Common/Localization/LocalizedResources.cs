@@ -49,7 +49,7 @@ public class LocalizedResources:IDisposable
 		lock (lockObject)
 		{
 			ResourceManager rm = null;
-			if (resources.TryGetValue(Key(Assembly.GetCallingAssembly()), out rm) == false)
+			if (!resources.TryGetValue(Key(Assembly.GetCallingAssembly()), out rm))
 			{
 				return;
 			}
@@ -76,13 +76,13 @@ public class LocalizedResources:IDisposable
 	}
 		
 	// selection resource stream for actual thread
-	protected static ResourceManager GetResourceStream(Assembly snapIn)
+	protected static ResourceManager GetResourceManager(Assembly snapIn)
 	{
 		// locks member for thread safety
 		lock (lockObject)
 		{
 			ResourceManager rm = null;
-			if (resources.TryGetValue(Key(snapIn), out rm) == false)
+			if (!resources.TryGetValue(Key(snapIn), out rm))
 			{
 				return null;
 			}
@@ -96,7 +96,7 @@ public class LocalizedResources:IDisposable
 			return string.Empty;
 		}
 
-		ResourceManager rm = GetResourceStream(Assembly.GetCallingAssembly());
+		ResourceManager rm = GetResourceManager(Assembly.GetCallingAssembly());
 		if (rm == null)
 		{
 			return string.Empty;
@@ -106,8 +106,7 @@ public class LocalizedResources:IDisposable
 		{
 			// A missing key yields null, so Replace throws and the catch returns empty. Literal \n
 			// becomes a line break, e.g. "A\nB" gives two lines.
-			string strResourceString = rm.GetString(strIdentifier).Replace("\\n",Environment.NewLine);
-			return strResourceString;
+			return rm.GetString(strIdentifier).Replace("\\n",Environment.NewLine);
 		}
 		catch (Exception e)
 		{
@@ -124,7 +123,7 @@ public class LocalizedResources:IDisposable
 			return null;
 		}
 
-		ResourceManager rm = GetResourceStream(Assembly.GetCallingAssembly());
+		ResourceManager rm = GetResourceManager(Assembly.GetCallingAssembly());
 		if (rm == null)
 		{
 			return null;
@@ -132,8 +131,7 @@ public class LocalizedResources:IDisposable
 
 		try
 		{
-			object objectResource = rm.GetObject(strIdentifier);
-			return objectResource;
+			return rm.GetObject(strIdentifier);
 		}
 		catch (Exception e)
 		{
