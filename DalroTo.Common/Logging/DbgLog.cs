@@ -56,15 +56,15 @@ public class DbgLog : IDisposable
 				// gives C:\App\NLog.dll.
 				string strNLogPath = Assembly.GetCallingAssembly().Location;
 				// get trailing backslash
-				int nLastBackslash = strNLogPath.LastIndexOf (System.IO.Path.DirectorySeparatorChar);
+				int nLastSeparator = strNLogPath.LastIndexOf (System.IO.Path.DirectorySeparatorChar);
 				// Returning here leaves the members null, so every later log call does nothing.
-				if (nLastBackslash <= 0)
+				if (nLastSeparator <= 0)
 				{
 					return;
 				}
 
 				// append Nlog.dll
-				strNLogPath = strNLogPath.Substring(0, nLastBackslash + 1);
+				strNLogPath = strNLogPath.Substring(0, nLastSeparator + 1);
 				strNLogPath += NLogFileName;
 
 				nlogLib = Assembly.LoadFile(strNLogPath);
@@ -204,7 +204,7 @@ public class DbgLog : IDisposable
 			
 		// try to find logger within map	
 		object logger = null;
-		if (loggerMap.ContainsKey(strLoggerName) == false)
+		if (!loggerMap.ContainsKey(strLoggerName))
 		{
 			// try to insert if not existent
 			object [] args = new object[1];
