@@ -31,16 +31,16 @@ namespace DalroTo.Common.UIComponents
 
 		public GradientPanel()
 		{
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				base.DoubleBuffered = true;
 				gradientEnabled = true;
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(disposing: true);
 				}
@@ -52,15 +52,12 @@ namespace DalroTo.Common.UIComponents
 			base.OnPaint(e);
 			if (gradientEnabled)
 			{
-				Color controlDark = SystemColors.ControlDark;
-				Color control = SystemColors.Control;
-				LinearGradientBrush linearGradientBrush = new LinearGradientBrush(base.ClientRectangle, control, controlDark, LinearGradientMode.Vertical);
-				Rectangle clientRectangle = base.ClientRectangle;
+				LinearGradientBrush linearGradientBrush = new LinearGradientBrush(base.ClientRectangle, SystemColors.Control, SystemColors.ControlDark, LinearGradientMode.Vertical);
 				// Painted after base.OnPaint, so the gradient covers the plain background fill.
-				e.Graphics.FillRectangle(linearGradientBrush, clientRectangle);
+				e.Graphics.FillRectangle(linearGradientBrush, base.ClientRectangle);
 				if (linearGradientBrush != null)
 				{
-					((System.IDisposable)linearGradientBrush).Dispose();
+					linearGradientBrush.Dispose();
 				}
 			}
 		}

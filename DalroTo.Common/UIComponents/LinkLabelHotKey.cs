@@ -36,7 +36,7 @@ namespace DalroTo.Common.UIComponents
 
 		public LinkLabelHotKey()
 		{
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				base.UseMnemonic = true;
@@ -44,11 +44,11 @@ namespace DalroTo.Common.UIComponents
 				alternateCursor = null;
 				// Captured before any override, so clearing AlternateCursor can return to it.
 				labelCursor = base.Cursor;
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(disposing: true);
 				}

@@ -67,16 +67,16 @@ namespace DalroTo.Common.UIComponents
 
 		public TaskItem()
 		{
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				InitializeComponent();
 				UpdateMinSize();
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(disposing: true);
 				}
@@ -163,10 +163,8 @@ namespace DalroTo.Common.UIComponents
 			base.OnResize(e);
 			// Centres the icon and the label vertically whenever the row height changes, such as
 			// under a minimum task height.
-			int num = picImage.Height / 2;
-			picImage.Top = base.Height / 2 - num;
-			int num2 = lblTask.Height / 2;
-			lblTask.Top = base.Height / 2 - num2;
+			picImage.Top = base.Height / 2 - picImage.Height / 2;
+			lblTask.Top = base.Height / 2 - lblTask.Height / 2;
 		}
 
 		static TaskItem()
