@@ -53,7 +53,7 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool flag = false;
+				bool anyEnabled = false;
 				IEnumerator enumerator = base.Controls.GetEnumerator();
 				try
 				{
@@ -62,7 +62,7 @@ namespace DalroTo.Common.UIComponents
 						TaskItem taskItem = (TaskItem)enumerator.Current;
 						if (taskItem != mainTask)
 						{
-							flag |= taskItem.Enabled;
+							anyEnabled |= taskItem.Enabled;
 						}
 					}
 				}
@@ -73,12 +73,11 @@ namespace DalroTo.Common.UIComponents
 						disposable.Dispose();
 					}
 				}
-				return flag;
+				return anyEnabled;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				bool flag = true;
 				IEnumerator enumerator = base.Controls.GetEnumerator();
 				try
 				{
@@ -89,7 +88,7 @@ namespace DalroTo.Common.UIComponents
 						{
 							continue;
 						}
-						if (value == flag)
+						if (value)
 						{
 							// Turning sub-tasks back on restores each row's own state, read from
 							// the CollapsiblePanel.Task in its Tag; turning them off disables them
@@ -137,15 +136,15 @@ namespace DalroTo.Common.UIComponents
 
 		public TaskItemList()
 		{
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				InitializeComponent();
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(disposing: true);
 				}
@@ -154,19 +153,19 @@ namespace DalroTo.Common.UIComponents
 
 		public void AddTaskItem(TaskItem task)
 		{
-			int num = 0;
-			uint num2 = 0u;
+			int nextTop = 0;
+			uint tabIndex = 0u;
 			foreach (TaskItem control in base.Controls)
 			{
 				// Bottom of the lowest existing row, so the new task goes below everything; tab
 				// order is renumbered as it goes.
-				num = Math.Max(num, control.Top + control.Height);
-				control.TabIndex = (int)num2++;
+				nextTop = Math.Max(nextTop, control.Top + control.Height);
+				control.TabIndex = (int)tabIndex++;
 			}
 			base.SuspendLayout();
 			base.Controls.Add(task);
-			task.Location = new Point(0, num);
-			task.TabIndex = (int)num2;
+			task.Location = new Point(0, nextTop);
+			task.TabIndex = (int)tabIndex;
 			task.TabStop = true;
 			task.Visible = true;
 			task.Height = (int)Math.Max((uint)task.MinimumSize.Height, minimumTaskHeight);
@@ -181,10 +180,9 @@ namespace DalroTo.Common.UIComponents
 
 		public void RemoveTaskItem(TaskItem task)
 		{
-			bool flag = true;
-			bool flag2 = false;
-			uint num = 0u;
-			uint num2 = 0u;
+			bool found = false;
+			uint previousTop = 0u;
+			uint tabIndex = 0u;
 			base.SuspendLayout();
 			IEnumerator enumerator = base.Controls.GetEnumerator();
 			try
@@ -194,15 +192,15 @@ namespace DalroTo.Common.UIComponents
 					TaskItem taskItem = (TaskItem)enumerator.Current;
 					if (task == taskItem)
 					{
-						flag2 = true;
-						num = (uint)taskItem.Top;
+						found = true;
+						previousTop = (uint)taskItem.Top;
 					}
 					else
 					{
-						taskItem.TabIndex = (int)num2++;
+						taskItem.TabIndex = (int)tabIndex++;
 						// Only rows after the removed one move: each takes the Top of the row
 						// before it, shifting the stack up.
-						if (flag2 != flag)
+						if (!found)
 						{
 							continue;
 						}
@@ -210,8 +208,8 @@ namespace DalroTo.Common.UIComponents
 					if (task != taskItem)
 					{
 						int top = taskItem.Top;
-						taskItem.Top = (int)num;
-						num = (uint)top;
+						taskItem.Top = (int)previousTop;
+						previousTop = (uint)top;
 					}
 				}
 			}
@@ -222,7 +220,7 @@ namespace DalroTo.Common.UIComponents
 					disposable.Dispose();
 				}
 			}
-			if (flag2)
+			if (found)
 			{
 				base.Controls.Remove(task);
 				base.ResumeLayout(performLayout: false);
@@ -252,7 +250,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			base.Name = "TaskItemList";
 			base.Cursor = Cursors.Hand;
-			base.MinimumSize = new Size(10, 10);
+			base.MinimumSize = new Size((int)InitialWidth, (int)InitialHeight);
 			base.BackColor = Color.Transparent;
 			base.DoubleBuffered = true;
 			referenceFont = SystemFonts.MenuFont;
@@ -264,20 +262,19 @@ namespace DalroTo.Common.UIComponents
 		protected void UpdateDimensions()
 		{
 			preferredHeight = 0u;
-			int num = 10;
-			int num2 = 10;
-			TaskItem taskItem = mainTask;
-			if (taskItem != null)
+			int width = (int)InitialWidth;
+			int minHeight = (int)InitialHeight;
+			if (mainTask != null)
 			{
 				// The minimum height is the main task's height, so a collapsed list still shows
 				// that one row.
-				if (taskItem.MinimumSize.Height > (int)minimumTaskHeight)
+				if (mainTask.MinimumSize.Height > (int)minimumTaskHeight)
 				{
-					num2 = mainTask.MinimumSize.Height;
+					minHeight = mainTask.MinimumSize.Height;
 				}
 				else
 				{
-					num2 = (int)minimumTaskHeight;
+					minHeight = (int)minimumTaskHeight;
 				}
 			}
 			IEnumerator enumerator = base.Controls.GetEnumerator();
@@ -285,17 +282,17 @@ namespace DalroTo.Common.UIComponents
 			{
 				while (enumerator.MoveNext())
 				{
-					TaskItem taskItem2 = (TaskItem)enumerator.Current;
-					num = Math.Max(num, taskItem2.Width);
-					if (taskItem2.MinimumSize.Height > (int)minimumTaskHeight)
+					TaskItem taskItem = (TaskItem)enumerator.Current;
+					width = Math.Max(width, taskItem.Width);
+					if (taskItem.MinimumSize.Height > (int)minimumTaskHeight)
 					{
-						taskItem2.Height = taskItem2.MinimumSize.Height;
+						taskItem.Height = taskItem.MinimumSize.Height;
 					}
 					else
 					{
-						taskItem2.Height = (int)minimumTaskHeight;
+						taskItem.Height = (int)minimumTaskHeight;
 					}
-					preferredHeight += (uint)taskItem2.Height;
+					preferredHeight += (uint)taskItem.Height;
 				}
 			}
 			finally
@@ -305,16 +302,16 @@ namespace DalroTo.Common.UIComponents
 					disposable.Dispose();
 				}
 			}
-			uint num3 = 0u;
+			uint top = 0u;
 			IEnumerator enumerator2 = base.Controls.GetEnumerator();
 			try
 			{
 				while (enumerator2.MoveNext())
 				{
-					TaskItem taskItem3 = (TaskItem)enumerator2.Current;
+					TaskItem taskItem = (TaskItem)enumerator2.Current;
 					// Second pass, after every height is final, so the rows lie end to end from 0.
-					taskItem3.Top = (int)num3;
-					num3 += (uint)taskItem3.Height;
+					taskItem.Top = (int)top;
+					top += (uint)taskItem.Height;
 				}
 			}
 			finally
@@ -324,16 +321,14 @@ namespace DalroTo.Common.UIComponents
 					disposable2.Dispose();
 				}
 			}
-			int num4 = customMinWidth;
-			if (num4 > num)
+			if (customMinWidth > width)
 			{
-				num = num4;
+				width = customMinWidth;
 			}
-			base.MinimumSize = new Size(num, num2);
-			uint num5 = preferredHeight;
+			base.MinimumSize = new Size(width, minHeight);
 			// An empty list falls back to the minimum height, 10, instead of 0.
-			uint num6 = ((num5 > 0) ? num5 : ((uint)num2));
-			base.Size = new Size(num, (int)num6);
+			uint height = ((preferredHeight > 0) ? preferredHeight : ((uint)minHeight));
+			base.Size = new Size(width, (int)height);
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
