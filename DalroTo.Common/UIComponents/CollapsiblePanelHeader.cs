@@ -35,8 +35,8 @@ namespace DalroTo.Common.UIComponents
 
 		protected const uint VerticalSpacing = 3u;
 		protected const uint ControlPadding = 5u;
-		protected const uint GlypHeight = 16u;
-		protected const uint GlypWidth = 16u;
+		protected const uint GlyphHeight = 16u;
+		protected const uint GlyphWidth = 16u;
 		protected const uint BaseMinHeight = 24u;
 		protected const string PanelName = "gradientPanel";
 		protected const string PicStateName = "picStateGlyph";
@@ -53,12 +53,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Combine((Delegate)collapsedHandler, (Delegate)value);
+				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Combine(collapsedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Remove((Delegate)collapsedHandler, (Delegate)value);
+				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Remove(collapsedHandler, value);
 			}
 		}
 
@@ -79,12 +79,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Combine((Delegate)expandedHandler, (Delegate)value);
+				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Combine(expandedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Remove((Delegate)expandedHandler, (Delegate)value);
+				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Remove(expandedHandler, value);
 			}
 		}
 
@@ -103,12 +103,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Combine((Delegate)helpClickedHandler, (Delegate)value);
+				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Combine(helpClickedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Remove((Delegate)helpClickedHandler, (Delegate)value);
+				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Remove(helpClickedHandler, value);
 			}
 		}
 
@@ -128,12 +128,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return ((GradientPanel)base.Controls["gradientPanel"]).GradientEnabled;
+				return ((GradientPanel)base.Controls[PanelName]).GradientEnabled;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((GradientPanel)base.Controls["gradientPanel"]).GradientEnabled = value;
+				((GradientPanel)base.Controls[PanelName]).GradientEnabled = value;
 				// The panel paints the gradient, so the header is repainted to show the change.
 				Invalidate();
 			}
@@ -145,12 +145,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picStateGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicStateName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picStateGlyph")).Tag = value;
+				((PictureBox)GetControl(PicStateName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -161,12 +161,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picAdditionalGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicAddName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picAdditionalGlyph")).Tag = value;
+				((PictureBox)GetControl(PicAddName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -175,11 +175,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((PictureBox)GetControl("picAdditionalGlyph")).Image;
+				return ((PictureBox)GetControl(PicAddName)).Image;
 			}
 			set
 			{
-				((PictureBox)GetControl("picAdditionalGlyph")).Image = value;
+				((PictureBox)GetControl(PicAddName)).Image = value;
 			}
 		}
 
@@ -188,11 +188,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblBoldCaption")).Text;
+				return ((LinkLabelHotKey)GetControl(LblBoldName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
+				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
 				linkLabelHotKey.Text = value;
 				// The caption is shown only when its text is non-empty, so null or empty text
 				// hides it and closes the gap in the layout.
@@ -206,11 +206,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblNormalCaption")).Text;
+				return ((LinkLabelHotKey)GetControl(LblNormalName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblNormalCaption");
+				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblNormalName);
 				linkLabelHotKey.Text = value;
 				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
@@ -223,12 +223,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picHelpGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicHelpName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picHelpGlyph")).Tag = value;
+				((PictureBox)GetControl(PicHelpName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -237,11 +237,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((PictureBox)GetControl("picHelpGlyph")).Image;
+				return ((PictureBox)GetControl(PicHelpName)).Image;
 			}
 			set
 			{
-				((PictureBox)GetControl("picHelpGlyph")).Image = value;
+				((PictureBox)GetControl(PicHelpName)).Image = value;
 			}
 		}
 
@@ -250,11 +250,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblHelp")).Text;
+				return ((LinkLabelHotKey)GetControl(LblHelpName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblHelp");
+				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblHelpName);
 				linkLabelHotKey.Text = value;
 				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
@@ -297,11 +297,11 @@ namespace DalroTo.Common.UIComponents
 			set
 			{
 				isCollapseEnabled = value;
-				GradientPanel gradientPanel = (GradientPanel)base.Controls["gradientPanel"];
-				PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
-				PictureBox pictureBox2 = (PictureBox)GetControl("picAdditionalGlyph");
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
-				LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
+				GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
+				PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
+				PictureBox pictureBox2 = (PictureBox)GetControl(PicAddName);
+				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
+				LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl(LblNormalName);
 				// Disabling collapse removes the hand cursor and takes the captions out of the tab
 				// order, because clicking them would no longer do anything.
 				System.Windows.Forms.Cursor cursor = (value ? System.Windows.Forms.Cursors.Hand : System.Windows.Forms.Cursors.Default);
@@ -378,7 +378,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				return;
 			}
-			PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
+			PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
 			if (isCollapsed)
 			{
 				isCollapsed = false;
@@ -397,25 +397,22 @@ namespace DalroTo.Common.UIComponents
 		{
 			System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			System.Resources.ResourceManager resourceManager = new System.Resources.ResourceManager("DalroTo.Common.UIComponents.Resources", executingAssembly);
-			if ((object)resourceManager == null)
+			if (resourceManager == null)
 			{
 				throw new Exception("Resource stream 'DalroTo.Common.UIComponents.Resources' not found.");
 			}
-			Image image = (Image)resourceManager.GetObject("CollapsedHorizontal");
-			imgCollapsed = image;
-			if ((object)image == null)
+			imgCollapsed = (Image)resourceManager.GetObject("CollapsedHorizontal");
+			if (imgCollapsed == null)
 			{
 				throw new Exception("CollapsedHorizontal image not found in resource stream.");
 			}
-			Image image2 = (Image)resourceManager.GetObject("ExpandedHorizontal");
-			imgExpanded = image2;
-			if ((object)image2 == null)
+			imgExpanded = (Image)resourceManager.GetObject("ExpandedHorizontal");
+			if (imgExpanded == null)
 			{
 				throw new Exception("ExpandedHorizontal image not found in resource stream.");
 			}
-			Image image3 = (Image)resourceManager.GetObject("Help");
-			imgHelp = image3;
-			if ((object)image3 == null)
+			imgHelp = (Image)resourceManager.GetObject("Help");
+			if (imgHelp == null)
 			{
 				throw new Exception("Help image not found in resource stream.");
 			}
@@ -426,127 +423,127 @@ namespace DalroTo.Common.UIComponents
 			LinkLabelHotKey lblNormalCaption = new LinkLabelHotKey();
 			PictureBox picHelpGlyph = new PictureBox();
 			LinkLabelHotKey lblHelp = new LinkLabelHotKey();
-			((Control)gradientPanel).SuspendLayout();
+			gradientPanel.SuspendLayout();
 			((global::System.ComponentModel.ISupportInitialize)picStateGlyph).BeginInit();
 			((global::System.ComponentModel.ISupportInitialize)picAdditionalGlyph).BeginInit();
 			((global::System.ComponentModel.ISupportInitialize)picHelpGlyph).BeginInit();
-			((Control)this).SuspendLayout();
-			((Control)gradientPanel).Controls.Add(picStateGlyph);
-			((Control)gradientPanel).Controls.Add(picAdditionalGlyph);
-			((Control)gradientPanel).Controls.Add(lblBoldCaption);
-			((Control)gradientPanel).Controls.Add(lblNormalCaption);
-			((Control)gradientPanel).Controls.Add(picHelpGlyph);
-			((Control)gradientPanel).Controls.Add(lblHelp);
-			((Control)gradientPanel).Cursor = System.Windows.Forms.Cursors.Hand;
+			this.SuspendLayout();
+			gradientPanel.Controls.Add(picStateGlyph);
+			gradientPanel.Controls.Add(picAdditionalGlyph);
+			gradientPanel.Controls.Add(lblBoldCaption);
+			gradientPanel.Controls.Add(lblNormalCaption);
+			gradientPanel.Controls.Add(picHelpGlyph);
+			gradientPanel.Controls.Add(lblHelp);
+			gradientPanel.Cursor = System.Windows.Forms.Cursors.Hand;
 			gradientPanel.GradientEnabled = true;
-			((Control)gradientPanel).Location = new System.Drawing.Point(0, 0);
-			((Control)gradientPanel).Name = "gradientPanel";
-			((Control)gradientPanel).TabIndex = 0;
-			((Control)gradientPanel).Click += new System.EventHandler(ChildControl_Click);
-			((Control)picStateGlyph).Name = "picStateGlyph";
-			((Control)picStateGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picStateGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picStateGlyph).Location = new System.Drawing.Point(5, Height / 2 - 8);
-			((Control)picStateGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picStateGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picStateGlyph).Size = new System.Drawing.Size(16, 16);
+			gradientPanel.Location = new System.Drawing.Point(0, 0);
+			gradientPanel.Name = PanelName;
+			gradientPanel.TabIndex = 0;
+			gradientPanel.Click += new System.EventHandler(ChildControl_Click);
+			picStateGlyph.Name = PicStateName;
+			picStateGlyph.BackColor = System.Drawing.Color.Transparent;
+			picStateGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picStateGlyph.Location = new System.Drawing.Point((int)ControlPadding, Height / 2 - (int)GlyphHeight / 2);
+			picStateGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picStateGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picStateGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picStateGlyph.TabStop = false;
 			picStateGlyph.Image = imgExpanded;
-			((Control)picStateGlyph).Click += new System.EventHandler(ChildControl_Click);
-			((Control)picStateGlyph).Tag = true;
-			((Control)picAdditionalGlyph).Name = "picAdditionalGlyph";
-			((Control)picAdditionalGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picAdditionalGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picAdditionalGlyph).Location = new System.Drawing.Point(((Control)picStateGlyph).Left, ((Control)picStateGlyph).Top);
-			((Control)picAdditionalGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picAdditionalGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picAdditionalGlyph).Size = new System.Drawing.Size(16, 16);
+			picStateGlyph.Click += new System.EventHandler(ChildControl_Click);
+			picStateGlyph.Tag = true;
+			picAdditionalGlyph.Name = PicAddName;
+			picAdditionalGlyph.BackColor = System.Drawing.Color.Transparent;
+			picAdditionalGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picAdditionalGlyph.Location = new System.Drawing.Point(picStateGlyph.Left, picStateGlyph.Top);
+			picAdditionalGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picAdditionalGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picAdditionalGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picAdditionalGlyph.TabStop = false;
 			picAdditionalGlyph.Image = null;
-			((Control)picAdditionalGlyph).Visible = false;
-			((Control)picAdditionalGlyph).Tag = false;
-			((Control)picAdditionalGlyph).Click += new System.EventHandler(ChildControl_Click);
-			((Control)lblBoldCaption).Name = "lblBoldCaption";
+			picAdditionalGlyph.Visible = false;
+			picAdditionalGlyph.Tag = false;
+			picAdditionalGlyph.Click += new System.EventHandler(ChildControl_Click);
+			lblBoldCaption.Name = LblBoldName;
 			lblBoldCaption.ActiveLinkColor = System.Drawing.Color.Black;
-			((Control)lblBoldCaption).BackColor = System.Drawing.Color.Transparent;
+			lblBoldCaption.BackColor = System.Drawing.Color.Transparent;
 			lblBoldCaption.LinkColor = System.Drawing.Color.Black;
 			lblBoldCaption.VisitedLinkColor = System.Drawing.Color.Black;
-			((Label)lblBoldCaption).AutoSize = true;
-			((Control)lblBoldCaption).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblBoldCaption).Font = System.Drawing.SystemFonts.CaptionFont;
+			lblBoldCaption.AutoSize = true;
+			lblBoldCaption.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblBoldCaption.Font = System.Drawing.SystemFonts.CaptionFont;
 			lblBoldCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			lblBoldCaption.LinkBehavior = LinkBehavior.NeverUnderline;
 			lblBoldCaption.Text = "BoldCaption";
-			((Control)lblBoldCaption).Tag = true;
-			((Control)lblBoldCaption).TabIndex = 1;
+			lblBoldCaption.Tag = true;
+			lblBoldCaption.TabIndex = 1;
 			lblBoldCaption.TabStop = true;
 			lblBoldCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			uint num = (uint)(((Control)picAdditionalGlyph).Width + ((Control)picAdditionalGlyph).Left + 5);
-			int num2 = ((Control)lblBoldCaption).Height / 2;
-			((Control)lblBoldCaption).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			uint num3 = (uint)(((Control)lblBoldCaption).Width + 26);
-			((Control)lblNormalCaption).Name = "lblNormalCaption";
+			uint num = (uint)(picAdditionalGlyph.Width + picAdditionalGlyph.Left + (int)ControlPadding);
+			int num2 = lblBoldCaption.Height / 2;
+			lblBoldCaption.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
+			uint num3 = (uint)(lblBoldCaption.Width + 26);
+			lblNormalCaption.Name = LblNormalName;
 			lblNormalCaption.ActiveLinkColor = System.Drawing.Color.Black;
-			((Control)lblNormalCaption).BackColor = System.Drawing.Color.Transparent;
+			lblNormalCaption.BackColor = System.Drawing.Color.Transparent;
 			lblNormalCaption.LinkColor = System.Drawing.Color.Black;
 			lblNormalCaption.VisitedLinkColor = System.Drawing.Color.Black;
-			((Label)lblNormalCaption).AutoSize = true;
-			((Control)lblNormalCaption).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblNormalCaption).Font = System.Drawing.SystemFonts.MenuFont;
+			lblNormalCaption.AutoSize = true;
+			lblNormalCaption.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblNormalCaption.Font = System.Drawing.SystemFonts.MenuFont;
 			lblNormalCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			lblNormalCaption.LinkBehavior = LinkBehavior.NeverUnderline;
 			lblNormalCaption.Text = "NormalCaption";
-			((Control)lblNormalCaption).Tag = true;
-			((Control)lblNormalCaption).TabIndex = 2;
+			lblNormalCaption.Tag = true;
+			lblNormalCaption.TabIndex = 2;
 			lblNormalCaption.TabStop = true;
 			lblNormalCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(((Control)lblBoldCaption).Width + ((Control)lblBoldCaption).Left + 5);
-			num2 = ((Control)lblNormalCaption).Height / 2;
-			((Control)lblNormalCaption).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)((Control)lblNormalCaption).Width + num3 + 5;
-			num = (uint)(((Control)lblNormalCaption).Width + ((Control)lblNormalCaption).Left + 5);
-			((Control)picHelpGlyph).Name = "picHelpGlyph";
-			((Control)picHelpGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picHelpGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picHelpGlyph).Location = new System.Drawing.Point((int)num, ((Control)picAdditionalGlyph).Top);
-			((Control)picHelpGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picHelpGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picHelpGlyph).Size = new System.Drawing.Size(16, 16);
+			num = (uint)(lblBoldCaption.Width + lblBoldCaption.Left + (int)ControlPadding);
+			num2 = lblNormalCaption.Height / 2;
+			lblNormalCaption.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
+			num3 = (uint)lblNormalCaption.Width + num3 + ControlPadding;
+			num = (uint)(lblNormalCaption.Width + lblNormalCaption.Left + (int)ControlPadding);
+			picHelpGlyph.Name = PicHelpName;
+			picHelpGlyph.BackColor = System.Drawing.Color.Transparent;
+			picHelpGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picHelpGlyph.Location = new System.Drawing.Point((int)num, picAdditionalGlyph.Top);
+			picHelpGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picHelpGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picHelpGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picHelpGlyph.TabStop = false;
 			picHelpGlyph.Image = imgHelp;
-			((Control)picHelpGlyph).Tag = true;
-			((Control)picHelpGlyph).Click += new System.EventHandler(ChildControl_Click);
-			num3 = (uint)((Control)picHelpGlyph).Width + num3 + 5;
-			((Control)lblHelp).Name = "lblHelp";
+			picHelpGlyph.Tag = true;
+			picHelpGlyph.Click += new System.EventHandler(ChildControl_Click);
+			num3 = (uint)picHelpGlyph.Width + num3 + ControlPadding;
+			lblHelp.Name = LblHelpName;
 			lblHelp.ActiveLinkColor = System.Drawing.Color.Red;
-			((Control)lblHelp).BackColor = System.Drawing.Color.Transparent;
+			lblHelp.BackColor = System.Drawing.Color.Transparent;
 			lblHelp.LinkColor = System.Drawing.Color.Blue;
 			lblHelp.VisitedLinkColor = System.Drawing.Color.Blue;
-			((Label)lblHelp).AutoSize = true;
-			((Control)lblHelp).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblHelp).Font = System.Drawing.SystemFonts.MenuFont;
+			lblHelp.AutoSize = true;
+			lblHelp.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblHelp.Font = System.Drawing.SystemFonts.MenuFont;
 			lblHelp.LinkBehavior = LinkBehavior.HoverUnderline;
 			lblHelp.Text = "HelpText";
-			((Control)lblHelp).Tag = true;
-			((Control)lblHelp).TabIndex = 2;
+			lblHelp.Tag = true;
+			lblHelp.TabIndex = 2;
 			lblHelp.TabStop = true;
 			lblHelp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(((Control)picHelpGlyph).Width + ((Control)picHelpGlyph).Left + 5);
-			num2 = ((Control)lblHelp).Height / 2;
-			((Control)lblHelp).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)((Control)lblHelp).Width + num3 + 10;
-			((Control)this).Name = "CollapsiblePanelHeader";
-			((Control)this).Controls.Add(gradientPanel);
+			num = (uint)(picHelpGlyph.Width + picHelpGlyph.Left + (int)ControlPadding);
+			num2 = lblHelp.Height / 2;
+			lblHelp.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
+			num3 = (uint)lblHelp.Width + num3 + 10;
+			this.Name = "CollapsiblePanelHeader";
+			this.Controls.Add(gradientPanel);
 			DoubleBuffered = true;
-			((Control)this).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)this).MinimumSize = new System.Drawing.Size((int)num3, 24);
-			((Control)this).Size = new System.Drawing.Size((int)num3, 24);
-			((Control)gradientPanel).ResumeLayout(false);
-			((Control)gradientPanel).PerformLayout();
+			this.Cursor = System.Windows.Forms.Cursors.Hand;
+			this.MinimumSize = new System.Drawing.Size((int)num3, (int)BaseMinHeight);
+			this.Size = new System.Drawing.Size((int)num3, (int)BaseMinHeight);
+			gradientPanel.ResumeLayout(false);
+			gradientPanel.PerformLayout();
 			((global::System.ComponentModel.ISupportInitialize)picStateGlyph).EndInit();
 			((global::System.ComponentModel.ISupportInitialize)picAdditionalGlyph).EndInit();
 			((global::System.ComponentModel.ISupportInitialize)picHelpGlyph).EndInit();
-			((Control)this).ResumeLayout(false);
+			this.ResumeLayout(false);
 			UpdatePanelHeader();
 		}
 
@@ -554,7 +551,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// An empty name yields null. A name that no child has also yields null, so callers
 			// that cast and dereference will fail on a misspelt name.
-			return (string.IsNullOrEmpty(controlName) ? ((object)null) : ((Control)((GradientPanel)base.Controls["gradientPanel"]).Controls[controlName]));
+			return (string.IsNullOrEmpty(controlName) ? ((object)null) : ((GradientPanel)base.Controls[PanelName]).Controls[controlName]);
 		}
 
 		/// <summary>
@@ -570,43 +567,43 @@ namespace DalroTo.Common.UIComponents
 		protected void UpdatePanelHeader()
 		{
 			uint num = 0u;
-			System.Drawing.Size size = new System.Drawing.Size(0, 24);
-			GradientPanel gradientPanel = (GradientPanel)base.Controls["gradientPanel"];
-			PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
-			PictureBox pictureBox2 = (PictureBox)GetControl("picAdditionalGlyph");
-			LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
-			LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
-			PictureBox pictureBox3 = (PictureBox)GetControl("picHelpGlyph");
-			LinkLabelHotKey linkLabelHotKey3 = (LinkLabelHotKey)GetControl("lblHelp");
-			((Control)gradientPanel).Location = new System.Drawing.Point(0, 0);
-			((Control)gradientPanel).Size = Size;
+			System.Drawing.Size size = new System.Drawing.Size(0, (int)BaseMinHeight);
+			GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
+			PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
+			PictureBox pictureBox2 = (PictureBox)GetControl(PicAddName);
+			LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl(LblNormalName);
+			PictureBox pictureBox3 = (PictureBox)GetControl(PicHelpName);
+			LinkLabelHotKey linkLabelHotKey3 = (LinkLabelHotKey)GetControl(LblHelpName);
+			gradientPanel.Location = new System.Drawing.Point(0, 0);
+			gradientPanel.Size = Size;
 			// Each child's Tag holds a boxed bool meaning "show this part". The unboxing casts
 			// throw if a Tag is ever set to anything other than a bool.
-			if ((bool)((Control)pictureBox).Tag)
+			if ((bool)pictureBox.Tag)
 			{
 				// The header is at least 24 pixels tall, and at least 6 pixels taller than any
 				// visible part, which leaves 3 pixels above and below.
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox).Height + 6);
+				size.Height = System.Math.Max(size.Height, pictureBox.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)pictureBox2).Tag)
+			if ((bool)pictureBox2.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox2).Height + 6);
+				size.Height = System.Math.Max(size.Height, pictureBox2.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey).Tag)
+			if ((bool)linkLabelHotKey.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey).Height + 6);
+				size.Height = System.Math.Max(size.Height, linkLabelHotKey.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey2).Tag)
+			if ((bool)linkLabelHotKey2.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey2).Height + 6);
+				size.Height = System.Math.Max(size.Height, linkLabelHotKey2.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)pictureBox3).Tag)
+			if ((bool)pictureBox3.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox3).Height + 6);
+				size.Height = System.Math.Max(size.Height, pictureBox3.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey3).Tag)
+			if ((bool)linkLabelHotKey3.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey3).Height + 6);
+				size.Height = System.Math.Max(size.Height, linkLabelHotKey3.Height + 2 * (int)VerticalSpacing);
 			}
 
 			// The computed height is scaled by the desktop's vertical DPI relative to 96. For
@@ -624,66 +621,66 @@ namespace DalroTo.Common.UIComponents
 					size.Height = size.Height * deviceCaps / 96;
 				}
 			}
-			if ((bool)((Control)pictureBox).Tag)
+			if ((bool)pictureBox.Tag)
 			{
 				// A positive PreferredHeight takes over from the computed height as the line that
 				// parts are centred on. 16-pixel glyphs are centred with the offset of 8.
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
-				((Control)pictureBox).Visible = true;
-				((Control)pictureBox).Location = new System.Drawing.Point(5, num3 / 2 - 8);
-				num = (uint)(((Control)pictureBox).Width + 5);
+				pictureBox.Visible = true;
+				pictureBox.Location = new System.Drawing.Point((int)ControlPadding, num3 / 2 - (int)GlyphHeight / 2);
+				num = (uint)(pictureBox.Width + (int)ControlPadding);
 			}
 			else
 			{
-				((Control)pictureBox).Visible = false;
+				pictureBox.Visible = false;
 			}
-			if ((bool)((Control)pictureBox2).Tag)
+			if ((bool)pictureBox2.Tag)
 			{
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
 				// Each visible part after the first is separated by the 5-pixel padding. Hidden
 				// parts take no space.
-				num += 5;
-				((Control)pictureBox2).Visible = true;
-				((Control)pictureBox2).Location = new System.Drawing.Point((int)num, num3 / 2 - 8);
-				num = (uint)((Control)pictureBox2).Width + num;
+				num += ControlPadding;
+				pictureBox2.Visible = true;
+				pictureBox2.Location = new System.Drawing.Point((int)num, num3 / 2 - (int)GlyphHeight / 2);
+				num = (uint)pictureBox2.Width + num;
 			}
 			else
 			{
-				((Control)pictureBox2).Visible = false;
+				pictureBox2.Visible = false;
 			}
-			if ((bool)((Control)linkLabelHotKey).Tag)
+			if ((bool)linkLabelHotKey.Tag)
 			{
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += 5;
-				((Control)linkLabelHotKey).Visible = true;
-				((Control)linkLabelHotKey).Location = new System.Drawing.Point((int)num, num3 / 2 - ((Control)linkLabelHotKey).Height / 2);
-				num = (uint)((Control)linkLabelHotKey).Width + num;
+				num += ControlPadding;
+				linkLabelHotKey.Visible = true;
+				linkLabelHotKey.Location = new System.Drawing.Point((int)num, num3 / 2 - linkLabelHotKey.Height / 2);
+				num = (uint)linkLabelHotKey.Width + num;
 			}
 			else
 			{
-				((Control)linkLabelHotKey).Visible = false;
+				linkLabelHotKey.Visible = false;
 			}
-			if ((bool)((Control)linkLabelHotKey2).Tag)
+			if ((bool)linkLabelHotKey2.Tag)
 			{
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += 5;
-				((Control)linkLabelHotKey2).Visible = true;
-				((Control)linkLabelHotKey2).Location = new System.Drawing.Point((int)num, num3 / 2 - ((Control)linkLabelHotKey2).Height / 2);
-				num = (uint)((Control)linkLabelHotKey2).Width + num;
+				num += ControlPadding;
+				linkLabelHotKey2.Visible = true;
+				linkLabelHotKey2.Location = new System.Drawing.Point((int)num, num3 / 2 - linkLabelHotKey2.Height / 2);
+				num = (uint)linkLabelHotKey2.Width + num;
 			}
 			else
 			{
-				((Control)linkLabelHotKey2).Visible = false;
+				linkLabelHotKey2.Visible = false;
 			}
 
-			uint num4 = (((bool)((Control)linkLabelHotKey3).Tag) ? ((uint)(((Control)linkLabelHotKey3).Width + 5)) : 0);
-			uint num5 = (((bool)((Control)pictureBox3).Tag) ? ((uint)(((Control)pictureBox3).Width + 5)) : 0) + num4;
+			uint num4 = (((bool)linkLabelHotKey3.Tag) ? ((uint)(linkLabelHotKey3.Width + (int)ControlPadding)) : 0);
+			uint num5 = (((bool)pictureBox3.Tag) ? ((uint)(pictureBox3.Width + (int)ControlPadding)) : 0) + num4;
 			// The minimum width covers the left group, the right group and a final 5-pixel margin.
-			size.Width = (int)(num + num5 + 5);
+			size.Width = (int)(num + num5 + ControlPadding);
 
 			// Unsigned wraparound: adding 0xFFFFFFFB is the same as subtracting 5, so num6 = Width
 			// - 5 - num5. The help glyph and the help link are anchored to the right edge. For
@@ -691,29 +688,29 @@ namespace DalroTo.Common.UIComponents
 			// num6 = 209, and the glyph lands at x = 214.
 			uint num6 = (uint)Width + (0xFFFFFFFBu - num5);
 
-			if ((bool)((Control)pictureBox3).Tag)
+			if ((bool)pictureBox3.Tag)
 			{
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num6 = num6 + 5;
-				((Control)pictureBox3).Visible = true;
-				((Control)pictureBox3).Location = new System.Drawing.Point((int)num6, num3 / 2 - 8);
-				num6 = (uint)((Control)pictureBox3).Width + num6;
+				num6 = num6 + ControlPadding;
+				pictureBox3.Visible = true;
+				pictureBox3.Location = new System.Drawing.Point((int)num6, num3 / 2 - (int)GlyphHeight / 2);
+				num6 = (uint)pictureBox3.Width + num6;
 			}
 			else
 			{
-				((Control)pictureBox3).Visible = false;
+				pictureBox3.Visible = false;
 			}
-			if ((bool)((Control)linkLabelHotKey3).Tag)
+			if ((bool)linkLabelHotKey3.Tag)
 			{
 				int num2 = preferredHeight;
 				int num3 = ((num2 > 0) ? num2 : size.Height);
-				((Control)linkLabelHotKey3).Visible = true;
-				((Control)linkLabelHotKey3).Location = new System.Drawing.Point((int)num6 + 5, num3 / 2 - ((Control)linkLabelHotKey3).Height / 2);
+				linkLabelHotKey3.Visible = true;
+				linkLabelHotKey3.Location = new System.Drawing.Point((int)num6 + (int)ControlPadding, num3 / 2 - linkLabelHotKey3.Height / 2);
 			}
 			else
 			{
-				((Control)linkLabelHotKey3).Visible = false;
+				linkLabelHotKey3.Visible = false;
 			}
 			// Without a preferred height, the control only shrinks to the computed height. With
 			// one, it only grows up to that height and is never reduced.
@@ -740,7 +737,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// A click on the help glyph raises HelpClicked. A click anywhere else on the header
 			// toggles the collapsed state.
-			if (sender == GetControl("picHelpGlyph"))
+			if (sender == GetControl(PicHelpName))
 			{
 				raise_HelpClicked(this);
 			}
@@ -753,7 +750,7 @@ namespace DalroTo.Common.UIComponents
 		protected void HotkeyLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			// The help link raises HelpClicked. The two caption links toggle the collapsed state.
-			if (sender == GetControl("lblHelp"))
+			if (sender == GetControl(LblHelpName))
 			{
 				raise_HelpClicked(this);
 			}
@@ -770,33 +767,33 @@ namespace DalroTo.Common.UIComponents
 			// change skips the relayout.
 			bool flag = false;
 
-			LinkLabelHotKey linkLabel = (LinkLabelHotKey)GetControl("lblBoldCaption");
-			LinkLabelHotKey linkLabel2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
-			LinkLabelHotKey linkLabel3 = (LinkLabelHotKey)GetControl("lblHelp");
+			LinkLabelHotKey linkLabel = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey linkLabel2 = (LinkLabelHotKey)GetControl(LblNormalName);
+			LinkLabelHotKey linkLabel3 = (LinkLabelHotKey)GetControl(LblHelpName);
 			// The system fonts are reapplied on every paint so the header follows changes the user
 			// makes to the system fonts. Each getter makes a new font: the ones only compared are
 			// disposed.
 			using System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont;
 			using System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont;
-			if (!((Control)linkLabel).Font.Equals(captionFont))
+			if (!linkLabel.Font.Equals(captionFont))
 			{
-				((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
+				linkLabel.Font = System.Drawing.SystemFonts.CaptionFont;
 				flag = true;
 			}
 			if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
 				linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (!((Control)linkLabel2).Font.Equals(menuFont))
+			if (!linkLabel2.Font.Equals(menuFont))
 			{
-				((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
+				linkLabel2.Font = System.Drawing.SystemFonts.MenuFont;
 				flag = true;
 			}
 			if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
 				linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (((Control)linkLabel3).Font.Equals(menuFont))
+			if (linkLabel3.Font.Equals(menuFont))
 			{
 				if (!flag)
 				{
@@ -805,7 +802,7 @@ namespace DalroTo.Common.UIComponents
 			}
 			else
 			{
-				((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
+				linkLabel3.Font = System.Drawing.SystemFonts.MenuFont;
 			}
 			// A relayout happens only when a font was replaced. UpdatePanelHeader invalidates the
 			// control, so the next paint finds the fonts equal and stops.
