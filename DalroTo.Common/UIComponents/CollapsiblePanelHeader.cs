@@ -192,11 +192,11 @@ namespace DalroTo.Common.UIComponents
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
-				linkLabelHotKey.Text = value;
+				LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+				lblBoldCaption.Text = value;
 				// The caption is shown only when its text is non-empty, so null or empty text
 				// hides it and closes the gap in the layout.
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				lblBoldCaption.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -210,9 +210,9 @@ namespace DalroTo.Common.UIComponents
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblNormalName);
-				linkLabelHotKey.Text = value;
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+				lblNormalCaption.Text = value;
+				lblNormalCaption.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -254,9 +254,9 @@ namespace DalroTo.Common.UIComponents
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblHelpName);
-				linkLabelHotKey.Text = value;
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
+				lblHelp.Text = value;
+				lblHelp.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -298,23 +298,23 @@ namespace DalroTo.Common.UIComponents
 			{
 				isCollapseEnabled = value;
 				GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
-				PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
-				PictureBox pictureBox2 = (PictureBox)GetControl(PicAddName);
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
-				LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl(LblNormalName);
+				PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
+				PictureBox picAdditionalGlyph = (PictureBox)GetControl(PicAddName);
+				LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+				LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
 				// Disabling collapse removes the hand cursor and takes the captions out of the tab
 				// order, because clicking them would no longer do anything.
 				System.Windows.Forms.Cursor cursor = (value ? System.Windows.Forms.Cursors.Hand : System.Windows.Forms.Cursors.Default);
 				gradientPanel.Cursor = cursor;
-				pictureBox.Cursor = cursor;
-				pictureBox2.Cursor = cursor;
+				picStateGlyph.Cursor = cursor;
+				picAdditionalGlyph.Cursor = cursor;
 				// A null AlternateCursor lets the link label use its own cursor. Default overrides
 				// it while collapsing is disabled.
-				linkLabelHotKey.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
-				linkLabelHotKey2.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
+				lblBoldCaption.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
+				lblNormalCaption.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
 				base.Cursor = cursor;
-				linkLabelHotKey.TabStop = value;
-				linkLabelHotKey2.TabStop = value;
+				lblBoldCaption.TabStop = value;
+				lblNormalCaption.TabStop = value;
 			}
 		}
 
@@ -378,17 +378,17 @@ namespace DalroTo.Common.UIComponents
 			{
 				return;
 			}
-			PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
+			PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
 			if (isCollapsed)
 			{
 				isCollapsed = false;
-				pictureBox.Image = imgExpanded;
+				picStateGlyph.Image = imgExpanded;
 				raise_Expanded(this);
 			}
 			else
 			{
 				isCollapsed = true;
-				pictureBox.Image = imgCollapsed;
+				picStateGlyph.Image = imgCollapsed;
 				raise_Collapsed(this);
 			}
 		}
@@ -478,10 +478,10 @@ namespace DalroTo.Common.UIComponents
 			lblBoldCaption.TabIndex = 1;
 			lblBoldCaption.TabStop = true;
 			lblBoldCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			uint num = (uint)(picAdditionalGlyph.Width + picAdditionalGlyph.Left + (int)ControlPadding);
-			int num2 = lblBoldCaption.Height / 2;
-			lblBoldCaption.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			uint num3 = (uint)(lblBoldCaption.Width + 26);
+			uint x = (uint)(picAdditionalGlyph.Width + picAdditionalGlyph.Left + (int)ControlPadding);
+			int halfLabelHeight = lblBoldCaption.Height / 2;
+			lblBoldCaption.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			uint minWidth = (uint)(lblBoldCaption.Width + 26);
 			lblNormalCaption.Name = LblNormalName;
 			lblNormalCaption.ActiveLinkColor = System.Drawing.Color.Black;
 			lblNormalCaption.BackColor = System.Drawing.Color.Transparent;
@@ -497,15 +497,15 @@ namespace DalroTo.Common.UIComponents
 			lblNormalCaption.TabIndex = 2;
 			lblNormalCaption.TabStop = true;
 			lblNormalCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(lblBoldCaption.Width + lblBoldCaption.Left + (int)ControlPadding);
-			num2 = lblNormalCaption.Height / 2;
-			lblNormalCaption.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)lblNormalCaption.Width + num3 + ControlPadding;
-			num = (uint)(lblNormalCaption.Width + lblNormalCaption.Left + (int)ControlPadding);
+			x = (uint)(lblBoldCaption.Width + lblBoldCaption.Left + (int)ControlPadding);
+			halfLabelHeight = lblNormalCaption.Height / 2;
+			lblNormalCaption.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			minWidth = (uint)lblNormalCaption.Width + minWidth + ControlPadding;
+			x = (uint)(lblNormalCaption.Width + lblNormalCaption.Left + (int)ControlPadding);
 			picHelpGlyph.Name = PicHelpName;
 			picHelpGlyph.BackColor = System.Drawing.Color.Transparent;
 			picHelpGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
-			picHelpGlyph.Location = new System.Drawing.Point((int)num, picAdditionalGlyph.Top);
+			picHelpGlyph.Location = new System.Drawing.Point((int)x, picAdditionalGlyph.Top);
 			picHelpGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picHelpGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picHelpGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
@@ -513,7 +513,7 @@ namespace DalroTo.Common.UIComponents
 			picHelpGlyph.Image = imgHelp;
 			picHelpGlyph.Tag = true;
 			picHelpGlyph.Click += new System.EventHandler(ChildControl_Click);
-			num3 = (uint)picHelpGlyph.Width + num3 + ControlPadding;
+			minWidth = (uint)picHelpGlyph.Width + minWidth + ControlPadding;
 			lblHelp.Name = LblHelpName;
 			lblHelp.ActiveLinkColor = System.Drawing.Color.Red;
 			lblHelp.BackColor = System.Drawing.Color.Transparent;
@@ -528,16 +528,16 @@ namespace DalroTo.Common.UIComponents
 			lblHelp.TabIndex = 2;
 			lblHelp.TabStop = true;
 			lblHelp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(picHelpGlyph.Width + picHelpGlyph.Left + (int)ControlPadding);
-			num2 = lblHelp.Height / 2;
-			lblHelp.Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)lblHelp.Width + num3 + 10;
+			x = (uint)(picHelpGlyph.Width + picHelpGlyph.Left + (int)ControlPadding);
+			halfLabelHeight = lblHelp.Height / 2;
+			lblHelp.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			minWidth = (uint)lblHelp.Width + minWidth + 10;
 			this.Name = "CollapsiblePanelHeader";
 			this.Controls.Add(gradientPanel);
 			DoubleBuffered = true;
 			this.Cursor = System.Windows.Forms.Cursors.Hand;
-			this.MinimumSize = new System.Drawing.Size((int)num3, (int)BaseMinHeight);
-			this.Size = new System.Drawing.Size((int)num3, (int)BaseMinHeight);
+			this.MinimumSize = new System.Drawing.Size((int)minWidth, (int)BaseMinHeight);
+			this.Size = new System.Drawing.Size((int)minWidth, (int)BaseMinHeight);
 			gradientPanel.ResumeLayout(false);
 			gradientPanel.PerformLayout();
 			((global::System.ComponentModel.ISupportInitialize)picStateGlyph).EndInit();
@@ -566,44 +566,44 @@ namespace DalroTo.Common.UIComponents
 
 		protected void UpdatePanelHeader()
 		{
-			uint num = 0u;
+			uint x = 0u;
 			System.Drawing.Size size = new System.Drawing.Size(0, (int)BaseMinHeight);
 			GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
-			PictureBox pictureBox = (PictureBox)GetControl(PicStateName);
-			PictureBox pictureBox2 = (PictureBox)GetControl(PicAddName);
-			LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl(LblBoldName);
-			LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl(LblNormalName);
-			PictureBox pictureBox3 = (PictureBox)GetControl(PicHelpName);
-			LinkLabelHotKey linkLabelHotKey3 = (LinkLabelHotKey)GetControl(LblHelpName);
+			PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
+			PictureBox picAdditionalGlyph = (PictureBox)GetControl(PicAddName);
+			LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+			PictureBox picHelpGlyph = (PictureBox)GetControl(PicHelpName);
+			LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
 			gradientPanel.Location = new System.Drawing.Point(0, 0);
 			gradientPanel.Size = Size;
 			// Each child's Tag holds a boxed bool meaning "show this part". The unboxing casts
 			// throw if a Tag is ever set to anything other than a bool.
-			if ((bool)pictureBox.Tag)
+			if ((bool)picStateGlyph.Tag)
 			{
 				// The header is at least 24 pixels tall, and at least 6 pixels taller than any
 				// visible part, which leaves 3 pixels above and below.
-				size.Height = System.Math.Max(size.Height, pictureBox.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, picStateGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)pictureBox2.Tag)
+			if ((bool)picAdditionalGlyph.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, pictureBox2.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, picAdditionalGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)linkLabelHotKey.Tag)
+			if ((bool)lblBoldCaption.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, linkLabelHotKey.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, lblBoldCaption.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)linkLabelHotKey2.Tag)
+			if ((bool)lblNormalCaption.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, linkLabelHotKey2.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, lblNormalCaption.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)pictureBox3.Tag)
+			if ((bool)picHelpGlyph.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, pictureBox3.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, picHelpGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)linkLabelHotKey3.Tag)
+			if ((bool)lblHelp.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, linkLabelHotKey3.Height + 2 * (int)VerticalSpacing);
+				size.Height = System.Math.Max(size.Height, lblHelp.Height + 2 * (int)VerticalSpacing);
 			}
 
 			// The computed height is scaled by the desktop's vertical DPI relative to 96. For
@@ -621,96 +621,89 @@ namespace DalroTo.Common.UIComponents
 					size.Height = size.Height * deviceCaps / 96;
 				}
 			}
-			if ((bool)pictureBox.Tag)
+			if ((bool)picStateGlyph.Tag)
 			{
 				// A positive PreferredHeight takes over from the computed height as the line that
 				// parts are centred on. 16-pixel glyphs are centred with the offset of 8.
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				pictureBox.Visible = true;
-				pictureBox.Location = new System.Drawing.Point((int)ControlPadding, num3 / 2 - (int)GlyphHeight / 2);
-				num = (uint)(pictureBox.Width + (int)ControlPadding);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				picStateGlyph.Visible = true;
+				picStateGlyph.Location = new System.Drawing.Point((int)ControlPadding, centreHeight / 2 - (int)GlyphHeight / 2);
+				x = (uint)(picStateGlyph.Width + (int)ControlPadding);
 			}
 			else
 			{
-				pictureBox.Visible = false;
+				picStateGlyph.Visible = false;
 			}
-			if ((bool)pictureBox2.Tag)
+			if ((bool)picAdditionalGlyph.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
 				// Each visible part after the first is separated by the 5-pixel padding. Hidden
 				// parts take no space.
-				num += ControlPadding;
-				pictureBox2.Visible = true;
-				pictureBox2.Location = new System.Drawing.Point((int)num, num3 / 2 - (int)GlyphHeight / 2);
-				num = (uint)pictureBox2.Width + num;
+				x += ControlPadding;
+				picAdditionalGlyph.Visible = true;
+				picAdditionalGlyph.Location = new System.Drawing.Point((int)x, centreHeight / 2 - (int)GlyphHeight / 2);
+				x = (uint)picAdditionalGlyph.Width + x;
 			}
 			else
 			{
-				pictureBox2.Visible = false;
+				picAdditionalGlyph.Visible = false;
 			}
-			if ((bool)linkLabelHotKey.Tag)
+			if ((bool)lblBoldCaption.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += ControlPadding;
-				linkLabelHotKey.Visible = true;
-				linkLabelHotKey.Location = new System.Drawing.Point((int)num, num3 / 2 - linkLabelHotKey.Height / 2);
-				num = (uint)linkLabelHotKey.Width + num;
-			}
-			else
-			{
-				linkLabelHotKey.Visible = false;
-			}
-			if ((bool)linkLabelHotKey2.Tag)
-			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += ControlPadding;
-				linkLabelHotKey2.Visible = true;
-				linkLabelHotKey2.Location = new System.Drawing.Point((int)num, num3 / 2 - linkLabelHotKey2.Height / 2);
-				num = (uint)linkLabelHotKey2.Width + num;
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				x += ControlPadding;
+				lblBoldCaption.Visible = true;
+				lblBoldCaption.Location = new System.Drawing.Point((int)x, centreHeight / 2 - lblBoldCaption.Height / 2);
+				x = (uint)lblBoldCaption.Width + x;
 			}
 			else
 			{
-				linkLabelHotKey2.Visible = false;
+				lblBoldCaption.Visible = false;
+			}
+			if ((bool)lblNormalCaption.Tag)
+			{
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				x += ControlPadding;
+				lblNormalCaption.Visible = true;
+				lblNormalCaption.Location = new System.Drawing.Point((int)x, centreHeight / 2 - lblNormalCaption.Height / 2);
+				x = (uint)lblNormalCaption.Width + x;
+			}
+			else
+			{
+				lblNormalCaption.Visible = false;
 			}
 
-			uint num4 = (((bool)linkLabelHotKey3.Tag) ? ((uint)(linkLabelHotKey3.Width + (int)ControlPadding)) : 0);
-			uint num5 = (((bool)pictureBox3.Tag) ? ((uint)(pictureBox3.Width + (int)ControlPadding)) : 0) + num4;
+			uint helpLinkWidth = (((bool)lblHelp.Tag) ? ((uint)(lblHelp.Width + (int)ControlPadding)) : 0);
+			uint rightGroupWidth = (((bool)picHelpGlyph.Tag) ? ((uint)(picHelpGlyph.Width + (int)ControlPadding)) : 0) + helpLinkWidth;
 			// The minimum width covers the left group, the right group and a final 5-pixel margin.
-			size.Width = (int)(num + num5 + ControlPadding);
+			size.Width = (int)(x + rightGroupWidth + ControlPadding);
 
-			// Unsigned wraparound: adding 0xFFFFFFFB is the same as subtracting 5, so num6 = Width
-			// - 5 - num5. The help glyph and the help link are anchored to the right edge. For
-			// example, with Width 300, a 16-pixel glyph and a 60-pixel link, num5 = 21 + 65 = 86,
-			// num6 = 209, and the glyph lands at x = 214.
-			uint num6 = (uint)Width + (0xFFFFFFFBu - num5);
+			// The help glyph and the help link are anchored to the right edge. For example, with
+			// Width 300, a 16-pixel glyph and a 60-pixel link, rightGroupWidth = 21 + 65 = 86,
+			// rightX = 209, and the glyph lands at x = 214.
+			uint rightX = (uint)Width - ControlPadding - rightGroupWidth;
 
-			if ((bool)pictureBox3.Tag)
+			if ((bool)picHelpGlyph.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num6 = num6 + ControlPadding;
-				pictureBox3.Visible = true;
-				pictureBox3.Location = new System.Drawing.Point((int)num6, num3 / 2 - (int)GlyphHeight / 2);
-				num6 = (uint)pictureBox3.Width + num6;
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				rightX = rightX + ControlPadding;
+				picHelpGlyph.Visible = true;
+				picHelpGlyph.Location = new System.Drawing.Point((int)rightX, centreHeight / 2 - (int)GlyphHeight / 2);
+				rightX = (uint)picHelpGlyph.Width + rightX;
 			}
 			else
 			{
-				pictureBox3.Visible = false;
+				picHelpGlyph.Visible = false;
 			}
-			if ((bool)linkLabelHotKey3.Tag)
+			if ((bool)lblHelp.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				linkLabelHotKey3.Visible = true;
-				linkLabelHotKey3.Location = new System.Drawing.Point((int)num6 + (int)ControlPadding, num3 / 2 - linkLabelHotKey3.Height / 2);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				lblHelp.Visible = true;
+				lblHelp.Location = new System.Drawing.Point((int)rightX + (int)ControlPadding, centreHeight / 2 - lblHelp.Height / 2);
 			}
 			else
 			{
-				linkLabelHotKey3.Visible = false;
+				lblHelp.Visible = false;
 			}
 			// Without a preferred height, the control only shrinks to the computed height. With
 			// one, it only grows up to that height and is never reduced.
@@ -724,10 +717,9 @@ namespace DalroTo.Common.UIComponents
 			}
 			else
 			{
-				int num2 = preferredHeight;
-				if (Height <= num2)
+				if (Height <= preferredHeight)
 				{
-					Height = num2;
+					Height = preferredHeight;
 				}
 			}
 			Invalidate();
@@ -763,46 +755,46 @@ namespace DalroTo.Common.UIComponents
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			// flag records a font change. Only font changes alter label sizes, so a colour-only
+			// fontChanged records a font change. Only font changes alter label sizes, so a colour-only
 			// change skips the relayout.
-			bool flag = false;
+			bool fontChanged = false;
 
-			LinkLabelHotKey linkLabel = (LinkLabelHotKey)GetControl(LblBoldName);
-			LinkLabelHotKey linkLabel2 = (LinkLabelHotKey)GetControl(LblNormalName);
-			LinkLabelHotKey linkLabel3 = (LinkLabelHotKey)GetControl(LblHelpName);
+			LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+			LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
 			// The system fonts are reapplied on every paint so the header follows changes the user
 			// makes to the system fonts. Each getter makes a new font: the ones only compared are
 			// disposed.
 			using System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont;
 			using System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont;
-			if (!linkLabel.Font.Equals(captionFont))
+			if (!lblBoldCaption.Font.Equals(captionFont))
 			{
-				linkLabel.Font = System.Drawing.SystemFonts.CaptionFont;
-				flag = true;
+				lblBoldCaption.Font = System.Drawing.SystemFonts.CaptionFont;
+				fontChanged = true;
 			}
-			if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
+			if (lblBoldCaption.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
-				linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
+				lblBoldCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (!linkLabel2.Font.Equals(menuFont))
+			if (!lblNormalCaption.Font.Equals(menuFont))
 			{
-				linkLabel2.Font = System.Drawing.SystemFonts.MenuFont;
-				flag = true;
+				lblNormalCaption.Font = System.Drawing.SystemFonts.MenuFont;
+				fontChanged = true;
 			}
-			if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
+			if (lblNormalCaption.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
-				linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
+				lblNormalCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (linkLabel3.Font.Equals(menuFont))
+			if (lblHelp.Font.Equals(menuFont))
 			{
-				if (!flag)
+				if (!fontChanged)
 				{
 					return;
 				}
 			}
 			else
 			{
-				linkLabel3.Font = System.Drawing.SystemFonts.MenuFont;
+				lblHelp.Font = System.Drawing.SystemFonts.MenuFont;
 			}
 			// A relayout happens only when a font was replaced. UpdatePanelHeader invalidates the
 			// control, so the next paint finds the fonts equal and stops.
