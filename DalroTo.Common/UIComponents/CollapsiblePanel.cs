@@ -35,12 +35,12 @@ namespace DalroTo.Common.UIComponents
 			protected Object	tag;
 			protected bool		enabled;
 			
-			protected void raise_Changed(CollapsiblePanel.Task value0)
+			protected void raise_Changed(CollapsiblePanel.Task sender)
 			{
 				TaskChangedEventHandler handler = Changed;
 				if( null != handler )
 				{
-					handler(value0);
+					handler(sender);
 				}
 			}
 
@@ -130,44 +130,44 @@ namespace DalroTo.Common.UIComponents
 		public event PanelHelpClickedEventHandler	HelpClicked;
 		public event PanelItemsSizeChangedEventHandler ItemsSizeChanged;
 
-		protected void raise_Collapsed(CollapsiblePanel value0)
+		protected void raise_Collapsed(CollapsiblePanel sender)
 		{
 			PanelCollapsedEventHandler handler = Collapsed;
 			if( null != handler )
 			{
-				handler(value0);
+				handler(sender);
 			}
 		}
-		protected void raise_Expanded(CollapsiblePanel value0)
+		protected void raise_Expanded(CollapsiblePanel sender)
 		{
 			PanelExpandedEventHandler handler = Expanded;
 			if( null != handler )
 			{
-				handler(value0);
+				handler(sender);
 			}
 		}
-		protected void raise_TaskClicked(CollapsiblePanel value0, CollapsiblePanel.Task value1)
+		protected void raise_TaskClicked(CollapsiblePanel sender, CollapsiblePanel.Task task)
 		{
 			PanelTaskClickedEventHandler handler = TaskClicked;
 			if( null != handler )
 			{
-				handler(value0, value1);
+				handler(sender, task);
 			}
 		}
-		protected void raise_HelpClicked(CollapsiblePanel value0)
+		protected void raise_HelpClicked(CollapsiblePanel sender)
 		{
 			PanelHelpClickedEventHandler handler = HelpClicked;
 			if( null != handler )
 			{
-				handler(value0);
+				handler(sender);
 			}
 		}
-		protected void raise_ItemsSizeChanged(CollapsiblePanel value0)
+		protected void raise_ItemsSizeChanged(CollapsiblePanel sender)
 		{
 			PanelItemsSizeChangedEventHandler handler = ItemsSizeChanged;
 			if( null != handler )
 			{
-				handler(value0);
+				handler(sender);
 			}
 		}
 
@@ -205,7 +205,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return (bool)((Control)(CollapsiblePanelHeader)(Controls[PanelName])).Tag;
+				return (bool)((CollapsiblePanelHeader)(Controls[PanelName])).Tag;
 			}
 			set
 			{
@@ -397,7 +397,7 @@ namespace DalroTo.Common.UIComponents
 				Control panelHeader = Controls[PanelName];
 				// Header and list visibility are tracked in Tag as a bool. Visible also reads
 				// false when a parent is hidden, so Tag is the reliable state.
-				if( true != (bool)panelHeader.Tag )
+				if( !(bool)panelHeader.Tag )
 				{
 					return 0;
 				}
@@ -410,7 +410,7 @@ namespace DalroTo.Common.UIComponents
 			get
 			{
 				Control taskList = Controls[TaskListName];
-				if( true != (bool)taskList.Tag )
+				if( !(bool)taskList.Tag )
 				{
 					return 0;
 				}
@@ -423,7 +423,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				Control panelHeader = Controls[PanelName];
 				Control taskList = Controls[TaskListName];
-				if( true != (bool)taskList.Tag )
+				if( !(bool)taskList.Tag )
 				{
 					return 0;
 				}
@@ -471,8 +471,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				this.showAnimation = true;
 				this.borderStyle = PanelBorderStyle.FrameBorder | PanelBorderStyle.TaskBorder;
-				Color borderColor = SystemColors.WindowFrame;
-				this.borderPen = new Pen(borderColor);
+				this.borderPen = new Pen(SystemColors.WindowFrame);
 				
 				this.expandedHeight = 0;
 				this.subPanelHeights = new Dictionary<CollapsiblePanel, int>();
@@ -482,7 +481,7 @@ namespace DalroTo.Common.UIComponents
 			}
 			finally
 			{
-				if( false == initSuccess )
+				if( !initSuccess )
 				{
 					base.Dispose(true);
 				}
@@ -586,7 +585,7 @@ namespace DalroTo.Common.UIComponents
 		
 		protected void InternalExpand()
 		{
-			if( showAnimation == true )
+			if( showAnimation )
 			{
 				animationTimer.Tag = TimerAction.ActionExpand;
 				animationTimer.Enabled = true;
@@ -614,11 +613,9 @@ namespace DalroTo.Common.UIComponents
 			EnableControls(false);				// Disable Controls (TaskItemList is disabled by flag)
 
 			// Default constraint
-			Size minsize = MinimumSize;
-			expandedMinSize = minsize;
+			expandedMinSize = MinimumSize;
 			Size collapsedMinSize = expandedMinSize;
-			Size minPanelHeaderSize = panelHeader.MinimumSize;
-			collapsedMinSize.Height = minPanelHeaderSize.Height;
+			collapsedMinSize.Height = panelHeader.MinimumSize.Height;
 			PanelBorderStyle borders = borderStyle;
 
 			// FrameBorder adds the top and bottom lines (2 × BorderSize). HeadBorder alone adds
@@ -635,7 +632,7 @@ namespace DalroTo.Common.UIComponents
 			MinimumSize = collapsedMinSize;
 
 			// SetPanel
-			if( showAnimation == true )
+			if( showAnimation )
 			{
 				animationTimer.Tag = TimerAction.ActionCollapse;
 				animationTimer.Enabled = true;
@@ -699,12 +696,12 @@ namespace DalroTo.Common.UIComponents
 			{
 				while (controlEnumerator.MoveNext())
 				{
-					Control button = (Control)controlEnumerator.Current;
+					Control control = (Control)controlEnumerator.Current;
 					// The header and the task list are excluded here, so the header stays usable
 					// for expanding. The task list is switched through SubTasksEnabled instead.
-					if( 0 != string.Compare(button.Name, PanelName) && 0 != string.Compare(button.Name, TaskListName) )
+					if( 0 != string.Compare(control.Name, PanelName) && 0 != string.Compare(control.Name, TaskListName) )
 					{
-						button.Enabled = enable;
+						control.Enabled = enable;
 					}
 				}
 			}
@@ -730,12 +727,11 @@ namespace DalroTo.Common.UIComponents
 			if( null != taskList && null != panelHeader)
 			{
 				// Default constraint
-				Size minsize = panelHeader.MinimumSize;
 				// Task items take the header's minimum height, so rows line up with the header.
-				taskList.MinimumTaskHeight = (uint)minsize.Height;
+				taskList.MinimumTaskHeight = (uint)panelHeader.MinimumSize.Height;
 
 				Size panelMinSize = new Size(0, 0);
-				if( false == (bool)taskList.Tag )
+				if( !(bool)taskList.Tag )
 					panelMinSize = panelHeader.MinimumSize;
 				else									// Set size of taskList before (adapt to actual)
 				{
@@ -754,22 +750,22 @@ namespace DalroTo.Common.UIComponents
 				if( ((uint)borders & (uint)PanelBorderStyle.FrameBorder) != 0 )
 				{
 					panelMinSize.Width += (int)(2 * BorderSize);
-					if( ((uint)borders & (uint)PanelBorderStyle.TaskBorder) != 0 && true == (bool)taskList.Tag )
+					if( ((uint)borders & (uint)PanelBorderStyle.TaskBorder) != 0 && (bool)taskList.Tag )
 					{
 						panelMinSize.Width += (int)(1 * BorderSize);
 					}
 				}
-				else if( ((uint)borders & (uint)PanelBorderStyle.TaskBorder) != 0 && true == (bool)taskList.Tag )
+				else if( ((uint)borders & (uint)PanelBorderStyle.TaskBorder) != 0 && (bool)taskList.Tag )
 				{
 					panelMinSize.Width += (int)(2 * BorderSize);
 				}
 
 				// While collapsed, expandedMinSize and expandedHeight are left untouched. This
 				// keeps the size that the next expand returns to.
-				if( this.IsCollapsed == false )
+				if( !this.IsCollapsed )
 				{
 					// Size of subtasks
-					if( true == (bool)taskList.Tag )
+					if( (bool)taskList.Tag )
 					{
 						// adapt taskList to required (max) heigth of tasklist
 						panelMinSize.Height += (int)(taskList.PreferredHeight);
@@ -801,7 +797,7 @@ namespace DalroTo.Common.UIComponents
 				panelHeaderSize.Height = panelHeader.MinimumSize.Height;
 				// When the task list is taller than the header, the header is stretched to match.
 				// A PreferredHeight of 0 lets it return to its own minimum.
-				if( (true == (bool)taskList.Tag) && (taskList.MinimumSize.Height > panelHeaderSize.Height) )
+				if( ((bool)taskList.Tag) && (taskList.MinimumSize.Height > panelHeaderSize.Height) )
 				{
 					panelHeader.PreferredHeight = (uint)taskList.MinimumSize.Height;
 					panelHeaderSize.Height = taskList.MinimumSize.Height;
@@ -817,21 +813,20 @@ namespace DalroTo.Common.UIComponents
 						panelHeaderPos.X += (int)(1 * BorderSize);
 						panelHeaderPos.Y += (int)(1 * BorderSize);
 						panelHeaderSize.Width = Width - (int)(2 * BorderSize);
-						int tasklistOffset = true == (bool)taskList.Tag ? taskList.Width : 0;
+						int tasklistOffset = (bool)taskList.Tag ? taskList.Width : 0;
 						panelHeaderSize.Width -= tasklistOffset;
-						if( (true == (bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
+						if( ((bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
 						{
 							panelHeaderSize.Width -= (int)(1 * BorderSize);
 						}
 					}
 					else if( ((uint)borders & (uint)PanelBorderStyle.HeadBorder) != 0 )
 					{
-						int offsetY = (int)BorderSize;
-						panelHeaderPos.Y += offsetY;
+						panelHeaderPos.Y += (int)BorderSize;
 						panelHeaderSize.Width = Width;
-						int tasklistOffset = true == (bool)taskList.Tag ? taskList.Width : 0;
+						int tasklistOffset = (bool)taskList.Tag ? taskList.Width : 0;
 						panelHeaderSize.Width -= tasklistOffset;
-						if( (true == (bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
+						if( ((bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
 						{
 							panelHeaderSize.Width -= (int)(2 * BorderSize);
 						}
@@ -839,10 +834,10 @@ namespace DalroTo.Common.UIComponents
 				}
 				else
 				{
-					panelHeaderSize.Width = (int)Width;
-					int tasklistOffset = true == (bool)taskList.Tag ? taskList.Width : 0;
+					panelHeaderSize.Width = Width;
+					int tasklistOffset = (bool)taskList.Tag ? taskList.Width : 0;
 					panelHeaderSize.Width -= tasklistOffset;
-					if( (true == (bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
+					if( ((bool)taskList.Tag) && 0 != ((uint)borders & (uint)PanelBorderStyle.TaskBorder) )
 					{
 						panelHeaderSize.Width -= (int)(2 * BorderSize);
 					}
@@ -898,7 +893,7 @@ namespace DalroTo.Common.UIComponents
 			base.OnResize(e);
 			// While the animation runs, Height passes through intermediate values, so
 			// expandedHeight is captured only from a settled, expanded size.
-			if( false == this.IsCollapsed && this.animationTimer.Enabled == false )
+			if( !this.IsCollapsed && !this.animationTimer.Enabled )
 			{
 				this.expandedHeight = this.Height;
 			}
@@ -908,7 +903,7 @@ namespace DalroTo.Common.UIComponents
 			// restores at least the required content height.
 			if( this.expandedHeight < actMinimum.Height )
 			{
-				expandedHeight = ((Size)(MinimumSize)).Height;
+				expandedHeight = MinimumSize.Height;
 			}
 			
 			UpdatePanel();
@@ -941,7 +936,7 @@ namespace DalroTo.Common.UIComponents
 			{
 				CollapsiblePanelHeader panelHeader = (CollapsiblePanelHeader)(Controls[PanelName]);
 				TaskItemList taskList = (TaskItemList)(Controls[TaskListName]);
-				if( true == (bool)taskList.Tag )
+				if( (bool)taskList.Tag )
 				{
 					// The rectangle starts one pixel left of the list to share a column with the
 					// header. Its height is clamped so the bottom edge stays inside the panel.
@@ -998,7 +993,7 @@ namespace DalroTo.Common.UIComponents
 					// expandedHeight follows the change even while collapsed, so a later expand
 					// opens to the new total content height.
 					this.expandedHeight += offset;
-					if( this.IsCollapsed == false )
+					if( !this.IsCollapsed )
 					{
 						this.Height += offset;
 						Invalidate();
@@ -1102,12 +1097,12 @@ namespace DalroTo.Common.UIComponents
 			{
 				while (controlEnumerator.MoveNext())
 				{
-					TaskItem task = (TaskItem)controlEnumerator.Current;
-					if( task.Tag == sender )
+					TaskItem taskItem = (TaskItem)controlEnumerator.Current;
+					if( taskItem.Tag == sender )
 					{
-						task.TaskImage = sender.TaskImage;
-						task.TaskText = sender.TaskText;
-						task.Enabled = sender.Enabled;
+						taskItem.TaskImage = sender.TaskImage;
+						taskItem.TaskText = sender.TaskText;
+						taskItem.Enabled = sender.Enabled;
 						UpdatePanel();
 						break;
 					}
