@@ -322,7 +322,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// InitializeComponent throws when a resource image is missing. The partly built
 			// control is then disposed before the exception leaves the constructor.
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				isCollapsed = false;
@@ -332,11 +332,11 @@ namespace DalroTo.Common.UIComponents
 				preferredHeight = 0;
 				isCollapseEnabled = true;
 				InitializeComponent();
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(true);
 				}
