@@ -342,8 +342,8 @@ namespace DalroTo.Common.Cluster
 						{
 							if (em.MoveNext())
 							{
-								ManagementObject obj = (ManagementObject)em.Current;
-								this.strName = (string)obj.GetPropertyValue(PROP_DNSNAME);
+								ManagementObject computerSystem = (ManagementObject)em.Current;
+								this.strName = (string)computerSystem.GetPropertyValue(PROP_DNSNAME);
 							}
 						}
 					}
