@@ -35,8 +35,8 @@ namespace DalroTo.Common.UIComponents
 
 		protected const uint VerticalSpacing = 3u;
 		protected const uint ControlPadding = 5u;
-		protected const uint GlypHeight = 16u;
-		protected const uint GlypWidth = 16u;
+		protected const uint GlyphHeight = 16u;
+		protected const uint GlyphWidth = 16u;
 		protected const uint BaseMinHeight = 24u;
 		protected const string PanelName = "gradientPanel";
 		protected const string PicStateName = "picStateGlyph";
@@ -53,12 +53,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Combine((Delegate)collapsedHandler, (Delegate)value);
+				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Combine(collapsedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Remove((Delegate)collapsedHandler, (Delegate)value);
+				collapsedHandler = (PanelCollapsedEventHandler)System.Delegate.Remove(collapsedHandler, value);
 			}
 		}
 
@@ -79,12 +79,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Combine((Delegate)expandedHandler, (Delegate)value);
+				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Combine(expandedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Remove((Delegate)expandedHandler, (Delegate)value);
+				expandedHandler = (PanelExpandedEventHandler)System.Delegate.Remove(expandedHandler, value);
 			}
 		}
 
@@ -103,12 +103,12 @@ namespace DalroTo.Common.UIComponents
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Combine((Delegate)helpClickedHandler, (Delegate)value);
+				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Combine(helpClickedHandler, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Remove((Delegate)helpClickedHandler, (Delegate)value);
+				helpClickedHandler = (PanelHelpClickedEventHandler)System.Delegate.Remove(helpClickedHandler, value);
 			}
 		}
 
@@ -128,12 +128,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return ((GradientPanel)base.Controls["gradientPanel"]).GradientEnabled;
+				return ((GradientPanel)base.Controls[PanelName]).GradientEnabled;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((GradientPanel)base.Controls["gradientPanel"]).GradientEnabled = value;
+				((GradientPanel)base.Controls[PanelName]).GradientEnabled = value;
 				// The panel paints the gradient, so the header is repainted to show the change.
 				Invalidate();
 			}
@@ -145,12 +145,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picStateGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicStateName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picStateGlyph")).Tag = value;
+				((PictureBox)GetControl(PicStateName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -161,12 +161,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picAdditionalGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicAddName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picAdditionalGlyph")).Tag = value;
+				((PictureBox)GetControl(PicAddName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -175,11 +175,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((PictureBox)GetControl("picAdditionalGlyph")).Image;
+				return ((PictureBox)GetControl(PicAddName)).Image;
 			}
 			set
 			{
-				((PictureBox)GetControl("picAdditionalGlyph")).Image = value;
+				((PictureBox)GetControl(PicAddName)).Image = value;
 			}
 		}
 
@@ -188,15 +188,15 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblBoldCaption")).Text;
+				return ((LinkLabelHotKey)GetControl(LblBoldName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
-				linkLabelHotKey.Text = value;
+				LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+				lblBoldCaption.Text = value;
 				// The caption is shown only when its text is non-empty, so null or empty text
 				// hides it and closes the gap in the layout.
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				lblBoldCaption.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -206,13 +206,13 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblNormalCaption")).Text;
+				return ((LinkLabelHotKey)GetControl(LblNormalName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblNormalCaption");
-				linkLabelHotKey.Text = value;
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+				lblNormalCaption.Text = value;
+				lblNormalCaption.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -223,12 +223,12 @@ namespace DalroTo.Common.UIComponents
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				return (bool)((PictureBox)GetControl("picHelpGlyph")).Tag;
+				return (bool)((PictureBox)GetControl(PicHelpName)).Tag;
 			}
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				((PictureBox)GetControl("picHelpGlyph")).Tag = value;
+				((PictureBox)GetControl(PicHelpName)).Tag = value;
 				UpdatePanelHeader();
 			}
 		}
@@ -237,11 +237,11 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((PictureBox)GetControl("picHelpGlyph")).Image;
+				return ((PictureBox)GetControl(PicHelpName)).Image;
 			}
 			set
 			{
-				((PictureBox)GetControl("picHelpGlyph")).Image = value;
+				((PictureBox)GetControl(PicHelpName)).Image = value;
 			}
 		}
 
@@ -250,13 +250,13 @@ namespace DalroTo.Common.UIComponents
 		{
 			get
 			{
-				return ((LinkLabelHotKey)GetControl("lblHelp")).Text;
+				return ((LinkLabelHotKey)GetControl(LblHelpName)).Text;
 			}
 			set
 			{
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblHelp");
-				linkLabelHotKey.Text = value;
-				linkLabelHotKey.Tag = !string.IsNullOrEmpty(value);
+				LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
+				lblHelp.Text = value;
+				lblHelp.Tag = !string.IsNullOrEmpty(value);
 				UpdatePanelHeader();
 			}
 		}
@@ -297,24 +297,24 @@ namespace DalroTo.Common.UIComponents
 			set
 			{
 				isCollapseEnabled = value;
-				GradientPanel gradientPanel = (GradientPanel)base.Controls["gradientPanel"];
-				PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
-				PictureBox pictureBox2 = (PictureBox)GetControl("picAdditionalGlyph");
-				LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
-				LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
+				GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
+				PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
+				PictureBox picAdditionalGlyph = (PictureBox)GetControl(PicAddName);
+				LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+				LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
 				// Disabling collapse removes the hand cursor and takes the captions out of the tab
 				// order, because clicking them would no longer do anything.
 				System.Windows.Forms.Cursor cursor = (value ? System.Windows.Forms.Cursors.Hand : System.Windows.Forms.Cursors.Default);
 				gradientPanel.Cursor = cursor;
-				pictureBox.Cursor = cursor;
-				pictureBox2.Cursor = cursor;
+				picStateGlyph.Cursor = cursor;
+				picAdditionalGlyph.Cursor = cursor;
 				// A null AlternateCursor lets the link label use its own cursor. Default overrides
 				// it while collapsing is disabled.
-				linkLabelHotKey.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
-				linkLabelHotKey2.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
+				lblBoldCaption.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
+				lblNormalCaption.AlternateCursor = (value ? null : System.Windows.Forms.Cursors.Default);
 				base.Cursor = cursor;
-				linkLabelHotKey.TabStop = value;
-				linkLabelHotKey2.TabStop = value;
+				lblBoldCaption.TabStop = value;
+				lblNormalCaption.TabStop = value;
 			}
 		}
 
@@ -322,7 +322,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// InitializeComponent throws when a resource image is missing. The partly built
 			// control is then disposed before the exception leaves the constructor.
-			bool flag = false;
+			bool initSuccess = false;
 			try
 			{
 				isCollapsed = false;
@@ -332,11 +332,11 @@ namespace DalroTo.Common.UIComponents
 				preferredHeight = 0;
 				isCollapseEnabled = true;
 				InitializeComponent();
-				flag = true;
+				initSuccess = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initSuccess)
 				{
 					Dispose(true);
 				}
@@ -378,17 +378,17 @@ namespace DalroTo.Common.UIComponents
 			{
 				return;
 			}
-			PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
+			PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
 			if (isCollapsed)
 			{
 				isCollapsed = false;
-				pictureBox.Image = imgExpanded;
+				picStateGlyph.Image = imgExpanded;
 				raise_Expanded(this);
 			}
 			else
 			{
 				isCollapsed = true;
-				pictureBox.Image = imgCollapsed;
+				picStateGlyph.Image = imgCollapsed;
 				raise_Collapsed(this);
 			}
 		}
@@ -397,25 +397,22 @@ namespace DalroTo.Common.UIComponents
 		{
 			System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 			System.Resources.ResourceManager resourceManager = new System.Resources.ResourceManager("DalroTo.Common.UIComponents.Resources", executingAssembly);
-			if ((object)resourceManager == null)
+			if (resourceManager == null)
 			{
 				throw new Exception("Resource stream 'DalroTo.Common.UIComponents.Resources' not found.");
 			}
-			Image image = (Image)resourceManager.GetObject("CollapsedHorizontal");
-			imgCollapsed = image;
-			if ((object)image == null)
+			imgCollapsed = (Image)resourceManager.GetObject("CollapsedHorizontal");
+			if (imgCollapsed == null)
 			{
 				throw new Exception("CollapsedHorizontal image not found in resource stream.");
 			}
-			Image image2 = (Image)resourceManager.GetObject("ExpandedHorizontal");
-			imgExpanded = image2;
-			if ((object)image2 == null)
+			imgExpanded = (Image)resourceManager.GetObject("ExpandedHorizontal");
+			if (imgExpanded == null)
 			{
 				throw new Exception("ExpandedHorizontal image not found in resource stream.");
 			}
-			Image image3 = (Image)resourceManager.GetObject("Help");
-			imgHelp = image3;
-			if ((object)image3 == null)
+			imgHelp = (Image)resourceManager.GetObject("Help");
+			if (imgHelp == null)
 			{
 				throw new Exception("Help image not found in resource stream.");
 			}
@@ -426,127 +423,127 @@ namespace DalroTo.Common.UIComponents
 			LinkLabelHotKey lblNormalCaption = new LinkLabelHotKey();
 			PictureBox picHelpGlyph = new PictureBox();
 			LinkLabelHotKey lblHelp = new LinkLabelHotKey();
-			((Control)gradientPanel).SuspendLayout();
+			gradientPanel.SuspendLayout();
 			((global::System.ComponentModel.ISupportInitialize)picStateGlyph).BeginInit();
 			((global::System.ComponentModel.ISupportInitialize)picAdditionalGlyph).BeginInit();
 			((global::System.ComponentModel.ISupportInitialize)picHelpGlyph).BeginInit();
-			((Control)this).SuspendLayout();
-			((Control)gradientPanel).Controls.Add(picStateGlyph);
-			((Control)gradientPanel).Controls.Add(picAdditionalGlyph);
-			((Control)gradientPanel).Controls.Add(lblBoldCaption);
-			((Control)gradientPanel).Controls.Add(lblNormalCaption);
-			((Control)gradientPanel).Controls.Add(picHelpGlyph);
-			((Control)gradientPanel).Controls.Add(lblHelp);
-			((Control)gradientPanel).Cursor = System.Windows.Forms.Cursors.Hand;
+			this.SuspendLayout();
+			gradientPanel.Controls.Add(picStateGlyph);
+			gradientPanel.Controls.Add(picAdditionalGlyph);
+			gradientPanel.Controls.Add(lblBoldCaption);
+			gradientPanel.Controls.Add(lblNormalCaption);
+			gradientPanel.Controls.Add(picHelpGlyph);
+			gradientPanel.Controls.Add(lblHelp);
+			gradientPanel.Cursor = System.Windows.Forms.Cursors.Hand;
 			gradientPanel.GradientEnabled = true;
-			((Control)gradientPanel).Location = new System.Drawing.Point(0, 0);
-			((Control)gradientPanel).Name = "gradientPanel";
-			((Control)gradientPanel).TabIndex = 0;
-			((Control)gradientPanel).Click += new System.EventHandler(ChildControl_Click);
-			((Control)picStateGlyph).Name = "picStateGlyph";
-			((Control)picStateGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picStateGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picStateGlyph).Location = new System.Drawing.Point(5, Height / 2 - 8);
-			((Control)picStateGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picStateGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picStateGlyph).Size = new System.Drawing.Size(16, 16);
+			gradientPanel.Location = new System.Drawing.Point(0, 0);
+			gradientPanel.Name = PanelName;
+			gradientPanel.TabIndex = 0;
+			gradientPanel.Click += new System.EventHandler(ChildControl_Click);
+			picStateGlyph.Name = PicStateName;
+			picStateGlyph.BackColor = System.Drawing.Color.Transparent;
+			picStateGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picStateGlyph.Location = new System.Drawing.Point((int)ControlPadding, Height / 2 - (int)GlyphHeight / 2);
+			picStateGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picStateGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picStateGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picStateGlyph.TabStop = false;
 			picStateGlyph.Image = imgExpanded;
-			((Control)picStateGlyph).Click += new System.EventHandler(ChildControl_Click);
-			((Control)picStateGlyph).Tag = true;
-			((Control)picAdditionalGlyph).Name = "picAdditionalGlyph";
-			((Control)picAdditionalGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picAdditionalGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picAdditionalGlyph).Location = new System.Drawing.Point(((Control)picStateGlyph).Left, ((Control)picStateGlyph).Top);
-			((Control)picAdditionalGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picAdditionalGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picAdditionalGlyph).Size = new System.Drawing.Size(16, 16);
+			picStateGlyph.Click += new System.EventHandler(ChildControl_Click);
+			picStateGlyph.Tag = true;
+			picAdditionalGlyph.Name = PicAddName;
+			picAdditionalGlyph.BackColor = System.Drawing.Color.Transparent;
+			picAdditionalGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picAdditionalGlyph.Location = new System.Drawing.Point(picStateGlyph.Left, picStateGlyph.Top);
+			picAdditionalGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picAdditionalGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picAdditionalGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picAdditionalGlyph.TabStop = false;
 			picAdditionalGlyph.Image = null;
-			((Control)picAdditionalGlyph).Visible = false;
-			((Control)picAdditionalGlyph).Tag = false;
-			((Control)picAdditionalGlyph).Click += new System.EventHandler(ChildControl_Click);
-			((Control)lblBoldCaption).Name = "lblBoldCaption";
+			picAdditionalGlyph.Visible = false;
+			picAdditionalGlyph.Tag = false;
+			picAdditionalGlyph.Click += new System.EventHandler(ChildControl_Click);
+			lblBoldCaption.Name = LblBoldName;
 			lblBoldCaption.ActiveLinkColor = System.Drawing.Color.Black;
-			((Control)lblBoldCaption).BackColor = System.Drawing.Color.Transparent;
+			lblBoldCaption.BackColor = System.Drawing.Color.Transparent;
 			lblBoldCaption.LinkColor = System.Drawing.Color.Black;
 			lblBoldCaption.VisitedLinkColor = System.Drawing.Color.Black;
-			((Label)lblBoldCaption).AutoSize = true;
-			((Control)lblBoldCaption).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblBoldCaption).Font = System.Drawing.SystemFonts.CaptionFont;
+			lblBoldCaption.AutoSize = true;
+			lblBoldCaption.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblBoldCaption.Font = System.Drawing.SystemFonts.CaptionFont;
 			lblBoldCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			lblBoldCaption.LinkBehavior = LinkBehavior.NeverUnderline;
 			lblBoldCaption.Text = "BoldCaption";
-			((Control)lblBoldCaption).Tag = true;
-			((Control)lblBoldCaption).TabIndex = 1;
+			lblBoldCaption.Tag = true;
+			lblBoldCaption.TabIndex = 1;
 			lblBoldCaption.TabStop = true;
 			lblBoldCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			uint num = (uint)(((Control)picAdditionalGlyph).Width + ((Control)picAdditionalGlyph).Left + 5);
-			int num2 = ((Control)lblBoldCaption).Height / 2;
-			((Control)lblBoldCaption).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			uint num3 = (uint)(((Control)lblBoldCaption).Width + 26);
-			((Control)lblNormalCaption).Name = "lblNormalCaption";
+			uint x = (uint)(picAdditionalGlyph.Width + picAdditionalGlyph.Left + (int)ControlPadding);
+			int halfLabelHeight = lblBoldCaption.Height / 2;
+			lblBoldCaption.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			uint minWidth = (uint)(lblBoldCaption.Width + 26);
+			lblNormalCaption.Name = LblNormalName;
 			lblNormalCaption.ActiveLinkColor = System.Drawing.Color.Black;
-			((Control)lblNormalCaption).BackColor = System.Drawing.Color.Transparent;
+			lblNormalCaption.BackColor = System.Drawing.Color.Transparent;
 			lblNormalCaption.LinkColor = System.Drawing.Color.Black;
 			lblNormalCaption.VisitedLinkColor = System.Drawing.Color.Black;
-			((Label)lblNormalCaption).AutoSize = true;
-			((Control)lblNormalCaption).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblNormalCaption).Font = System.Drawing.SystemFonts.MenuFont;
+			lblNormalCaption.AutoSize = true;
+			lblNormalCaption.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblNormalCaption.Font = System.Drawing.SystemFonts.MenuFont;
 			lblNormalCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			lblNormalCaption.LinkBehavior = LinkBehavior.NeverUnderline;
 			lblNormalCaption.Text = "NormalCaption";
-			((Control)lblNormalCaption).Tag = true;
-			((Control)lblNormalCaption).TabIndex = 2;
+			lblNormalCaption.Tag = true;
+			lblNormalCaption.TabIndex = 2;
 			lblNormalCaption.TabStop = true;
 			lblNormalCaption.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(((Control)lblBoldCaption).Width + ((Control)lblBoldCaption).Left + 5);
-			num2 = ((Control)lblNormalCaption).Height / 2;
-			((Control)lblNormalCaption).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)((Control)lblNormalCaption).Width + num3 + 5;
-			num = (uint)(((Control)lblNormalCaption).Width + ((Control)lblNormalCaption).Left + 5);
-			((Control)picHelpGlyph).Name = "picHelpGlyph";
-			((Control)picHelpGlyph).BackColor = System.Drawing.Color.Transparent;
-			((Control)picHelpGlyph).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)picHelpGlyph).Location = new System.Drawing.Point((int)num, ((Control)picAdditionalGlyph).Top);
-			((Control)picHelpGlyph).MaximumSize = new System.Drawing.Size(16, 16);
-			((Control)picHelpGlyph).MinimumSize = new System.Drawing.Size(16, 16);
-			((Control)picHelpGlyph).Size = new System.Drawing.Size(16, 16);
+			x = (uint)(lblBoldCaption.Width + lblBoldCaption.Left + (int)ControlPadding);
+			halfLabelHeight = lblNormalCaption.Height / 2;
+			lblNormalCaption.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			minWidth = (uint)lblNormalCaption.Width + minWidth + ControlPadding;
+			x = (uint)(lblNormalCaption.Width + lblNormalCaption.Left + (int)ControlPadding);
+			picHelpGlyph.Name = PicHelpName;
+			picHelpGlyph.BackColor = System.Drawing.Color.Transparent;
+			picHelpGlyph.Cursor = System.Windows.Forms.Cursors.Hand;
+			picHelpGlyph.Location = new System.Drawing.Point((int)x, picAdditionalGlyph.Top);
+			picHelpGlyph.MaximumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picHelpGlyph.MinimumSize = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
+			picHelpGlyph.Size = new System.Drawing.Size((int)GlyphWidth, (int)GlyphHeight);
 			picHelpGlyph.TabStop = false;
 			picHelpGlyph.Image = imgHelp;
-			((Control)picHelpGlyph).Tag = true;
-			((Control)picHelpGlyph).Click += new System.EventHandler(ChildControl_Click);
-			num3 = (uint)((Control)picHelpGlyph).Width + num3 + 5;
-			((Control)lblHelp).Name = "lblHelp";
+			picHelpGlyph.Tag = true;
+			picHelpGlyph.Click += new System.EventHandler(ChildControl_Click);
+			minWidth = (uint)picHelpGlyph.Width + minWidth + ControlPadding;
+			lblHelp.Name = LblHelpName;
 			lblHelp.ActiveLinkColor = System.Drawing.Color.Red;
-			((Control)lblHelp).BackColor = System.Drawing.Color.Transparent;
+			lblHelp.BackColor = System.Drawing.Color.Transparent;
 			lblHelp.LinkColor = System.Drawing.Color.Blue;
 			lblHelp.VisitedLinkColor = System.Drawing.Color.Blue;
-			((Label)lblHelp).AutoSize = true;
-			((Control)lblHelp).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)lblHelp).Font = System.Drawing.SystemFonts.MenuFont;
+			lblHelp.AutoSize = true;
+			lblHelp.Cursor = System.Windows.Forms.Cursors.Hand;
+			lblHelp.Font = System.Drawing.SystemFonts.MenuFont;
 			lblHelp.LinkBehavior = LinkBehavior.HoverUnderline;
 			lblHelp.Text = "HelpText";
-			((Control)lblHelp).Tag = true;
-			((Control)lblHelp).TabIndex = 2;
+			lblHelp.Tag = true;
+			lblHelp.TabIndex = 2;
 			lblHelp.TabStop = true;
 			lblHelp.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(HotkeyLabel_LinkClicked);
-			num = (uint)(((Control)picHelpGlyph).Width + ((Control)picHelpGlyph).Left + 5);
-			num2 = ((Control)lblHelp).Height / 2;
-			((Control)lblHelp).Location = new System.Drawing.Point((int)num, Height / 2 - num2);
-			num3 = (uint)((Control)lblHelp).Width + num3 + 10;
-			((Control)this).Name = "CollapsiblePanelHeader";
-			((Control)this).Controls.Add(gradientPanel);
+			x = (uint)(picHelpGlyph.Width + picHelpGlyph.Left + (int)ControlPadding);
+			halfLabelHeight = lblHelp.Height / 2;
+			lblHelp.Location = new System.Drawing.Point((int)x, Height / 2 - halfLabelHeight);
+			minWidth = (uint)lblHelp.Width + minWidth + 10;
+			this.Name = "CollapsiblePanelHeader";
+			this.Controls.Add(gradientPanel);
 			DoubleBuffered = true;
-			((Control)this).Cursor = System.Windows.Forms.Cursors.Hand;
-			((Control)this).MinimumSize = new System.Drawing.Size((int)num3, 24);
-			((Control)this).Size = new System.Drawing.Size((int)num3, 24);
-			((Control)gradientPanel).ResumeLayout(false);
-			((Control)gradientPanel).PerformLayout();
+			this.Cursor = System.Windows.Forms.Cursors.Hand;
+			this.MinimumSize = new System.Drawing.Size((int)minWidth, (int)BaseMinHeight);
+			this.Size = new System.Drawing.Size((int)minWidth, (int)BaseMinHeight);
+			gradientPanel.ResumeLayout(false);
+			gradientPanel.PerformLayout();
 			((global::System.ComponentModel.ISupportInitialize)picStateGlyph).EndInit();
 			((global::System.ComponentModel.ISupportInitialize)picAdditionalGlyph).EndInit();
 			((global::System.ComponentModel.ISupportInitialize)picHelpGlyph).EndInit();
-			((Control)this).ResumeLayout(false);
+			this.ResumeLayout(false);
 			UpdatePanelHeader();
 		}
 
@@ -554,7 +551,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// An empty name yields null. A name that no child has also yields null, so callers
 			// that cast and dereference will fail on a misspelt name.
-			return (string.IsNullOrEmpty(controlName) ? ((object)null) : ((Control)((GradientPanel)base.Controls["gradientPanel"]).Controls[controlName]));
+			return (string.IsNullOrEmpty(controlName) ? ((object)null) : ((GradientPanel)base.Controls[PanelName]).Controls[controlName]);
 		}
 
 		/// <summary>
@@ -569,44 +566,44 @@ namespace DalroTo.Common.UIComponents
 
 		protected void UpdatePanelHeader()
 		{
-			uint num = 0u;
-			System.Drawing.Size size = new System.Drawing.Size(0, 24);
-			GradientPanel gradientPanel = (GradientPanel)base.Controls["gradientPanel"];
-			PictureBox pictureBox = (PictureBox)GetControl("picStateGlyph");
-			PictureBox pictureBox2 = (PictureBox)GetControl("picAdditionalGlyph");
-			LinkLabelHotKey linkLabelHotKey = (LinkLabelHotKey)GetControl("lblBoldCaption");
-			LinkLabelHotKey linkLabelHotKey2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
-			PictureBox pictureBox3 = (PictureBox)GetControl("picHelpGlyph");
-			LinkLabelHotKey linkLabelHotKey3 = (LinkLabelHotKey)GetControl("lblHelp");
-			((Control)gradientPanel).Location = new System.Drawing.Point(0, 0);
-			((Control)gradientPanel).Size = Size;
+			uint x = 0u;
+			System.Drawing.Size size = new System.Drawing.Size(0, (int)BaseMinHeight);
+			GradientPanel gradientPanel = (GradientPanel)base.Controls[PanelName];
+			PictureBox picStateGlyph = (PictureBox)GetControl(PicStateName);
+			PictureBox picAdditionalGlyph = (PictureBox)GetControl(PicAddName);
+			LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+			PictureBox picHelpGlyph = (PictureBox)GetControl(PicHelpName);
+			LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
+			gradientPanel.Location = new System.Drawing.Point(0, 0);
+			gradientPanel.Size = Size;
 			// Each child's Tag holds a boxed bool meaning "show this part". The unboxing casts
 			// throw if a Tag is ever set to anything other than a bool.
-			if ((bool)((Control)pictureBox).Tag)
+			if ((bool)picStateGlyph.Tag)
 			{
 				// The header is at least 24 pixels tall, and at least 6 pixels taller than any
 				// visible part, which leaves 3 pixels above and below.
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox).Height + 6);
+				size.Height = System.Math.Max(size.Height, picStateGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)pictureBox2).Tag)
+			if ((bool)picAdditionalGlyph.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox2).Height + 6);
+				size.Height = System.Math.Max(size.Height, picAdditionalGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey).Tag)
+			if ((bool)lblBoldCaption.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey).Height + 6);
+				size.Height = System.Math.Max(size.Height, lblBoldCaption.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey2).Tag)
+			if ((bool)lblNormalCaption.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey2).Height + 6);
+				size.Height = System.Math.Max(size.Height, lblNormalCaption.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)pictureBox3).Tag)
+			if ((bool)picHelpGlyph.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)pictureBox3).Height + 6);
+				size.Height = System.Math.Max(size.Height, picHelpGlyph.Height + 2 * (int)VerticalSpacing);
 			}
-			if ((bool)((Control)linkLabelHotKey3).Tag)
+			if ((bool)lblHelp.Tag)
 			{
-				size.Height = System.Math.Max(size.Height, ((Control)linkLabelHotKey3).Height + 6);
+				size.Height = System.Math.Max(size.Height, lblHelp.Height + 2 * (int)VerticalSpacing);
 			}
 
 			// The computed height is scaled by the desktop's vertical DPI relative to 96. For
@@ -624,96 +621,89 @@ namespace DalroTo.Common.UIComponents
 					size.Height = size.Height * deviceCaps / 96;
 				}
 			}
-			if ((bool)((Control)pictureBox).Tag)
+			if ((bool)picStateGlyph.Tag)
 			{
 				// A positive PreferredHeight takes over from the computed height as the line that
 				// parts are centred on. 16-pixel glyphs are centred with the offset of 8.
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				((Control)pictureBox).Visible = true;
-				((Control)pictureBox).Location = new System.Drawing.Point(5, num3 / 2 - 8);
-				num = (uint)(((Control)pictureBox).Width + 5);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				picStateGlyph.Visible = true;
+				picStateGlyph.Location = new System.Drawing.Point((int)ControlPadding, centreHeight / 2 - (int)GlyphHeight / 2);
+				x = (uint)(picStateGlyph.Width + (int)ControlPadding);
 			}
 			else
 			{
-				((Control)pictureBox).Visible = false;
+				picStateGlyph.Visible = false;
 			}
-			if ((bool)((Control)pictureBox2).Tag)
+			if ((bool)picAdditionalGlyph.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
 				// Each visible part after the first is separated by the 5-pixel padding. Hidden
 				// parts take no space.
-				num += 5;
-				((Control)pictureBox2).Visible = true;
-				((Control)pictureBox2).Location = new System.Drawing.Point((int)num, num3 / 2 - 8);
-				num = (uint)((Control)pictureBox2).Width + num;
+				x += ControlPadding;
+				picAdditionalGlyph.Visible = true;
+				picAdditionalGlyph.Location = new System.Drawing.Point((int)x, centreHeight / 2 - (int)GlyphHeight / 2);
+				x = (uint)picAdditionalGlyph.Width + x;
 			}
 			else
 			{
-				((Control)pictureBox2).Visible = false;
+				picAdditionalGlyph.Visible = false;
 			}
-			if ((bool)((Control)linkLabelHotKey).Tag)
+			if ((bool)lblBoldCaption.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += 5;
-				((Control)linkLabelHotKey).Visible = true;
-				((Control)linkLabelHotKey).Location = new System.Drawing.Point((int)num, num3 / 2 - ((Control)linkLabelHotKey).Height / 2);
-				num = (uint)((Control)linkLabelHotKey).Width + num;
-			}
-			else
-			{
-				((Control)linkLabelHotKey).Visible = false;
-			}
-			if ((bool)((Control)linkLabelHotKey2).Tag)
-			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num += 5;
-				((Control)linkLabelHotKey2).Visible = true;
-				((Control)linkLabelHotKey2).Location = new System.Drawing.Point((int)num, num3 / 2 - ((Control)linkLabelHotKey2).Height / 2);
-				num = (uint)((Control)linkLabelHotKey2).Width + num;
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				x += ControlPadding;
+				lblBoldCaption.Visible = true;
+				lblBoldCaption.Location = new System.Drawing.Point((int)x, centreHeight / 2 - lblBoldCaption.Height / 2);
+				x = (uint)lblBoldCaption.Width + x;
 			}
 			else
 			{
-				((Control)linkLabelHotKey2).Visible = false;
+				lblBoldCaption.Visible = false;
+			}
+			if ((bool)lblNormalCaption.Tag)
+			{
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				x += ControlPadding;
+				lblNormalCaption.Visible = true;
+				lblNormalCaption.Location = new System.Drawing.Point((int)x, centreHeight / 2 - lblNormalCaption.Height / 2);
+				x = (uint)lblNormalCaption.Width + x;
+			}
+			else
+			{
+				lblNormalCaption.Visible = false;
 			}
 
-			uint num4 = (((bool)((Control)linkLabelHotKey3).Tag) ? ((uint)(((Control)linkLabelHotKey3).Width + 5)) : 0);
-			uint num5 = (((bool)((Control)pictureBox3).Tag) ? ((uint)(((Control)pictureBox3).Width + 5)) : 0) + num4;
+			uint helpLinkWidth = (((bool)lblHelp.Tag) ? ((uint)(lblHelp.Width + (int)ControlPadding)) : 0);
+			uint rightGroupWidth = (((bool)picHelpGlyph.Tag) ? ((uint)(picHelpGlyph.Width + (int)ControlPadding)) : 0) + helpLinkWidth;
 			// The minimum width covers the left group, the right group and a final 5-pixel margin.
-			size.Width = (int)(num + num5 + 5);
+			size.Width = (int)(x + rightGroupWidth + ControlPadding);
 
-			// Unsigned wraparound: adding 0xFFFFFFFB is the same as subtracting 5, so num6 = Width
-			// - 5 - num5. The help glyph and the help link are anchored to the right edge. For
-			// example, with Width 300, a 16-pixel glyph and a 60-pixel link, num5 = 21 + 65 = 86,
-			// num6 = 209, and the glyph lands at x = 214.
-			uint num6 = (uint)Width + (0xFFFFFFFBu - num5);
+			// The help glyph and the help link are anchored to the right edge. For example, with
+			// Width 300, a 16-pixel glyph and a 60-pixel link, rightGroupWidth = 21 + 65 = 86,
+			// rightX = 209, and the glyph lands at x = 214.
+			uint rightX = (uint)Width - ControlPadding - rightGroupWidth;
 
-			if ((bool)((Control)pictureBox3).Tag)
+			if ((bool)picHelpGlyph.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				num6 = num6 + 5;
-				((Control)pictureBox3).Visible = true;
-				((Control)pictureBox3).Location = new System.Drawing.Point((int)num6, num3 / 2 - 8);
-				num6 = (uint)((Control)pictureBox3).Width + num6;
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				rightX = rightX + ControlPadding;
+				picHelpGlyph.Visible = true;
+				picHelpGlyph.Location = new System.Drawing.Point((int)rightX, centreHeight / 2 - (int)GlyphHeight / 2);
+				rightX = (uint)picHelpGlyph.Width + rightX;
 			}
 			else
 			{
-				((Control)pictureBox3).Visible = false;
+				picHelpGlyph.Visible = false;
 			}
-			if ((bool)((Control)linkLabelHotKey3).Tag)
+			if ((bool)lblHelp.Tag)
 			{
-				int num2 = preferredHeight;
-				int num3 = ((num2 > 0) ? num2 : size.Height);
-				((Control)linkLabelHotKey3).Visible = true;
-				((Control)linkLabelHotKey3).Location = new System.Drawing.Point((int)num6 + 5, num3 / 2 - ((Control)linkLabelHotKey3).Height / 2);
+				int centreHeight = ((preferredHeight > 0) ? preferredHeight : size.Height);
+				lblHelp.Visible = true;
+				lblHelp.Location = new System.Drawing.Point((int)rightX + (int)ControlPadding, centreHeight / 2 - lblHelp.Height / 2);
 			}
 			else
 			{
-				((Control)linkLabelHotKey3).Visible = false;
+				lblHelp.Visible = false;
 			}
 			// Without a preferred height, the control only shrinks to the computed height. With
 			// one, it only grows up to that height and is never reduced.
@@ -727,10 +717,9 @@ namespace DalroTo.Common.UIComponents
 			}
 			else
 			{
-				int num2 = preferredHeight;
-				if (Height <= num2)
+				if (Height <= preferredHeight)
 				{
-					Height = num2;
+					Height = preferredHeight;
 				}
 			}
 			Invalidate();
@@ -740,7 +729,7 @@ namespace DalroTo.Common.UIComponents
 		{
 			// A click on the help glyph raises HelpClicked. A click anywhere else on the header
 			// toggles the collapsed state.
-			if (sender == GetControl("picHelpGlyph"))
+			if (sender == GetControl(PicHelpName))
 			{
 				raise_HelpClicked(this);
 			}
@@ -753,7 +742,7 @@ namespace DalroTo.Common.UIComponents
 		protected void HotkeyLabel_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			// The help link raises HelpClicked. The two caption links toggle the collapsed state.
-			if (sender == GetControl("lblHelp"))
+			if (sender == GetControl(LblHelpName))
 			{
 				raise_HelpClicked(this);
 			}
@@ -766,46 +755,46 @@ namespace DalroTo.Common.UIComponents
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			// flag records a font change. Only font changes alter label sizes, so a colour-only
+			// fontChanged records a font change. Only font changes alter label sizes, so a colour-only
 			// change skips the relayout.
-			bool flag = false;
+			bool fontChanged = false;
 
-			LinkLabelHotKey linkLabel = (LinkLabelHotKey)GetControl("lblBoldCaption");
-			LinkLabelHotKey linkLabel2 = (LinkLabelHotKey)GetControl("lblNormalCaption");
-			LinkLabelHotKey linkLabel3 = (LinkLabelHotKey)GetControl("lblHelp");
+			LinkLabelHotKey lblBoldCaption = (LinkLabelHotKey)GetControl(LblBoldName);
+			LinkLabelHotKey lblNormalCaption = (LinkLabelHotKey)GetControl(LblNormalName);
+			LinkLabelHotKey lblHelp = (LinkLabelHotKey)GetControl(LblHelpName);
 			// The system fonts are reapplied on every paint so the header follows changes the user
 			// makes to the system fonts. Each getter makes a new font: the ones only compared are
 			// disposed.
 			using System.Drawing.Font captionFont = System.Drawing.SystemFonts.CaptionFont;
 			using System.Drawing.Font menuFont = System.Drawing.SystemFonts.MenuFont;
-			if (!((Control)linkLabel).Font.Equals(captionFont))
+			if (!lblBoldCaption.Font.Equals(captionFont))
 			{
-				((Control)linkLabel).Font = System.Drawing.SystemFonts.CaptionFont;
-				flag = true;
+				lblBoldCaption.Font = System.Drawing.SystemFonts.CaptionFont;
+				fontChanged = true;
 			}
-			if (linkLabel.LinkColor != System.Drawing.SystemColors.ControlText)
+			if (lblBoldCaption.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
-				linkLabel.LinkColor = System.Drawing.SystemColors.ControlText;
+				lblBoldCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (!((Control)linkLabel2).Font.Equals(menuFont))
+			if (!lblNormalCaption.Font.Equals(menuFont))
 			{
-				((Control)linkLabel2).Font = System.Drawing.SystemFonts.MenuFont;
-				flag = true;
+				lblNormalCaption.Font = System.Drawing.SystemFonts.MenuFont;
+				fontChanged = true;
 			}
-			if (linkLabel2.LinkColor != System.Drawing.SystemColors.ControlText)
+			if (lblNormalCaption.LinkColor != System.Drawing.SystemColors.ControlText)
 			{
-				linkLabel2.LinkColor = System.Drawing.SystemColors.ControlText;
+				lblNormalCaption.LinkColor = System.Drawing.SystemColors.ControlText;
 			}
-			if (((Control)linkLabel3).Font.Equals(menuFont))
+			if (lblHelp.Font.Equals(menuFont))
 			{
-				if (!flag)
+				if (!fontChanged)
 				{
 					return;
 				}
 			}
 			else
 			{
-				((Control)linkLabel3).Font = System.Drawing.SystemFonts.MenuFont;
+				lblHelp.Font = System.Drawing.SystemFonts.MenuFont;
 			}
 			// A relayout happens only when a font was replaced. UpdatePanelHeader invalidates the
 			// control, so the next paint finds the fonts equal and stops.
