@@ -207,7 +207,7 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 		}
 
-		private void t()
+		private void ReleaseResources()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 96, "Entering TPPrintControl2::~TPPrintControl");
 			if (components != null)
@@ -229,15 +229,15 @@ namespace DalroTo.DotPrint.MiroLin
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Dispose(true) disposes the components and then the base control. Dispose(false) only
 			// calls the base.
-			if (A_0)
+			if (disposing)
 			{
 				try
 				{
-					t();
+					ReleaseResources();
 					return;
 				}
 				finally
