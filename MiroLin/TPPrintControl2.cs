@@ -10,7 +10,6 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using View = Microsoft.ManagementConsole.View;
 using TASK = DalroTo.Common.UIComponents.CollapsiblePanel.Task;
 using TASKPANEL = DalroTo.Common.UIComponents.CollapsiblePanel;
 using TPLOCAL = DalroTo.Common.Localization.TPLocal;
@@ -212,7 +211,7 @@ namespace DalroTo.DotPrint.MiroLin
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 96, "Entering TPPrintControl2::~TPPrintControl");
 			if (components != null)
 			{
-				((IDisposable)components).Dispose();
+				components.Dispose();
 			}
 			m_Jobs.Dispose();
 		}
@@ -221,11 +220,11 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 838, "Entering TPPrintControl2::Initialize");
 			// The parent must be a TPPrintFormView. Any other FormView makes this cast throw.
-			m_TPPrintFormView = (TPPrintFormView)(object)parentSelectionFormView;
+			m_TPPrintFormView = (TPPrintFormView)parentSelectionFormView;
 			CRootNode.RefreshEvent += ControlRefresh;
 			CRootNode.RefreshServerSettingsEvent += ControlRefreshServerSettings;
 			CRootNode.SetServerNameEvent += SetServerName;
-			m_Jobs.Owner = ((Node)((View)m_TPPrintFormView).ScopeNode).SnapIn;
+			m_Jobs.Owner = m_TPPrintFormView.ScopeNode.SnapIn;
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
@@ -368,9 +367,9 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// The static events would keep this control reachable. The flag makes repeated
 				// calls harmless.
-				CRootNode.RefreshEvent -= (EventHandler)ControlRefresh;
-				CRootNode.RefreshServerSettingsEvent -= (EventHandler)ControlRefreshServerSettings;
-				CRootNode.SetServerNameEvent -= (EventHandler)SetServerName;
+				CRootNode.RefreshEvent -= ControlRefresh;
+				CRootNode.RefreshServerSettingsEvent -= ControlRefreshServerSettings;
+				CRootNode.SetServerNameEvent -= SetServerName;
 				m_EventHandlerRemoved = true;
 			}
 		}
@@ -1424,7 +1423,7 @@ namespace DalroTo.DotPrint.MiroLin
 						// page 0 and still reports success.
 						if (selectedItemsGroup == m_GroupThinShare && !IsThinShareEditable())
 						{
-							((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
+							((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 							return true;
 						}
 						// The settings page index follows the group's position in
@@ -1449,11 +1448,11 @@ namespace DalroTo.DotPrint.MiroLin
 						{
 							num--;
 						}
-						((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), num);
+						((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), num);
 						return true;
 					}
 				}
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
+				((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 				return true;
 			}
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 1735, "No tracking, Server Settings or ThinShare info available, trying to reload");
@@ -1511,13 +1510,13 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters.Icon = MessageBoxIcon.Asterisk;
 				messageBoxParameters.Text = TPLOCALRES.GetString("MESSAGE_NothingToSend");
 				messageBoxParameters.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters);
 				return;
 			}
 			// The second argument is true when the spooler flags are not editable.
-			SendComputerConfig sendComputerConfig = new SendComputerConfig(m_strServer, !spoolerFlagsEditable, m_ClusterState, (IFormViewControl)this);
+			SendComputerConfig sendComputerConfig = new SendComputerConfig(m_strServer, !spoolerFlagsEditable, m_ClusterState, this);
 			string message = "";
-			int num2 = sendComputerConfig.SendConfig(((View)m_TPPrintFormView).SnapIn.Console, out message);
+			int num2 = sendComputerConfig.SendConfig(m_TPPrintFormView.SnapIn.Console, out message);
 			// SendConfig results: 3 or 4 means not sent and is only logged. 1 or 2 means failure,
 			// and the returned message is shown. Any other value, including 0, is reported as
 			// success.
@@ -1536,7 +1535,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters2.Icon = MessageBoxIcon.Exclamation;
 				messageBoxParameters2.Text = TPLOCALRES.GetString("MESSAGE_FailSendConfig") + "\n" + message;
 				messageBoxParameters2.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters2);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters2);
 				break;
 			}
 			default:
@@ -1547,7 +1546,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters3.Icon = MessageBoxIcon.Asterisk;
 				messageBoxParameters3.Text = TPLOCALRES.GetString("MESSAGE_MachineConfigSuccess");
 				messageBoxParameters3.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters3);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters3);
 				break;
 			}
 			}
@@ -1865,7 +1864,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters.Icon = MessageBoxIcon.Exclamation;
 				messageBoxParameters.Text = TPLOCALRES.GetString("MESSAGE_SelectService");
 				messageBoxParameters.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters);
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2279, "No service selected.");
 				return;
 			}
@@ -2181,7 +2180,7 @@ namespace DalroTo.DotPrint.MiroLin
 				SendConfiguration();
 				break;
 			case 10:
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshEvent();
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshEvent();
 				break;
 			}
 		}
@@ -2237,7 +2236,7 @@ namespace DalroTo.DotPrint.MiroLin
 				// laid out again at the expanded height: ItemsSizeChanged came while the panel was collapsed
 				RepositionEventsCollapsiblePanelContent();
 				Cursor.Current = Cursors.WaitCursor;
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshEvent();
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshEvent();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -2272,7 +2271,7 @@ namespace DalroTo.DotPrint.MiroLin
 				GetSpoolerFlags();
 				GetTrackingInfo();
 				GetThinShareInfo();
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshServerSettings(0);
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshServerSettings(0);
 				Cursor.Current = Cursors.Default;
 			}
 		}
