@@ -179,7 +179,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_fConnErrChkHandled = false;
 			m_fConnErrOccured = false;
 			m_SemaphoreErrHandeled = new Semaphore(1, 1);
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 68, "Entering TPPrintControl2::CTOR");
@@ -193,13 +193,13 @@ namespace DalroTo.DotPrint.MiroLin
 				m_EventSorter.OrderOfSort = SortOrder.Descending;
 				PostInitializeComponent();
 				m_Jobs.Owner = this;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
 				// If construction fails partway, the base control is disposed before the exception
 				// leaves the constructor.
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -293,10 +293,10 @@ namespace DalroTo.DotPrint.MiroLin
 		public void ControlRefresh(object sender, EventArgs e)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1013, "Entering TPPrintControl2::Refresh");
-			string b = sender.ToString();
+			string serverName = sender.ToString();
 			// The CRootNode events are static and shared, so refreshes meant for another server's
 			// control are ignored here.
-			if (string.Compare(b, m_strServer) != 0)
+			if (string.Compare(serverName, m_strServer) != 0)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 1022, "Wrong source during control refresh.");
 				return;
@@ -311,16 +311,16 @@ namespace DalroTo.DotPrint.MiroLin
 		public void ControlRefreshServerSettings(object sender, EventArgs e)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 869, "Entering TPPrintControl2::ControlRefreshServerSettings");
-			int num = -1;
+			int selector = -1;
 			try
 			{
 				// The sender must be a string array: [server name, selector]. uint.Parse rejects
 				// negative or non-numeric selectors, and any failure returns before anything is
 				// updated.
-				string[] array = (string[])sender;
-				string obj = array[0];
-				num = (int)uint.Parse(array[1]);
-				if (string.Compare(obj, m_strServer) != 0)
+				string[] senderParts = (string[])sender;
+				string serverName = senderParts[0];
+				selector = (int)uint.Parse(senderParts[1]);
+				if (string.Compare(serverName, m_strServer) != 0)
 				{
 					TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 884, "Wrong source during refreshing server settings.");
 					return;
@@ -339,7 +339,7 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			// Selector 0 redraws the whole settings list. Selectors 1 to 4 only reload one cached
 			// part and do not redraw. Other values change nothing, but the admin check still runs.
-			switch (num)
+			switch (selector)
 			{
 			case 0:
 				UpdateDisplaySpoolerTrackingAndThinShare();
@@ -495,13 +495,13 @@ namespace DalroTo.DotPrint.MiroLin
 				// The selected list row is used as an index into GetServices. This relies on the
 				// list view rows being in the same order as that buffer.
 				managementObject = (ManagementObject)services[curListViewIndex];
-				string text = managementObject.GetPropertyValue("State").ToString();
+				string state = managementObject.GetPropertyValue("State").ToString();
 				switch (ServiceState)
 				{
 				case 0:
 					// A service already running or starting makes Start a silent no-op. Stop does
 					// the same for a stopped or stopping service. Restart always proceeds.
-					if (text == "Start Pending" || text == "Running")
+					if (state == "Start Pending" || state == "Running")
 					{
 						return;
 					}
@@ -509,7 +509,7 @@ namespace DalroTo.DotPrint.MiroLin
 					title = "PROGRESS_StartService";
 					break;
 				case 1:
-					if (text == "Stopped" || text == "Stop Pending")
+					if (state == "Stopped" || state == "Stop Pending")
 					{
 						return;
 					}
@@ -637,8 +637,8 @@ namespace DalroTo.DotPrint.MiroLin
 						{
 							if (!m_fConnErrChkHandled)
 							{
-								string text = WMITrackingHelper.TestConnection(m_strServer);
-								if (!string.IsNullOrEmpty(text))
+								string connectionError = WMITrackingHelper.TestConnection(m_strServer);
+								if (!string.IsNullOrEmpty(connectionError))
 								{
 									// Setting the error flag before releasing the semaphore makes
 									// waiting refresh tasks exit at the else branch instead of
@@ -647,7 +647,7 @@ namespace DalroTo.DotPrint.MiroLin
 									ReportProgressToGUI(GetStrID(4), "");
 									// The dialog is shown from the worker thread with TopMostForm
 									// as owner, so it does not depend on the control's handle.
-									MessageBox.Show(TopMostForm.get(), text, TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.None);
+									MessageBox.Show(TopMostForm.get(), connectionError, TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.None);
 									TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1316, "Background worker cancelled in DoWork, test connection failed.");
 									e.Cancel = true;
 									// Every early exit after TPLOCALRES.Initialize calls Cleanup.
@@ -891,13 +891,13 @@ namespace DalroTo.DotPrint.MiroLin
 			// UserState is the [command, title] pair sent by ReportProgressToGUI. In this switch
 			// only command "1" (events) and "3" (settings) are handled. Codes 0, 2 and 4 only
 			// reach m_TPServices.ProgressChanged.
-			string[] array = (string[])e.UserState;
-			if (string.IsNullOrEmpty(array[0]))
+			string[] commandAndTitle = (string[])e.UserState;
+			if (string.IsNullOrEmpty(commandAndTitle[0]))
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1639, "No background worker command received.");
 				return;
 			}
-			switch (int.Parse(array[0]))
+			switch (int.Parse(commandAndTitle[0]))
 			{
 			case 1:
 				if (InvokeRequired)
@@ -976,20 +976,20 @@ namespace DalroTo.DotPrint.MiroLin
 			// The panels share one task-list width: the widest of the three, but at least 160. The
 			// custom widths are set to 0 first, so TaskListWidth is read without the width forced
 			// last time.
-			int num = Math.Max(160, collapsiblePanel_Events.TaskListWidth);
-			num = Math.Max(num, collapsiblePanel_Services.TaskListWidth);
-			num = Math.Max(num, collapsiblePanel_Settings.TaskListWidth);
-			collapsiblePanel_Events.CustomTaskListWidth = num;
-			collapsiblePanel_Services.CustomTaskListWidth = num;
-			collapsiblePanel_Settings.CustomTaskListWidth = num;
+			int taskListWidth = Math.Max(160, collapsiblePanel_Events.TaskListWidth);
+			taskListWidth = Math.Max(taskListWidth, collapsiblePanel_Services.TaskListWidth);
+			taskListWidth = Math.Max(taskListWidth, collapsiblePanel_Settings.TaskListWidth);
+			collapsiblePanel_Events.CustomTaskListWidth = taskListWidth;
+			collapsiblePanel_Services.CustomTaskListWidth = taskListWidth;
+			collapsiblePanel_Settings.CustomTaskListWidth = taskListWidth;
 			// Content width is the services panel width minus 50 minus the task-list width.
 			// Example: a 900 wide panel with a 200 task list gives 650.
-			int num2 = -50 - num;
-			panel_EventsListViewHeader.Width = collapsiblePanel_Services.Width + num2;
-			listView_Events.Width = collapsiblePanel_Services.Width + num2;
-			listView_Services.Width = collapsiblePanel_Services.Width + num2;
-			RTB_Description.Width = collapsiblePanel_Services.Width + num2;
-			listView_Settings.Width = collapsiblePanel_Services.Width + num2;
+			int contentWidthOffset = -50 - taskListWidth;
+			panel_EventsListViewHeader.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Events.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Services.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			RTB_Description.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Settings.Width = collapsiblePanel_Services.Width + contentWidthOffset;
 			AutoResizeAllColumns(listView_Events);
 			AutoResizeAllColumns(listView_Services);
 		}
@@ -1432,23 +1432,23 @@ namespace DalroTo.DotPrint.MiroLin
 						// Tracking and ThinShare in the order PostInitializeComponent adds them.
 						// The "- 1" skips that first group. Example: selecting Tracking (index 3)
 						// gives page 2.
-						int num = listView_Settings.Groups.IndexOf(selectedItemsGroup) - 1;
+						int pageIndex = listView_Settings.Groups.IndexOf(selectedItemsGroup) - 1;
 						// Each non-editable group that sits before the selected one lowers the
 						// page index by one more. Example: Tracking is selected and spooler flags
 						// are not editable, so the page is 3 - 1 - 1 = 1.
 						if (IsGroupAfter(selectedItemsGroup, m_GroupThinShare) && !IsThinShareEditable())
 						{
-							num--;
+							pageIndex--;
 						}
 						if (IsGroupAfter(selectedItemsGroup, m_GroupTracking) && !IsTrackingInfoEditable())
 						{
-							num--;
+							pageIndex--;
 						}
 						if (IsGroupAfter(selectedItemsGroup, m_GroupSpoolerFlags) && !AreSpoolerFlagsEditable())
 						{
-							num--;
+							pageIndex--;
 						}
-						((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), num);
+						((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), pageIndex);
 						return true;
 					}
 				}
@@ -1482,7 +1482,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public void SendConfiguration()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 2078, "Entering TPPrintControl2::SendConfiguration");
-			int num;
+			int trackingStatus;
 			if (null == m_TrackingInfo)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2082, "No tracking info available");
@@ -1492,7 +1492,7 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// Index 3 of the tracking info is the tracking status as text. A missing or
 				// non-numeric value cancels the send.
-				num = int.Parse(m_TrackingInfo[3]);
+				trackingStatus = int.Parse(m_TrackingInfo[3]);
 			}
 			catch (Exception ex)
 			{
@@ -1502,7 +1502,7 @@ namespace DalroTo.DotPrint.MiroLin
 			bool spoolerFlagsEditable = AreSpoolerFlagsEditable();
 			// With status 3 or 4 and spooler flags not editable, nothing is sent and the user is
 			// told so.
-			if ((3 == num || 4 == num) && !spoolerFlagsEditable)
+			if ((3 == trackingStatus || 4 == trackingStatus) && !spoolerFlagsEditable)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 2106, "Nothing to send");
 				Microsoft.ManagementConsole.Advanced.MessageBoxParameters messageBoxParameters = new Microsoft.ManagementConsole.Advanced.MessageBoxParameters();
@@ -1516,11 +1516,11 @@ namespace DalroTo.DotPrint.MiroLin
 			// The second argument is true when the spooler flags are not editable.
 			SendComputerConfig sendComputerConfig = new SendComputerConfig(m_strServer, !spoolerFlagsEditable, m_ClusterState, this);
 			string message = "";
-			int num2 = sendComputerConfig.SendConfig(m_TPPrintFormView.SnapIn.Console, out message);
+			int sendResult = sendComputerConfig.SendConfig(m_TPPrintFormView.SnapIn.Console, out message);
 			// SendConfig results: 3 or 4 means not sent and is only logged. 1 or 2 means failure,
 			// and the returned message is shown. Any other value, including 0, is reported as
 			// success.
-			switch (num2)
+			switch (sendResult)
 			{
 			case 3:
 			case 4:
@@ -1556,24 +1556,24 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			// Same bit layout that LoadCollPanelStatus reads. Example: only services expanded
 			// stores 2. The value is stored per server under the current user.
-			int num = 0;
+			int expandedPanels = 0;
 			if (!collapsiblePanel_Events.IsCollapsed)
 			{
-				num |= 1;
+				expandedPanels |= 1;
 			}
 			if (!collapsiblePanel_Services.IsCollapsed)
 			{
-				num |= 2;
+				expandedPanels |= 2;
 			}
 			if (!collapsiblePanel_Settings.IsCollapsed)
 			{
-				num |= 4;
+				expandedPanels |= 4;
 			}
 			try
 			{
 				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(REGKEY_MIROLIN + m_strServer))
 				{
-					registryKey.SetValue(REGVAL_COLLPANELSTATUS, num, RegistryValueKind.DWord);
+					registryKey.SetValue(REGVAL_COLLPANELSTATUS, expandedPanels, RegistryValueKind.DWord);
 				}
 			}
 			catch (Exception ex)
@@ -1584,7 +1584,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 		private void LoadCollPanelStatus()
 		{
-			byte[] array = null;
+			byte[] statusBytes = null;
 			try
 			{
 				string subkey = REGKEY_MIROLIN + m_strServer;
@@ -1610,9 +1610,9 @@ namespace DalroTo.DotPrint.MiroLin
 				// The registry DWORD is a bit mask, and only its low byte is read. Bit 1 means
 				// events expanded, 2 services, 4 settings. Example: 5 expands events and settings
 				// and collapses services.
-				array = BitConverter.GetBytes(Convert.ToUInt32(registryKey.GetValue(REGVAL_COLLPANELSTATUS)));
+				statusBytes = BitConverter.GetBytes(Convert.ToUInt32(registryKey.GetValue(REGVAL_COLLPANELSTATUS)));
 				registryKey.Close();
-				if ((array[0] & 1) != 0)
+				if ((statusBytes[0] & 1) != 0)
 				{
 					collapsiblePanel_Events.Expand();
 					m_IsEventsCollapsed = false;
@@ -1622,7 +1622,7 @@ namespace DalroTo.DotPrint.MiroLin
 					collapsiblePanel_Events.Collapse();
 					m_IsEventsCollapsed = true;
 				}
-				if ((array[0] & 2) != 0)
+				if ((statusBytes[0] & 2) != 0)
 				{
 					collapsiblePanel_Services.Expand();
 					m_IsServicesCollapsed = false;
@@ -1632,7 +1632,7 @@ namespace DalroTo.DotPrint.MiroLin
 					collapsiblePanel_Services.Collapse();
 					m_IsServicesCollapsed = true;
 				}
-				if ((array[0] & 4) != 0)
+				if ((statusBytes[0] & 4) != 0)
 				{
 					collapsiblePanel_Settings.Expand();
 					m_IsSettingsCollapsed = false;
@@ -1749,8 +1749,8 @@ namespace DalroTo.DotPrint.MiroLin
 				panel_EventsListViewHeader.Top = collapsiblePanel_Events.PanelHeaderHeight + 5;
 				listView_Events.Top = panel_EventsListViewHeader.Bottom - 1;
 				// Example: panel height 300 and list top 40 give a height of 300 - 5 - 40 = 255.
-				int num = -5 - listView_Events.Top;
-				listView_Events.Height = collapsiblePanel_Events.Height + num;
+				int heightOffset = -5 - listView_Events.Top;
+				listView_Events.Height = collapsiblePanel_Events.Height + heightOffset;
 				AutoResizeAllColumns(listView_Events);
 			}
 		}
@@ -1789,12 +1789,12 @@ namespace DalroTo.DotPrint.MiroLin
 		private void collapsiblePanel_Services_TaskClicked(TASKPANEL sender, TASK task)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 2230, "Entering TPPrintControl2::PanelServicesTaskClicked");
-			int num = int.Parse(task.Tag.ToString());
+			int taskTag = int.Parse(task.Tag.ToString());
 			int curListViewIndex = TPUtensils.GetCurListViewIndex(listView_Services);
 			// Service task tags are 4 to 7, set in PostInitializeComponent. Subtracting 4 maps
 			// Start, Stop and Restart to the state codes 0, 1 and 2 that RequestServiceState
 			// expects.
-			switch (num - 4)
+			switch (taskTag - 4)
 			{
 			case 0:
 				GotoServicesViewer();
@@ -1885,8 +1885,8 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				listView_Services.Top = collapsiblePanel_Services.PanelHeaderHeight + 5;
 				// The list ends 5 pixels above the description label.
-				int num = -5 - listView_Services.Top;
-				listView_Services.Height = label_Desc.Top + num;
+				int heightOffset = -5 - listView_Services.Top;
+				listView_Services.Height = label_Desc.Top + heightOffset;
 				AutoResizeAllColumns(listView_Services);
 			}
 		}
@@ -1959,7 +1959,7 @@ namespace DalroTo.DotPrint.MiroLin
 		private void DisplayThinShareInfo()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 498, "Entering TPPrintControl2::DisplayThinShareInfo");
-			string[] array = new string[5]
+			string[] row = new string[5]
 			{
 				"",
 				TPLOCALRES.GetString("STRING_Status"),
@@ -1972,21 +1972,21 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// Only the first three entries (icon, name, value) are copied. This assumes the
 				// helper returns at least three.
-				Array.Copy(thinShareInfo, 0, array, 0, 3);
+				Array.Copy(thinShareInfo, 0, row, 0, 3);
 			}
 			if (IsThinShareEditable())
 			{
 				// Image index 5 is the sixth image added in PostInitializeComponent.
-				listView_Settings.Items.Add(new ListViewItem(array, 5, m_GroupThinShare));
+				listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupThinShare));
 			}
 			else
 			{
 				// A non-editable ThinShare row keeps its name but shows "not available" in grey.
-				array[2] = TPLOCALRES.GetString("STRING_notavailable");
+				row[2] = TPLOCALRES.GetString("STRING_notavailable");
 				System.Drawing.Color backColor = listView_Settings.BackColor;
 				System.Drawing.Color foreColor = Color.Gray;
 				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor, font, m_GroupThinShare));
+				listView_Settings.Items.Add(new ListViewItem(row, 5, foreColor, backColor, font, m_GroupThinShare));
 			}
 		}
 
@@ -2023,34 +2023,34 @@ namespace DalroTo.DotPrint.MiroLin
         private void DisplaySpoolerFlags()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 571, "Entering TPPrintControl2::DisplaySpoolerFlags");
-			string[] array = new string[3];
-			string[] array2 = new string[3];
-			string[] array3 = new string[3];
+			string[] errorRow = new string[3];
+			string[] warningRow = new string[3];
+			string[] informationRow = new string[3];
 			if (IsWindows2008R2())
 			{
-				array[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Admin");
-				array2[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Operational");
+				errorRow[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Admin");
+				warningRow[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Operational");
 				// On 2008 R2 and later only two spooler rows exist, so the third array is never
 				// added there.
-				array3[1] = "";
+				informationRow[1] = "";
 			}
 			else
 			{
-				array[1] = TPLOCALRES.GetString("STRING_SpoolerErrorFlag");
-				array2[1] = TPLOCALRES.GetString("STRING_SpoolerWarningFlag");
-				array3[1] = TPLOCALRES.GetString("STRING_SpoolerInformationFlag");
+				errorRow[1] = TPLOCALRES.GetString("STRING_SpoolerErrorFlag");
+				warningRow[1] = TPLOCALRES.GetString("STRING_SpoolerWarningFlag");
+				informationRow[1] = TPLOCALRES.GetString("STRING_SpoolerInformationFlag");
 			}
 			// Clustered or errored cluster states show the same rows in grey as read-only.
 			if (CLUSTER_STATE.CLUSTER_NONE == m_ClusterState)
 			{
-				array[2] = m_SpoolerErrorStatus;
-				array2[2] = m_SpoolerWarningStatus;
-				array3[2] = m_SpoolerInformationStatus;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, m_GroupSpoolerFlags));
-				listView_Settings.Items.Add(new ListViewItem(array2, 5, m_GroupSpoolerFlags));
+				errorRow[2] = m_SpoolerErrorStatus;
+				warningRow[2] = m_SpoolerWarningStatus;
+				informationRow[2] = m_SpoolerInformationStatus;
+				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, m_GroupSpoolerFlags));
 				if (!IsWindows2008R2())
 				{
-					listView_Settings.Items.Add(new ListViewItem(array3, 5, m_GroupSpoolerFlags));
+					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, m_GroupSpoolerFlags));
 				}
 			}
 			else
@@ -2058,17 +2058,17 @@ namespace DalroTo.DotPrint.MiroLin
 				System.Drawing.Color backColor = listView_Settings.BackColor;
 				System.Drawing.Color foreColor = Color.Gray;
 				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor, font, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, foreColor, backColor, font, m_GroupSpoolerFlags));
 				System.Drawing.Color backColor2 = listView_Settings.BackColor;
 				System.Drawing.Color foreColor2 = Color.Gray;
 				Font font2 = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array2, 5, foreColor2, backColor2, font2, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, foreColor2, backColor2, font2, m_GroupSpoolerFlags));
 				if (!IsWindows2008R2())
 				{
 					System.Drawing.Color backColor3 = listView_Settings.BackColor;
 					System.Drawing.Color foreColor3 = Color.Gray;
 					Font font3 = listView_Settings.Font;
-					listView_Settings.Items.Add(new ListViewItem(array3, 5, foreColor3, backColor3, font3, m_GroupSpoolerFlags));
+					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, foreColor3, backColor3, font3, m_GroupSpoolerFlags));
 				}
 			}
 		}
@@ -2154,16 +2154,16 @@ namespace DalroTo.DotPrint.MiroLin
 					}
 				}
 			}
-			int num = 0;
+			int columnIndex = 0;
 			if (0 < listView_Settings.Columns.Count)
 			{
 				do
 				{
 					// A width of -2 makes WinForms size each column to fit its content and header.
-					listView_Settings.Columns[num].Width = -2;
-					num++;
+					listView_Settings.Columns[columnIndex].Width = -2;
+					columnIndex++;
 				}
-				while (num < listView_Settings.Columns.Count);
+				while (columnIndex < listView_Settings.Columns.Count);
 			}
 		}
 
@@ -2298,18 +2298,18 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				listView_Settings.Top = collapsiblePanel_Settings.PanelHeaderHeight + 5;
 				// Example: panel height 200 and header 30 give a list height of 160.
-				int num = -10 - collapsiblePanel_Settings.PanelHeaderHeight;
-				listView_Settings.Height = collapsiblePanel_Settings.Height + num;
+				int heightOffset = -10 - collapsiblePanel_Settings.PanelHeaderHeight;
+				listView_Settings.Height = collapsiblePanel_Settings.Height + heightOffset;
 			}
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool IsTrackingInfoEditable()
 		{
-			int num;
+			int trackingStatus;
 			try
 			{
-				num = int.Parse(m_TrackingInfo[3]);
+				trackingStatus = int.Parse(m_TrackingInfo[3]);
 			}
 			catch (Exception ex)
 			{
@@ -2318,7 +2318,7 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			// Tracking can be edited unless the status is 3. An unreadable status also counts as
 			// not editable.
-			return 3 != num;
+			return 3 != trackingStatus;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -2405,29 +2405,29 @@ namespace DalroTo.DotPrint.MiroLin
 				ListViewHitTestInfo listViewHitTestInfo = listView_Settings.HitTest(location);
 				if (listViewHitTestInfo != null && listViewHitTestInfo.SubItem != null && listViewHitTestInfo.SubItem.Font.Style == FontStyle.Underline)
 				{
-					string text = listViewHitTestInfo.SubItem.Text;
-					bool flag = false;
+					string url = listViewHitTestInfo.SubItem.Text;
+					bool showUrlFormatError = false;
 					try
 					{
                         Uri result = null;
 						// Only text that is a well-formed absolute URI with a valid scheme is
 						// passed to the shell. Anything else, or a start failure, shows the URL
 						// format message.
-						if (Uri.IsWellFormedUriString(text, UriKind.Absolute) && Uri.TryCreate(text, UriKind.Absolute, out result) && Uri.CheckSchemeName(result.Scheme))
+						if (Uri.IsWellFormedUriString(url, UriKind.Absolute) && Uri.TryCreate(url, UriKind.Absolute, out result) && Uri.CheckSchemeName(result.Scheme))
 						{
 							System.Diagnostics.Process.Start(listViewHitTestInfo.SubItem.Text);
 						}
 						else
 						{
-							flag = true;
+							showUrlFormatError = true;
 						}
 					}
 					catch (Exception ex)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2005, "Failed to start process for URL. Message: " + ex.Message + "\r\n" + ex.StackTrace);
-						flag = true;
+						showUrlFormatError = true;
 					}
-					if (flag)
+					if (showUrlFormatError)
 					{
 						MessageBox.Show(TPLOCALRES.GetString("MESSAGE_UrlFormat"), TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
