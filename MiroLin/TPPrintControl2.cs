@@ -577,12 +577,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public bool IsThinShareEditable()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1825, "DalroTo::DotPrint::MiroLin::TPPrintControl2::IsThinShareEditable");
-			object[] obj = new object[2]
-			{
-				IsWindowsPre2008(),
-				IsRemoteVersionThinShareCompatible()
-			};
-			TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1827, "IsWindowsPre2008: {0}, IsRemoteVersionThinShareCompatible: {1}", obj);
+			TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1827, "IsWindowsPre2008: {0}, IsRemoteVersionThinShareCompatible: {1}", IsWindowsPre2008(), IsRemoteVersionThinShareCompatible());
 			// ThinShare needs a server from 2008 onward and a compatible remote version. The
 			// version check creates a new helper on each call.
 			return !IsWindowsPre2008() && IsRemoteVersionThinShareCompatible();
@@ -1240,39 +1235,17 @@ namespace DalroTo.DotPrint.MiroLin
 			padding.Right = SystemInformation.VerticalScrollBarWidth;
 			tableLayoutPanel1.Padding = padding;
 			ResourceManager resourceManager = new ResourceManager("DalroTo.DotPrint.MiroLin.MiroLin", Assembly.GetExecutingAssembly());
-			Image image = ((Icon)resourceManager.GetObject("eventlog")).ToBitmap();
-			int num = 0;
-			taskGotoEventViewer = new TASK(image, TPLOCALRES.GetString("STRING_Go_to_Event_Viewer"), string.Concat(num));
-			Image image2 = ((Icon)resourceManager.GetObject("Event2")).ToBitmap();
-			int num2 = 1;
-			taskShowAllEvents = new TASK(image2, TPLOCALRES.GetString("STRING_Show_all_Events"), string.Concat(num2));
-			Image image3 = ((Icon)resourceManager.GetObject("eventfilter_16")).ToBitmap();
-			int num3 = 2;
-			taskFilterEvents = new TASK(image3, TPLOCALRES.GetString("STRING_Filter_Events"), string.Concat(num3));
-			Image image4 = ((Icon)resourceManager.GetObject("PropertiesHS")).ToBitmap();
-			int num4 = 3;
-			taskShowEventProperties = new TASK(image4, TPLOCALRES.GetString("STRING_Properties"), string.Concat(num4));
-			Image image5 = ((Icon)resourceManager.GetObject("services7")).ToBitmap();
-			int num5 = 4;
-			taskGotoServicesViewer = new TASK(image5, TPLOCALRES.GetString("STRING_Services"), string.Concat(num5));
-			Image image6 = ((Icon)resourceManager.GetObject("Start")).ToBitmap();
-			int num6 = 5;
-			taskStartService = new TASK(image6, TPLOCALRES.GetString("STRING_Start"), string.Concat(num6));
-			Image image7 = ((Icon)resourceManager.GetObject("Stop")).ToBitmap();
-			int num7 = 6;
-			taskStopService = new TASK(image7, TPLOCALRES.GetString("STRING_Stop"), string.Concat(num7));
-			Image image8 = ((Icon)resourceManager.GetObject("Restart")).ToBitmap();
-			int num8 = 7;
-			taskRestartService = new TASK(image8, TPLOCALRES.GetString("STRING_Restart"), string.Concat(num8));
-			Image image9 = ((Icon)resourceManager.GetObject("Edit")).ToBitmap();
-			int num9 = 8;
-			taskEditSettings = new TASK(image9, TPLOCALRES.GetString("STRING_EditSettings"), string.Concat(num9));
-			Image image10 = ((Icon)resourceManager.GetObject("group")).ToBitmap();
-			int num10 = 9;
-			taskSendConfig = new TASK(image10, TPLOCALRES.GetString("STRING_SendConfiguration"), string.Concat(num10));
-			Image image11 = ((Icon)resourceManager.GetObject("Refresh")).ToBitmap();
-			int num11 = 10;
-			taskRefreshAll = new TASK(image11, TPLOCALRES.GetString("STRING_RefreshAll"), string.Concat(num11));
+			taskGotoEventViewer = new TASK(((Icon)resourceManager.GetObject("eventlog")).ToBitmap(), TPLOCALRES.GetString("STRING_Go_to_Event_Viewer"), "0");
+			taskShowAllEvents = new TASK(((Icon)resourceManager.GetObject("Event2")).ToBitmap(), TPLOCALRES.GetString("STRING_Show_all_Events"), "1");
+			taskFilterEvents = new TASK(((Icon)resourceManager.GetObject("eventfilter_16")).ToBitmap(), TPLOCALRES.GetString("STRING_Filter_Events"), "2");
+			taskShowEventProperties = new TASK(((Icon)resourceManager.GetObject("PropertiesHS")).ToBitmap(), TPLOCALRES.GetString("STRING_Properties"), "3");
+			taskGotoServicesViewer = new TASK(((Icon)resourceManager.GetObject("services7")).ToBitmap(), TPLOCALRES.GetString("STRING_Services"), "4");
+			taskStartService = new TASK(((Icon)resourceManager.GetObject("Start")).ToBitmap(), TPLOCALRES.GetString("STRING_Start"), "5");
+			taskStopService = new TASK(((Icon)resourceManager.GetObject("Stop")).ToBitmap(), TPLOCALRES.GetString("STRING_Stop"), "6");
+			taskRestartService = new TASK(((Icon)resourceManager.GetObject("Restart")).ToBitmap(), TPLOCALRES.GetString("STRING_Restart"), "7");
+			taskEditSettings = new TASK(((Icon)resourceManager.GetObject("Edit")).ToBitmap(), TPLOCALRES.GetString("STRING_EditSettings"), "8");
+			taskSendConfig = new TASK(((Icon)resourceManager.GetObject("group")).ToBitmap(), TPLOCALRES.GetString("STRING_SendConfiguration"), "9");
+			taskRefreshAll = new TASK(((Icon)resourceManager.GetObject("Refresh")).ToBitmap(), TPLOCALRES.GetString("STRING_RefreshAll"), "10");
 			collapsiblePanel_Events.AddTask(taskGotoEventViewer);
 			collapsiblePanel_Events.AddTask(taskShowAllEvents);
 			collapsiblePanel_Events.AddTask(taskFilterEvents);
@@ -1287,8 +1260,7 @@ namespace DalroTo.DotPrint.MiroLin
 			collapsiblePanel_Events.CustomTaskListWidth = 200;
 			collapsiblePanel_Services.CustomTaskListWidth = 200;
 			collapsiblePanel_Settings.CustomTaskListWidth = 200;
-			Icon icon = (Icon)resourceManager.GetObject("filter");
-			m_FilterImage = icon.ToBitmap();
+			m_FilterImage = ((Icon)resourceManager.GetObject("filter")).ToBitmap();
 			m_SpoolerErrorStatus = TPLOCALRES.GetString("STRING_off");
 			m_SpoolerWarningStatus = TPLOCALRES.GetString("STRING_off");
 			m_SpoolerInformationStatus = TPLOCALRES.GetString("STRING_off");
@@ -1304,19 +1276,16 @@ namespace DalroTo.DotPrint.MiroLin
 			listView_Settings.Groups.Add(m_GroupSpoolerFlags);
 			listView_Settings.Groups.Add(m_GroupTracking);
 			listView_Settings.Groups.Add(m_GroupThinShare);
-			ColumnHeader columnHeader = new ColumnHeader();
-			HeaderIcon = columnHeader;
-			columnHeader.Text = "";
+			HeaderIcon = new ColumnHeader();
+			HeaderIcon.Text = "";
 			HeaderIcon.Width = 30;
 			listView_Settings.Columns.Add(HeaderIcon);
-			ColumnHeader columnHeader2 = new ColumnHeader();
-			HeaderName = columnHeader2;
-			columnHeader2.Text = "Name";
+			HeaderName = new ColumnHeader();
+			HeaderName.Text = "Name";
 			HeaderName.Width = 250;
 			listView_Settings.Columns.Add(HeaderName);
-			ColumnHeader columnHeader3 = new ColumnHeader();
-			HeaderValue = columnHeader3;
-			columnHeader3.Text = "Value";
+			HeaderValue = new ColumnHeader();
+			HeaderValue.Text = "Value";
 			HeaderValue.Width = 150;
 			listView_Settings.Columns.Add(HeaderValue);
 			label_EventsListViewHeader.Text = "";
@@ -1759,8 +1728,7 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1069, "Entering TPPrintControl2::GotoServicesViewer");
 			System.Diagnostics.Process process = new System.Diagnostics.Process();
-			string text = Environment.ExpandEnvironmentVariables("mmc.exe");
-			process.StartInfo.FileName = text;
+			process.StartInfo.FileName = Environment.ExpandEnvironmentVariables("mmc.exe");
 			// The local machine is recognised by comparing with the localized local-host title.
 			// Any other name is passed to services.msc as /computer.
 			if (TPLOCALRES.GetString("TITLE_LOCALHOST") != m_strServer)
@@ -1841,8 +1809,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					// Keyboard navigation reads the description straight from the WMI object. A
 					// mouse click goes through GetServiceDescription.
-					string text = ((ManagementObject)m_TPServices.GetServices()[curListViewIndex]).GetPropertyValue("Description").ToString();
-					RTB_Description.Text = text;
+					RTB_Description.Text = ((ManagementObject)m_TPServices.GetServices()[curListViewIndex]).GetPropertyValue("Description").ToString();
 				}
 				catch (Exception ex)
 				{
@@ -1983,10 +1950,7 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// A non-editable ThinShare row keeps its name but shows "not available" in grey.
 				row[2] = TPLOCALRES.GetString("STRING_notavailable");
-				System.Drawing.Color backColor = listView_Settings.BackColor;
-				System.Drawing.Color foreColor = Color.Gray;
-				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(row, 5, foreColor, backColor, font, m_GroupThinShare));
+				listView_Settings.Items.Add(new ListViewItem(row, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupThinShare));
 			}
 		}
 
@@ -2055,20 +2019,11 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			else
 			{
-				System.Drawing.Color backColor = listView_Settings.BackColor;
-				System.Drawing.Color foreColor = Color.Gray;
-				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, foreColor, backColor, font, m_GroupSpoolerFlags));
-				System.Drawing.Color backColor2 = listView_Settings.BackColor;
-				System.Drawing.Color foreColor2 = Color.Gray;
-				Font font2 = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, foreColor2, backColor2, font2, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
 				if (!IsWindows2008R2())
 				{
-					System.Drawing.Color backColor3 = listView_Settings.BackColor;
-					System.Drawing.Color foreColor3 = Color.Gray;
-					Font font3 = listView_Settings.Font;
-					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, foreColor3, backColor3, font3, m_GroupSpoolerFlags));
+					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
 				}
 			}
 		}
@@ -2104,10 +2059,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					array[1] = TPLOCALRES.GetString("STRING_Status");
 					array[2] = m_TrackingInfo[0];
-					System.Drawing.Color backColor2 = listView_Settings.BackColor;
-					System.Drawing.Color val2 = Color.Gray;
-					Font font2 = listView_Settings.Font;
-					listView_Settings.Items.Add(new ListViewItem(array, 5, val2, backColor2, font2, m_GroupTracking));
+					listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 				}
 				else
 				{
@@ -2138,19 +2090,13 @@ namespace DalroTo.DotPrint.MiroLin
 					{
 						array[1] = TPLOCALRES.GetString("STRING_DatabaseServer");
 						array[2] = m_TrackingInfo[1];
-						System.Drawing.Color backColor3 = listView_Settings.BackColor;
-						System.Drawing.Color foreColor = Color.Gray;
-						Font font3 = listView_Settings.Font;
-						listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor3, font3, m_GroupTracking));
+						listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 					}
 					if (!string.IsNullOrEmpty(m_TrackingInfo[2]))
 					{
 						array[1] = TPLOCALRES.GetString("STRING_Database");
 						array[2] = m_TrackingInfo[2];
-						System.Drawing.Color backColor4 = listView_Settings.BackColor;
-						System.Drawing.Color foreColor2 = Color.Gray;
-						Font font4 = listView_Settings.Font;
-						listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor2, backColor4, font4, m_GroupTracking));
+						listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 					}
 				}
 			}
