@@ -1,3 +1,4 @@
+using DalroTo.DotPrint.MiroLin.ServiceManager;
 using Microsoft.ManagementConsole;
 using Microsoft.Win32;
 using System;
@@ -466,7 +467,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_TPServices.BufferAllServices();
 			// Progress command 2 is sent here, which the UI handler ignores apart from passing it
 			// on to m_TPServices.
-			ReportProgressToGUI(GetStrID(2), "");
+			ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 		}
 
 		public void RequestServiceState(int ServiceState)
@@ -688,7 +689,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					ReportProgressToGUI(GetStrID(0), TPLOCALRES.GetString("PROGRESS_RefreshServices"));
 					m_TPServices.BufferAllServices();
-					ReportProgressToGUI(GetStrID(2), "");
+					ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 					if (m_Jobs.CancellationPending)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1363, "Background worker canceled in DoWork");
@@ -767,7 +768,7 @@ namespace DalroTo.DotPrint.MiroLin
 						// before the task was queued. This thread only reads it.
 						backgroundTask.Succeeded = m_TPServices.StartService(m_SelectedServiceName, m_Jobs);
 						m_TPServices.BufferAllServices();
-						ReportProgressToGUI(GetStrID(2), "");
+						ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 						if (m_Jobs.CancellationPending)
 						{
 							TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1451, "Background worker cancelled in DoWork");
@@ -782,7 +783,7 @@ namespace DalroTo.DotPrint.MiroLin
 					{
 						backgroundTask.Succeeded = m_TPServices.StopService(m_SelectedServiceName, m_Jobs);
 						m_TPServices.BufferAllServices();
-						ReportProgressToGUI(GetStrID(2), "");
+						ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 						if (m_Jobs.CancellationPending)
 						{
 							TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1468, "Background worker cancelled in DoWork");
@@ -797,7 +798,7 @@ namespace DalroTo.DotPrint.MiroLin
 					// collapsed.
 					backgroundTask.Succeeded = m_TPServices.RestartService(m_SelectedServiceName, m_DependentServicesActive, m_Jobs);
 					m_TPServices.BufferAllServices();
-					ReportProgressToGUI(GetStrID(2), "");
+					ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 					if (m_Jobs.CancellationPending)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1487, "Background worker cancelled in DoWork");
@@ -1882,7 +1883,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_SpoolerInformationStatus = TPLOCALRES.GetString("STRING_off");
 			int spoolerFlagsValue = new WMISpoolerFlags(m_strServer).GetSpoolerFlagsValue();
 			m_SpoolerFlagsValue = spoolerFlagsValue;
-			if (-1 != spoolerFlagsValue)
+			if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR != spoolerFlagsValue)
 			{
 				// Only the low byte of the spooler flags value is used. Bit 1 is error, 2 warning,
 				// 4 information. Example: 6 turns warning and information on and leaves error off.
