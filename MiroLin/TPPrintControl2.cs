@@ -1,3 +1,4 @@
+using DalroTo.DotPrint.MiroLin.ServiceManager;
 using Microsoft.ManagementConsole;
 using Microsoft.Win32;
 using System;
@@ -10,7 +11,6 @@ using System.Resources;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using View = Microsoft.ManagementConsole.View;
 using TASK = DalroTo.Common.UIComponents.CollapsiblePanel.Task;
 using TASKPANEL = DalroTo.Common.UIComponents.CollapsiblePanel;
 using TPLOCAL = DalroTo.Common.Localization.TPLocal;
@@ -180,7 +180,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_fConnErrChkHandled = false;
 			m_fConnErrOccured = false;
 			m_SemaphoreErrHandeled = new Semaphore(1, 1);
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 68, "Entering TPPrintControl2::CTOR");
@@ -194,25 +194,25 @@ namespace DalroTo.DotPrint.MiroLin
 				m_EventSorter.OrderOfSort = SortOrder.Descending;
 				PostInitializeComponent();
 				m_Jobs.Owner = this;
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
 				// If construction fails partway, the base control is disposed before the exception
 				// leaves the constructor.
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
 			}
 		}
 
-		private void t()
+		private void ReleaseResources()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 96, "Entering TPPrintControl2::~TPPrintControl");
 			if (components != null)
 			{
-				((IDisposable)components).Dispose();
+				components.Dispose();
 			}
 			m_Jobs.Dispose();
 		}
@@ -221,23 +221,23 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 838, "Entering TPPrintControl2::Initialize");
 			// The parent must be a TPPrintFormView. Any other FormView makes this cast throw.
-			m_TPPrintFormView = (TPPrintFormView)(object)parentSelectionFormView;
+			m_TPPrintFormView = (TPPrintFormView)parentSelectionFormView;
 			CRootNode.RefreshEvent += ControlRefresh;
 			CRootNode.RefreshServerSettingsEvent += ControlRefreshServerSettings;
 			CRootNode.SetServerNameEvent += SetServerName;
-			m_Jobs.Owner = ((Node)((View)m_TPPrintFormView).ScopeNode).SnapIn;
+			m_Jobs.Owner = m_TPPrintFormView.ScopeNode.SnapIn;
 		}
 
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Dispose(true) disposes the components and then the base control. Dispose(false) only
 			// calls the base.
-			if (A_0)
+			if (disposing)
 			{
 				try
 				{
-					t();
+					ReleaseResources();
 					return;
 				}
 				finally
@@ -294,10 +294,10 @@ namespace DalroTo.DotPrint.MiroLin
 		public void ControlRefresh(object sender, EventArgs e)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1013, "Entering TPPrintControl2::Refresh");
-			string b = sender.ToString();
+			string serverName = sender.ToString();
 			// The CRootNode events are static and shared, so refreshes meant for another server's
 			// control are ignored here.
-			if (string.Compare(b, m_strServer) != 0)
+			if (string.Compare(serverName, m_strServer) != 0)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 1022, "Wrong source during control refresh.");
 				return;
@@ -312,16 +312,16 @@ namespace DalroTo.DotPrint.MiroLin
 		public void ControlRefreshServerSettings(object sender, EventArgs e)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 869, "Entering TPPrintControl2::ControlRefreshServerSettings");
-			int num = -1;
+			int selector = -1;
 			try
 			{
 				// The sender must be a string array: [server name, selector]. uint.Parse rejects
 				// negative or non-numeric selectors, and any failure returns before anything is
 				// updated.
-				string[] array = (string[])sender;
-				string obj = array[0];
-				num = (int)uint.Parse(array[1]);
-				if (string.Compare(obj, m_strServer) != 0)
+				string[] senderParts = (string[])sender;
+				string serverName = senderParts[0];
+				selector = (int)uint.Parse(senderParts[1]);
+				if (string.Compare(serverName, m_strServer) != 0)
 				{
 					TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 884, "Wrong source during refreshing server settings.");
 					return;
@@ -340,7 +340,7 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			// Selector 0 redraws the whole settings list. Selectors 1 to 4 only reload one cached
 			// part and do not redraw. Other values change nothing, but the admin check still runs.
-			switch (num)
+			switch (selector)
 			{
 			case 0:
 				UpdateDisplaySpoolerTrackingAndThinShare();
@@ -368,9 +368,9 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// The static events would keep this control reachable. The flag makes repeated
 				// calls harmless.
-				CRootNode.RefreshEvent -= (EventHandler)ControlRefresh;
-				CRootNode.RefreshServerSettingsEvent -= (EventHandler)ControlRefreshServerSettings;
-				CRootNode.SetServerNameEvent -= (EventHandler)SetServerName;
+				CRootNode.RefreshEvent -= ControlRefresh;
+				CRootNode.RefreshServerSettingsEvent -= ControlRefreshServerSettings;
+				CRootNode.SetServerNameEvent -= SetServerName;
 				m_EventHandlerRemoved = true;
 			}
 		}
@@ -467,7 +467,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_TPServices.BufferAllServices();
 			// Progress command 2 is sent here, which the UI handler ignores apart from passing it
 			// on to m_TPServices.
-			ReportProgressToGUI(GetStrID(2), "");
+			ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 		}
 
 		public void RequestServiceState(int ServiceState)
@@ -496,13 +496,13 @@ namespace DalroTo.DotPrint.MiroLin
 				// The selected list row is used as an index into GetServices. This relies on the
 				// list view rows being in the same order as that buffer.
 				managementObject = (ManagementObject)services[curListViewIndex];
-				string text = managementObject.GetPropertyValue("State").ToString();
+				string state = managementObject.GetPropertyValue("State").ToString();
 				switch (ServiceState)
 				{
 				case 0:
 					// A service already running or starting makes Start a silent no-op. Stop does
 					// the same for a stopped or stopping service. Restart always proceeds.
-					if (text == "Start Pending" || text == "Running")
+					if (state == "Start Pending" || state == "Running")
 					{
 						return;
 					}
@@ -510,7 +510,7 @@ namespace DalroTo.DotPrint.MiroLin
 					title = "PROGRESS_StartService";
 					break;
 				case 1:
-					if (text == "Stopped" || text == "Stop Pending")
+					if (state == "Stopped" || state == "Stop Pending")
 					{
 						return;
 					}
@@ -578,12 +578,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public bool IsThinShareEditable()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1825, "DalroTo::DotPrint::MiroLin::TPPrintControl2::IsThinShareEditable");
-			object[] obj = new object[2]
-			{
-				IsWindowsPre2008(),
-				IsRemoteVersionThinShareCompatible()
-			};
-			TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1827, "IsWindowsPre2008: {0}, IsRemoteVersionThinShareCompatible: {1}", obj);
+			TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1827, "IsWindowsPre2008: {0}, IsRemoteVersionThinShareCompatible: {1}", IsWindowsPre2008(), IsRemoteVersionThinShareCompatible());
 			// ThinShare needs a server from 2008 onward and a compatible remote version. The
 			// version check creates a new helper on each call.
 			return !IsWindowsPre2008() && IsRemoteVersionThinShareCompatible();
@@ -638,8 +633,8 @@ namespace DalroTo.DotPrint.MiroLin
 						{
 							if (!m_fConnErrChkHandled)
 							{
-								string text = WMITrackingHelper.TestConnection(m_strServer);
-								if (!string.IsNullOrEmpty(text))
+								string connectionError = WMITrackingHelper.TestConnection(m_strServer);
+								if (!string.IsNullOrEmpty(connectionError))
 								{
 									// Setting the error flag before releasing the semaphore makes
 									// waiting refresh tasks exit at the else branch instead of
@@ -648,7 +643,7 @@ namespace DalroTo.DotPrint.MiroLin
 									ReportProgressToGUI(GetStrID(4), "");
 									// The dialog is shown from the worker thread with TopMostForm
 									// as owner, so it does not depend on the control's handle.
-									MessageBox.Show(TopMostForm.get(), text, TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.None);
+									MessageBox.Show(TopMostForm.get(), connectionError, TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.None);
 									TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1316, "Background worker cancelled in DoWork, test connection failed.");
 									e.Cancel = true;
 									// Every early exit after TPLOCALRES.Initialize calls Cleanup.
@@ -694,7 +689,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					ReportProgressToGUI(GetStrID(0), TPLOCALRES.GetString("PROGRESS_RefreshServices"));
 					m_TPServices.BufferAllServices();
-					ReportProgressToGUI(GetStrID(2), "");
+					ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 					if (m_Jobs.CancellationPending)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1363, "Background worker canceled in DoWork");
@@ -773,7 +768,7 @@ namespace DalroTo.DotPrint.MiroLin
 						// before the task was queued. This thread only reads it.
 						backgroundTask.Succeeded = m_TPServices.StartService(m_SelectedServiceName, m_Jobs);
 						m_TPServices.BufferAllServices();
-						ReportProgressToGUI(GetStrID(2), "");
+						ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 						if (m_Jobs.CancellationPending)
 						{
 							TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1451, "Background worker cancelled in DoWork");
@@ -788,7 +783,7 @@ namespace DalroTo.DotPrint.MiroLin
 					{
 						backgroundTask.Succeeded = m_TPServices.StopService(m_SelectedServiceName, m_Jobs);
 						m_TPServices.BufferAllServices();
-						ReportProgressToGUI(GetStrID(2), "");
+						ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 						if (m_Jobs.CancellationPending)
 						{
 							TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1468, "Background worker cancelled in DoWork");
@@ -803,7 +798,7 @@ namespace DalroTo.DotPrint.MiroLin
 					// collapsed.
 					backgroundTask.Succeeded = m_TPServices.RestartService(m_SelectedServiceName, m_DependentServicesActive, m_Jobs);
 					m_TPServices.BufferAllServices();
-					ReportProgressToGUI(GetStrID(2), "");
+					ReportProgressToGUI(GetStrID((int)RecursiveServicesCommand.RESTART_SERVICES), "");
 					if (m_Jobs.CancellationPending)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1487, "Background worker cancelled in DoWork");
@@ -892,13 +887,13 @@ namespace DalroTo.DotPrint.MiroLin
 			// UserState is the [command, title] pair sent by ReportProgressToGUI. In this switch
 			// only command "1" (events) and "3" (settings) are handled. Codes 0, 2 and 4 only
 			// reach m_TPServices.ProgressChanged.
-			string[] array = (string[])e.UserState;
-			if (string.IsNullOrEmpty(array[0]))
+			string[] commandAndTitle = (string[])e.UserState;
+			if (string.IsNullOrEmpty(commandAndTitle[0]))
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 1639, "No background worker command received.");
 				return;
 			}
-			switch (int.Parse(array[0]))
+			switch (int.Parse(commandAndTitle[0]))
 			{
 			case 1:
 				if (InvokeRequired)
@@ -977,20 +972,20 @@ namespace DalroTo.DotPrint.MiroLin
 			// The panels share one task-list width: the widest of the three, but at least 160. The
 			// custom widths are set to 0 first, so TaskListWidth is read without the width forced
 			// last time.
-			int num = Math.Max(160, collapsiblePanel_Events.TaskListWidth);
-			num = Math.Max(num, collapsiblePanel_Services.TaskListWidth);
-			num = Math.Max(num, collapsiblePanel_Settings.TaskListWidth);
-			collapsiblePanel_Events.CustomTaskListWidth = num;
-			collapsiblePanel_Services.CustomTaskListWidth = num;
-			collapsiblePanel_Settings.CustomTaskListWidth = num;
+			int taskListWidth = Math.Max(160, collapsiblePanel_Events.TaskListWidth);
+			taskListWidth = Math.Max(taskListWidth, collapsiblePanel_Services.TaskListWidth);
+			taskListWidth = Math.Max(taskListWidth, collapsiblePanel_Settings.TaskListWidth);
+			collapsiblePanel_Events.CustomTaskListWidth = taskListWidth;
+			collapsiblePanel_Services.CustomTaskListWidth = taskListWidth;
+			collapsiblePanel_Settings.CustomTaskListWidth = taskListWidth;
 			// Content width is the services panel width minus 50 minus the task-list width.
 			// Example: a 900 wide panel with a 200 task list gives 650.
-			int num2 = -50 - num;
-			panel_EventsListViewHeader.Width = collapsiblePanel_Services.Width + num2;
-			listView_Events.Width = collapsiblePanel_Services.Width + num2;
-			listView_Services.Width = collapsiblePanel_Services.Width + num2;
-			RTB_Description.Width = collapsiblePanel_Services.Width + num2;
-			listView_Settings.Width = collapsiblePanel_Services.Width + num2;
+			int contentWidthOffset = -50 - taskListWidth;
+			panel_EventsListViewHeader.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Events.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Services.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			RTB_Description.Width = collapsiblePanel_Services.Width + contentWidthOffset;
+			listView_Settings.Width = collapsiblePanel_Services.Width + contentWidthOffset;
 			AutoResizeAllColumns(listView_Events);
 			AutoResizeAllColumns(listView_Services);
 		}
@@ -1241,39 +1236,17 @@ namespace DalroTo.DotPrint.MiroLin
 			padding.Right = SystemInformation.VerticalScrollBarWidth;
 			tableLayoutPanel1.Padding = padding;
 			ResourceManager resourceManager = new ResourceManager("DalroTo.DotPrint.MiroLin.MiroLin", Assembly.GetExecutingAssembly());
-			Image image = ((Icon)resourceManager.GetObject("eventlog")).ToBitmap();
-			int num = 0;
-			taskGotoEventViewer = new TASK(image, TPLOCALRES.GetString("STRING_Go_to_Event_Viewer"), string.Concat(num));
-			Image image2 = ((Icon)resourceManager.GetObject("Event2")).ToBitmap();
-			int num2 = 1;
-			taskShowAllEvents = new TASK(image2, TPLOCALRES.GetString("STRING_Show_all_Events"), string.Concat(num2));
-			Image image3 = ((Icon)resourceManager.GetObject("eventfilter_16")).ToBitmap();
-			int num3 = 2;
-			taskFilterEvents = new TASK(image3, TPLOCALRES.GetString("STRING_Filter_Events"), string.Concat(num3));
-			Image image4 = ((Icon)resourceManager.GetObject("PropertiesHS")).ToBitmap();
-			int num4 = 3;
-			taskShowEventProperties = new TASK(image4, TPLOCALRES.GetString("STRING_Properties"), string.Concat(num4));
-			Image image5 = ((Icon)resourceManager.GetObject("services7")).ToBitmap();
-			int num5 = 4;
-			taskGotoServicesViewer = new TASK(image5, TPLOCALRES.GetString("STRING_Services"), string.Concat(num5));
-			Image image6 = ((Icon)resourceManager.GetObject("Start")).ToBitmap();
-			int num6 = 5;
-			taskStartService = new TASK(image6, TPLOCALRES.GetString("STRING_Start"), string.Concat(num6));
-			Image image7 = ((Icon)resourceManager.GetObject("Stop")).ToBitmap();
-			int num7 = 6;
-			taskStopService = new TASK(image7, TPLOCALRES.GetString("STRING_Stop"), string.Concat(num7));
-			Image image8 = ((Icon)resourceManager.GetObject("Restart")).ToBitmap();
-			int num8 = 7;
-			taskRestartService = new TASK(image8, TPLOCALRES.GetString("STRING_Restart"), string.Concat(num8));
-			Image image9 = ((Icon)resourceManager.GetObject("Edit")).ToBitmap();
-			int num9 = 8;
-			taskEditSettings = new TASK(image9, TPLOCALRES.GetString("STRING_EditSettings"), string.Concat(num9));
-			Image image10 = ((Icon)resourceManager.GetObject("group")).ToBitmap();
-			int num10 = 9;
-			taskSendConfig = new TASK(image10, TPLOCALRES.GetString("STRING_SendConfiguration"), string.Concat(num10));
-			Image image11 = ((Icon)resourceManager.GetObject("Refresh")).ToBitmap();
-			int num11 = 10;
-			taskRefreshAll = new TASK(image11, TPLOCALRES.GetString("STRING_RefreshAll"), string.Concat(num11));
+			taskGotoEventViewer = new TASK(((Icon)resourceManager.GetObject("eventlog")).ToBitmap(), TPLOCALRES.GetString("STRING_Go_to_Event_Viewer"), "0");
+			taskShowAllEvents = new TASK(((Icon)resourceManager.GetObject("Event2")).ToBitmap(), TPLOCALRES.GetString("STRING_Show_all_Events"), "1");
+			taskFilterEvents = new TASK(((Icon)resourceManager.GetObject("eventfilter_16")).ToBitmap(), TPLOCALRES.GetString("STRING_Filter_Events"), "2");
+			taskShowEventProperties = new TASK(((Icon)resourceManager.GetObject("PropertiesHS")).ToBitmap(), TPLOCALRES.GetString("STRING_Properties"), "3");
+			taskGotoServicesViewer = new TASK(((Icon)resourceManager.GetObject("services7")).ToBitmap(), TPLOCALRES.GetString("STRING_Services"), "4");
+			taskStartService = new TASK(((Icon)resourceManager.GetObject("Start")).ToBitmap(), TPLOCALRES.GetString("STRING_Start"), "5");
+			taskStopService = new TASK(((Icon)resourceManager.GetObject("Stop")).ToBitmap(), TPLOCALRES.GetString("STRING_Stop"), "6");
+			taskRestartService = new TASK(((Icon)resourceManager.GetObject("Restart")).ToBitmap(), TPLOCALRES.GetString("STRING_Restart"), "7");
+			taskEditSettings = new TASK(((Icon)resourceManager.GetObject("Edit")).ToBitmap(), TPLOCALRES.GetString("STRING_EditSettings"), "8");
+			taskSendConfig = new TASK(((Icon)resourceManager.GetObject("group")).ToBitmap(), TPLOCALRES.GetString("STRING_SendConfiguration"), "9");
+			taskRefreshAll = new TASK(((Icon)resourceManager.GetObject("Refresh")).ToBitmap(), TPLOCALRES.GetString("STRING_RefreshAll"), "10");
 			collapsiblePanel_Events.AddTask(taskGotoEventViewer);
 			collapsiblePanel_Events.AddTask(taskShowAllEvents);
 			collapsiblePanel_Events.AddTask(taskFilterEvents);
@@ -1288,8 +1261,7 @@ namespace DalroTo.DotPrint.MiroLin
 			collapsiblePanel_Events.CustomTaskListWidth = 200;
 			collapsiblePanel_Services.CustomTaskListWidth = 200;
 			collapsiblePanel_Settings.CustomTaskListWidth = 200;
-			Icon icon = (Icon)resourceManager.GetObject("filter");
-			m_FilterImage = icon.ToBitmap();
+			m_FilterImage = ((Icon)resourceManager.GetObject("filter")).ToBitmap();
 			m_SpoolerErrorStatus = TPLOCALRES.GetString("STRING_off");
 			m_SpoolerWarningStatus = TPLOCALRES.GetString("STRING_off");
 			m_SpoolerInformationStatus = TPLOCALRES.GetString("STRING_off");
@@ -1305,19 +1277,16 @@ namespace DalroTo.DotPrint.MiroLin
 			listView_Settings.Groups.Add(m_GroupSpoolerFlags);
 			listView_Settings.Groups.Add(m_GroupTracking);
 			listView_Settings.Groups.Add(m_GroupThinShare);
-			ColumnHeader columnHeader = new ColumnHeader();
-			HeaderIcon = columnHeader;
-			columnHeader.Text = "";
+			HeaderIcon = new ColumnHeader();
+			HeaderIcon.Text = "";
 			HeaderIcon.Width = 30;
 			listView_Settings.Columns.Add(HeaderIcon);
-			ColumnHeader columnHeader2 = new ColumnHeader();
-			HeaderName = columnHeader2;
-			columnHeader2.Text = "Name";
+			HeaderName = new ColumnHeader();
+			HeaderName.Text = "Name";
 			HeaderName.Width = 250;
 			listView_Settings.Columns.Add(HeaderName);
-			ColumnHeader columnHeader3 = new ColumnHeader();
-			HeaderValue = columnHeader3;
-			columnHeader3.Text = "Value";
+			HeaderValue = new ColumnHeader();
+			HeaderValue.Text = "Value";
 			HeaderValue.Width = 150;
 			listView_Settings.Columns.Add(HeaderValue);
 			label_EventsListViewHeader.Text = "";
@@ -1424,7 +1393,7 @@ namespace DalroTo.DotPrint.MiroLin
 						// page 0 and still reports success.
 						if (selectedItemsGroup == m_GroupThinShare && !IsThinShareEditable())
 						{
-							((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
+							((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 							return true;
 						}
 						// The settings page index follows the group's position in
@@ -1433,27 +1402,27 @@ namespace DalroTo.DotPrint.MiroLin
 						// Tracking and ThinShare in the order PostInitializeComponent adds them.
 						// The "- 1" skips that first group. Example: selecting Tracking (index 3)
 						// gives page 2.
-						int num = listView_Settings.Groups.IndexOf(selectedItemsGroup) - 1;
+						int pageIndex = listView_Settings.Groups.IndexOf(selectedItemsGroup) - 1;
 						// Each non-editable group that sits before the selected one lowers the
 						// page index by one more. Example: Tracking is selected and spooler flags
 						// are not editable, so the page is 3 - 1 - 1 = 1.
 						if (IsGroupAfter(selectedItemsGroup, m_GroupThinShare) && !IsThinShareEditable())
 						{
-							num--;
+							pageIndex--;
 						}
 						if (IsGroupAfter(selectedItemsGroup, m_GroupTracking) && !IsTrackingInfoEditable())
 						{
-							num--;
+							pageIndex--;
 						}
 						if (IsGroupAfter(selectedItemsGroup, m_GroupSpoolerFlags) && !AreSpoolerFlagsEditable())
 						{
-							num--;
+							pageIndex--;
 						}
-						((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), num);
+						((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"), pageIndex);
 						return true;
 					}
 				}
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
+				((CRootNode)m_TPPrintFormView.ScopeNode).TPShowPropertyPages(this, TPLOCALRES.GetString("HEADER_ServerSettings"));
 				return true;
 			}
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 1735, "No tracking, Server Settings or ThinShare info available, trying to reload");
@@ -1483,7 +1452,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public void SendConfiguration()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 2078, "Entering TPPrintControl2::SendConfiguration");
-			int num;
+			int trackingStatus;
 			if (null == m_TrackingInfo)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2082, "No tracking info available");
@@ -1493,7 +1462,7 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// Index 3 of the tracking info is the tracking status as text. A missing or
 				// non-numeric value cancels the send.
-				num = int.Parse(m_TrackingInfo[3]);
+				trackingStatus = int.Parse(m_TrackingInfo[3]);
 			}
 			catch (Exception ex)
 			{
@@ -1503,7 +1472,7 @@ namespace DalroTo.DotPrint.MiroLin
 			bool spoolerFlagsEditable = AreSpoolerFlagsEditable();
 			// With status 3 or 4 and spooler flags not editable, nothing is sent and the user is
 			// told so.
-			if ((3 == num || 4 == num) && !spoolerFlagsEditable)
+			if ((3 == trackingStatus || 4 == trackingStatus) && !spoolerFlagsEditable)
 			{
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Info, "TPPrintControl2.cpp", 2106, "Nothing to send");
 				Microsoft.ManagementConsole.Advanced.MessageBoxParameters messageBoxParameters = new Microsoft.ManagementConsole.Advanced.MessageBoxParameters();
@@ -1511,17 +1480,17 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters.Icon = MessageBoxIcon.Asterisk;
 				messageBoxParameters.Text = TPLOCALRES.GetString("MESSAGE_NothingToSend");
 				messageBoxParameters.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters);
 				return;
 			}
 			// The second argument is true when the spooler flags are not editable.
-			SendComputerConfig sendComputerConfig = new SendComputerConfig(m_strServer, !spoolerFlagsEditable, m_ClusterState, (IFormViewControl)this);
+			SendComputerConfig sendComputerConfig = new SendComputerConfig(m_strServer, !spoolerFlagsEditable, m_ClusterState, this);
 			string message = "";
-			int num2 = sendComputerConfig.SendConfig(((View)m_TPPrintFormView).SnapIn.Console, out message);
+			int sendResult = sendComputerConfig.SendConfig(m_TPPrintFormView.SnapIn.Console, out message);
 			// SendConfig results: 3 or 4 means not sent and is only logged. 1 or 2 means failure,
 			// and the returned message is shown. Any other value, including 0, is reported as
 			// success.
-			switch (num2)
+			switch (sendResult)
 			{
 			case 3:
 			case 4:
@@ -1536,7 +1505,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters2.Icon = MessageBoxIcon.Exclamation;
 				messageBoxParameters2.Text = TPLOCALRES.GetString("MESSAGE_FailSendConfig") + "\n" + message;
 				messageBoxParameters2.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters2);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters2);
 				break;
 			}
 			default:
@@ -1547,7 +1516,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters3.Icon = MessageBoxIcon.Asterisk;
 				messageBoxParameters3.Text = TPLOCALRES.GetString("MESSAGE_MachineConfigSuccess");
 				messageBoxParameters3.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters3);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters3);
 				break;
 			}
 			}
@@ -1557,24 +1526,24 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			// Same bit layout that LoadCollPanelStatus reads. Example: only services expanded
 			// stores 2. The value is stored per server under the current user.
-			int num = 0;
+			int expandedPanels = 0;
 			if (!collapsiblePanel_Events.IsCollapsed)
 			{
-				num |= 1;
+				expandedPanels |= 1;
 			}
 			if (!collapsiblePanel_Services.IsCollapsed)
 			{
-				num |= 2;
+				expandedPanels |= 2;
 			}
 			if (!collapsiblePanel_Settings.IsCollapsed)
 			{
-				num |= 4;
+				expandedPanels |= 4;
 			}
 			try
 			{
 				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(REGKEY_MIROLIN + m_strServer))
 				{
-					registryKey.SetValue(REGVAL_COLLPANELSTATUS, num, RegistryValueKind.DWord);
+					registryKey.SetValue(REGVAL_COLLPANELSTATUS, expandedPanels, RegistryValueKind.DWord);
 				}
 			}
 			catch (Exception ex)
@@ -1585,7 +1554,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 		private void LoadCollPanelStatus()
 		{
-			byte[] array = null;
+			byte[] statusBytes = null;
 			try
 			{
 				string subkey = REGKEY_MIROLIN + m_strServer;
@@ -1611,9 +1580,9 @@ namespace DalroTo.DotPrint.MiroLin
 				// The registry DWORD is a bit mask, and only its low byte is read. Bit 1 means
 				// events expanded, 2 services, 4 settings. Example: 5 expands events and settings
 				// and collapses services.
-				array = BitConverter.GetBytes(Convert.ToUInt32(registryKey.GetValue(REGVAL_COLLPANELSTATUS)));
+				statusBytes = BitConverter.GetBytes(Convert.ToUInt32(registryKey.GetValue(REGVAL_COLLPANELSTATUS)));
 				registryKey.Close();
-				if ((array[0] & 1) != 0)
+				if ((statusBytes[0] & 1) != 0)
 				{
 					collapsiblePanel_Events.Expand();
 					m_IsEventsCollapsed = false;
@@ -1623,7 +1592,7 @@ namespace DalroTo.DotPrint.MiroLin
 					collapsiblePanel_Events.Collapse();
 					m_IsEventsCollapsed = true;
 				}
-				if ((array[0] & 2) != 0)
+				if ((statusBytes[0] & 2) != 0)
 				{
 					collapsiblePanel_Services.Expand();
 					m_IsServicesCollapsed = false;
@@ -1633,7 +1602,7 @@ namespace DalroTo.DotPrint.MiroLin
 					collapsiblePanel_Services.Collapse();
 					m_IsServicesCollapsed = true;
 				}
-				if ((array[0] & 4) != 0)
+				if ((statusBytes[0] & 4) != 0)
 				{
 					collapsiblePanel_Settings.Expand();
 					m_IsSettingsCollapsed = false;
@@ -1750,8 +1719,8 @@ namespace DalroTo.DotPrint.MiroLin
 				panel_EventsListViewHeader.Top = collapsiblePanel_Events.PanelHeaderHeight + 5;
 				listView_Events.Top = panel_EventsListViewHeader.Bottom - 1;
 				// Example: panel height 300 and list top 40 give a height of 300 - 5 - 40 = 255.
-				int num = -5 - listView_Events.Top;
-				listView_Events.Height = collapsiblePanel_Events.Height + num;
+				int heightOffset = -5 - listView_Events.Top;
+				listView_Events.Height = collapsiblePanel_Events.Height + heightOffset;
 				AutoResizeAllColumns(listView_Events);
 			}
 		}
@@ -1760,8 +1729,7 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 1069, "Entering TPPrintControl2::GotoServicesViewer");
 			System.Diagnostics.Process process = new System.Diagnostics.Process();
-			string text = Environment.ExpandEnvironmentVariables("mmc.exe");
-			process.StartInfo.FileName = text;
+			process.StartInfo.FileName = Environment.ExpandEnvironmentVariables("mmc.exe");
 			// The local machine is recognised by comparing with the localized local-host title.
 			// Any other name is passed to services.msc as /computer.
 			if (TPLOCALRES.GetString("TITLE_LOCALHOST") != m_strServer)
@@ -1790,12 +1758,12 @@ namespace DalroTo.DotPrint.MiroLin
 		private void collapsiblePanel_Services_TaskClicked(TASKPANEL sender, TASK task)
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 2230, "Entering TPPrintControl2::PanelServicesTaskClicked");
-			int num = int.Parse(task.Tag.ToString());
+			int taskTag = int.Parse(task.Tag.ToString());
 			int curListViewIndex = TPUtensils.GetCurListViewIndex(listView_Services);
 			// Service task tags are 4 to 7, set in PostInitializeComponent. Subtracting 4 maps
 			// Start, Stop and Restart to the state codes 0, 1 and 2 that RequestServiceState
 			// expects.
-			switch (num - 4)
+			switch (taskTag - 4)
 			{
 			case 0:
 				GotoServicesViewer();
@@ -1842,8 +1810,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					// Keyboard navigation reads the description straight from the WMI object. A
 					// mouse click goes through GetServiceDescription.
-					string text = ((ManagementObject)m_TPServices.GetServices()[curListViewIndex]).GetPropertyValue("Description").ToString();
-					RTB_Description.Text = text;
+					RTB_Description.Text = ((ManagementObject)m_TPServices.GetServices()[curListViewIndex]).GetPropertyValue("Description").ToString();
 				}
 				catch (Exception ex)
 				{
@@ -1865,7 +1832,7 @@ namespace DalroTo.DotPrint.MiroLin
 				messageBoxParameters.Icon = MessageBoxIcon.Exclamation;
 				messageBoxParameters.Text = TPLOCALRES.GetString("MESSAGE_SelectService");
 				messageBoxParameters.Buttons = MessageBoxButtons.OK;
-				((View)m_TPPrintFormView).SnapIn.Console.ShowDialog(messageBoxParameters);
+				m_TPPrintFormView.SnapIn.Console.ShowDialog(messageBoxParameters);
 				TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2279, "No service selected.");
 				return;
 			}
@@ -1886,8 +1853,8 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				listView_Services.Top = collapsiblePanel_Services.PanelHeaderHeight + 5;
 				// The list ends 5 pixels above the description label.
-				int num = -5 - listView_Services.Top;
-				listView_Services.Height = label_Desc.Top + num;
+				int heightOffset = -5 - listView_Services.Top;
+				listView_Services.Height = label_Desc.Top + heightOffset;
 				AutoResizeAllColumns(listView_Services);
 			}
 		}
@@ -1916,7 +1883,7 @@ namespace DalroTo.DotPrint.MiroLin
 			m_SpoolerInformationStatus = TPLOCALRES.GetString("STRING_off");
 			int spoolerFlagsValue = new WMISpoolerFlags(m_strServer).GetSpoolerFlagsValue();
 			m_SpoolerFlagsValue = spoolerFlagsValue;
-			if (-1 != spoolerFlagsValue)
+			if (WMISpoolerFlags.SPOOLER_FLAGS_ERROR != spoolerFlagsValue)
 			{
 				// Only the low byte of the spooler flags value is used. Bit 1 is error, 2 warning,
 				// 4 information. Example: 6 turns warning and information on and leaves error off.
@@ -1960,7 +1927,7 @@ namespace DalroTo.DotPrint.MiroLin
 		private void DisplayThinShareInfo()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 498, "Entering TPPrintControl2::DisplayThinShareInfo");
-			string[] array = new string[5]
+			string[] row = new string[5]
 			{
 				"",
 				TPLOCALRES.GetString("STRING_Status"),
@@ -1973,21 +1940,18 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				// Only the first three entries (icon, name, value) are copied. This assumes the
 				// helper returns at least three.
-				Array.Copy(thinShareInfo, 0, array, 0, 3);
+				Array.Copy(thinShareInfo, 0, row, 0, 3);
 			}
 			if (IsThinShareEditable())
 			{
 				// Image index 5 is the sixth image added in PostInitializeComponent.
-				listView_Settings.Items.Add(new ListViewItem(array, 5, m_GroupThinShare));
+				listView_Settings.Items.Add(new ListViewItem(row, 5, m_GroupThinShare));
 			}
 			else
 			{
 				// A non-editable ThinShare row keeps its name but shows "not available" in grey.
-				array[2] = TPLOCALRES.GetString("STRING_notavailable");
-				System.Drawing.Color backColor = listView_Settings.BackColor;
-				System.Drawing.Color foreColor = Color.Gray;
-				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor, font, m_GroupThinShare));
+				row[2] = TPLOCALRES.GetString("STRING_notavailable");
+				listView_Settings.Items.Add(new ListViewItem(row, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupThinShare));
 			}
 		}
 
@@ -2024,52 +1988,43 @@ namespace DalroTo.DotPrint.MiroLin
         private void DisplaySpoolerFlags()
 		{
 			TPDBG.GetInstance().Log(TPLOGLEVEL.Trace, "TPPrintControl2.cpp", 571, "Entering TPPrintControl2::DisplaySpoolerFlags");
-			string[] array = new string[3];
-			string[] array2 = new string[3];
-			string[] array3 = new string[3];
+			string[] errorRow = new string[3];
+			string[] warningRow = new string[3];
+			string[] informationRow = new string[3];
 			if (IsWindows2008R2())
 			{
-				array[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Admin");
-				array2[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Operational");
+				errorRow[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Admin");
+				warningRow[1] = TPLOCALRES.GetString("STRING_Spooler2008R2_LogFlag_Operational");
 				// On 2008 R2 and later only two spooler rows exist, so the third array is never
 				// added there.
-				array3[1] = "";
+				informationRow[1] = "";
 			}
 			else
 			{
-				array[1] = TPLOCALRES.GetString("STRING_SpoolerErrorFlag");
-				array2[1] = TPLOCALRES.GetString("STRING_SpoolerWarningFlag");
-				array3[1] = TPLOCALRES.GetString("STRING_SpoolerInformationFlag");
+				errorRow[1] = TPLOCALRES.GetString("STRING_SpoolerErrorFlag");
+				warningRow[1] = TPLOCALRES.GetString("STRING_SpoolerWarningFlag");
+				informationRow[1] = TPLOCALRES.GetString("STRING_SpoolerInformationFlag");
 			}
 			// Clustered or errored cluster states show the same rows in grey as read-only.
 			if (CLUSTER_STATE.CLUSTER_NONE == m_ClusterState)
 			{
-				array[2] = m_SpoolerErrorStatus;
-				array2[2] = m_SpoolerWarningStatus;
-				array3[2] = m_SpoolerInformationStatus;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, m_GroupSpoolerFlags));
-				listView_Settings.Items.Add(new ListViewItem(array2, 5, m_GroupSpoolerFlags));
+				errorRow[2] = m_SpoolerErrorStatus;
+				warningRow[2] = m_SpoolerWarningStatus;
+				informationRow[2] = m_SpoolerInformationStatus;
+				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, m_GroupSpoolerFlags));
 				if (!IsWindows2008R2())
 				{
-					listView_Settings.Items.Add(new ListViewItem(array3, 5, m_GroupSpoolerFlags));
+					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, m_GroupSpoolerFlags));
 				}
 			}
 			else
 			{
-				System.Drawing.Color backColor = listView_Settings.BackColor;
-				System.Drawing.Color foreColor = Color.Gray;
-				Font font = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor, font, m_GroupSpoolerFlags));
-				System.Drawing.Color backColor2 = listView_Settings.BackColor;
-				System.Drawing.Color foreColor2 = Color.Gray;
-				Font font2 = listView_Settings.Font;
-				listView_Settings.Items.Add(new ListViewItem(array2, 5, foreColor2, backColor2, font2, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(errorRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
+				listView_Settings.Items.Add(new ListViewItem(warningRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
 				if (!IsWindows2008R2())
 				{
-					System.Drawing.Color backColor3 = listView_Settings.BackColor;
-					System.Drawing.Color foreColor3 = Color.Gray;
-					Font font3 = listView_Settings.Font;
-					listView_Settings.Items.Add(new ListViewItem(array3, 5, foreColor3, backColor3, font3, m_GroupSpoolerFlags));
+					listView_Settings.Items.Add(new ListViewItem(informationRow, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupSpoolerFlags));
 				}
 			}
 		}
@@ -2105,10 +2060,7 @@ namespace DalroTo.DotPrint.MiroLin
 				{
 					array[1] = TPLOCALRES.GetString("STRING_Status");
 					array[2] = m_TrackingInfo[0];
-					System.Drawing.Color backColor2 = listView_Settings.BackColor;
-					System.Drawing.Color val2 = Color.Gray;
-					Font font2 = listView_Settings.Font;
-					listView_Settings.Items.Add(new ListViewItem(array, 5, val2, backColor2, font2, m_GroupTracking));
+					listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 				}
 				else
 				{
@@ -2139,32 +2091,26 @@ namespace DalroTo.DotPrint.MiroLin
 					{
 						array[1] = TPLOCALRES.GetString("STRING_DatabaseServer");
 						array[2] = m_TrackingInfo[1];
-						System.Drawing.Color backColor3 = listView_Settings.BackColor;
-						System.Drawing.Color foreColor = Color.Gray;
-						Font font3 = listView_Settings.Font;
-						listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor, backColor3, font3, m_GroupTracking));
+						listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 					}
 					if (!string.IsNullOrEmpty(m_TrackingInfo[2]))
 					{
 						array[1] = TPLOCALRES.GetString("STRING_Database");
 						array[2] = m_TrackingInfo[2];
-						System.Drawing.Color backColor4 = listView_Settings.BackColor;
-						System.Drawing.Color foreColor2 = Color.Gray;
-						Font font4 = listView_Settings.Font;
-						listView_Settings.Items.Add(new ListViewItem(array, 5, foreColor2, backColor4, font4, m_GroupTracking));
+						listView_Settings.Items.Add(new ListViewItem(array, 5, Color.Gray, listView_Settings.BackColor, listView_Settings.Font, m_GroupTracking));
 					}
 				}
 			}
-			int num = 0;
+			int columnIndex = 0;
 			if (0 < listView_Settings.Columns.Count)
 			{
 				do
 				{
 					// A width of -2 makes WinForms size each column to fit its content and header.
-					listView_Settings.Columns[num].Width = -2;
-					num++;
+					listView_Settings.Columns[columnIndex].Width = -2;
+					columnIndex++;
 				}
-				while (num < listView_Settings.Columns.Count);
+				while (columnIndex < listView_Settings.Columns.Count);
 			}
 		}
 
@@ -2181,7 +2127,7 @@ namespace DalroTo.DotPrint.MiroLin
 				SendConfiguration();
 				break;
 			case 10:
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshEvent();
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshEvent();
 				break;
 			}
 		}
@@ -2237,7 +2183,7 @@ namespace DalroTo.DotPrint.MiroLin
 				// laid out again at the expanded height: ItemsSizeChanged came while the panel was collapsed
 				RepositionEventsCollapsiblePanelContent();
 				Cursor.Current = Cursors.WaitCursor;
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshEvent();
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshEvent();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -2272,7 +2218,7 @@ namespace DalroTo.DotPrint.MiroLin
 				GetSpoolerFlags();
 				GetTrackingInfo();
 				GetThinShareInfo();
-				((CRootNode)(object)((View)m_TPPrintFormView).ScopeNode).TriggerRefreshServerSettings(0);
+				((CRootNode)m_TPPrintFormView.ScopeNode).TriggerRefreshServerSettings(0);
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -2299,18 +2245,18 @@ namespace DalroTo.DotPrint.MiroLin
 			{
 				listView_Settings.Top = collapsiblePanel_Settings.PanelHeaderHeight + 5;
 				// Example: panel height 200 and header 30 give a list height of 160.
-				int num = -10 - collapsiblePanel_Settings.PanelHeaderHeight;
-				listView_Settings.Height = collapsiblePanel_Settings.Height + num;
+				int heightOffset = -10 - collapsiblePanel_Settings.PanelHeaderHeight;
+				listView_Settings.Height = collapsiblePanel_Settings.Height + heightOffset;
 			}
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool IsTrackingInfoEditable()
 		{
-			int num;
+			int trackingStatus;
 			try
 			{
-				num = int.Parse(m_TrackingInfo[3]);
+				trackingStatus = int.Parse(m_TrackingInfo[3]);
 			}
 			catch (Exception ex)
 			{
@@ -2319,7 +2265,7 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			// Tracking can be edited unless the status is 3. An unreadable status also counts as
 			// not editable.
-			return 3 != num;
+			return 3 != trackingStatus;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -2406,29 +2352,29 @@ namespace DalroTo.DotPrint.MiroLin
 				ListViewHitTestInfo listViewHitTestInfo = listView_Settings.HitTest(location);
 				if (listViewHitTestInfo != null && listViewHitTestInfo.SubItem != null && listViewHitTestInfo.SubItem.Font.Style == FontStyle.Underline)
 				{
-					string text = listViewHitTestInfo.SubItem.Text;
-					bool flag = false;
+					string url = listViewHitTestInfo.SubItem.Text;
+					bool showUrlFormatError = false;
 					try
 					{
                         Uri result = null;
 						// Only text that is a well-formed absolute URI with a valid scheme is
 						// passed to the shell. Anything else, or a start failure, shows the URL
 						// format message.
-						if (Uri.IsWellFormedUriString(text, UriKind.Absolute) && Uri.TryCreate(text, UriKind.Absolute, out result) && Uri.CheckSchemeName(result.Scheme))
+						if (Uri.IsWellFormedUriString(url, UriKind.Absolute) && Uri.TryCreate(url, UriKind.Absolute, out result) && Uri.CheckSchemeName(result.Scheme))
 						{
 							System.Diagnostics.Process.Start(listViewHitTestInfo.SubItem.Text);
 						}
 						else
 						{
-							flag = true;
+							showUrlFormatError = true;
 						}
 					}
 					catch (Exception ex)
 					{
 						TPDBG.GetInstance().Log(TPLOGLEVEL.Warning, "TPPrintControl2.cpp", 2005, "Failed to start process for URL. Message: " + ex.Message + "\r\n" + ex.StackTrace);
-						flag = true;
+						showUrlFormatError = true;
 					}
-					if (flag)
+					if (showUrlFormatError)
 					{
 						MessageBox.Show(TPLOCALRES.GetString("MESSAGE_UrlFormat"), TPLOCALRES.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
