@@ -79,16 +79,14 @@ namespace DalroTo.DotPrint.MiroLin
 
         public void loadServices()
         {
-            System.Object[] args_TPServicesControl_loadServices_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 85, "Entering TPServicesControl::loadServices", args_TPServicesControl_loadServices_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 85, "Entering TPServicesControl::loadServices");
             // Loads only while the panel is expanded. The config is read again each time so that
             // changes to the service filter take effect. A load is skipped while a service action
             // or another load is running.
-            if ((this.collapsiblePanel_Services.IsCollapsed == false))
+            if (!this.collapsiblePanel_Services.IsCollapsed)
             {
                 this.m_configData = DalroTo.DotPrint.MiroLin.ConfigData.Load();
-                if ((this.m_bgWorker.IsBusy == false && this.m_isRunning == false))
+                if (!this.m_bgWorker.IsBusy && !this.m_isRunning)
                 {
                     this.GetServices();
                 }
@@ -117,13 +115,13 @@ namespace DalroTo.DotPrint.MiroLin
             }
         }
 
-        protected void raise_ProgressMade(System.Object value0, System.ComponentModel.ProgressChangedEventArgs value1)
+        protected void raise_ProgressMade(System.Object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             DalroTo.DotPrint.MiroLin.TPServicesControl.ProgressMadeEventHandler eventDelegate = this.m_progressMadeHandler;
 
             if ((eventDelegate != null))
             {
-                eventDelegate(value0, value1);
+                eventDelegate(sender, e);
             }
         }
 
@@ -149,13 +147,13 @@ namespace DalroTo.DotPrint.MiroLin
             }
         }
 
-        protected void raise_ProgressMade2(System.Object value0, System.Int32 value1)
+        protected void raise_ProgressMade2(System.Object sender, System.Int32 progress)
         {
             DalroTo.DotPrint.MiroLin.TPServicesControl.CustomEventHandler eventDelegate = this.m_progressMade2Handler;
 
             if ((eventDelegate != null))
             {
-                eventDelegate(value0, value1);
+                eventDelegate(sender, progress);
             }
         }
 
@@ -181,13 +179,13 @@ namespace DalroTo.DotPrint.MiroLin
             }
         }
 
-        protected void raise_ReloadStarted(System.Object value0, System.EventArgs value1, System.String value2)
+        protected void raise_ReloadStarted(System.Object sender, System.EventArgs e, System.String title)
         {
             DalroTo.DotPrint.MiroLin.TPServicesControl.ReloadStartedEventHandler eventDelegate = this.m_reloadStartedHandler;
 
             if ((eventDelegate != null))
             {
-                eventDelegate(value0, value1, value2);
+                eventDelegate(sender, e, title);
             }
         }
 
@@ -213,13 +211,13 @@ namespace DalroTo.DotPrint.MiroLin
             }
         }
 
-        protected void raise_MouseClicked(System.Object value0, System.Windows.Forms.MouseEventArgs value1)
+        protected void raise_MouseClicked(System.Object sender, System.Windows.Forms.MouseEventArgs e)
         {
             System.Windows.Forms.MouseEventHandler eventDelegate = this.m_mouseClickedHandler;
 
             if ((eventDelegate != null))
             {
-                eventDelegate(value0, value1);
+                eventDelegate(sender, e);
             }
         }
 
@@ -229,14 +227,12 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         public bool isLoading()
         {
-            return ((this.m_isRunning == false) && (this.m_bgWorker.IsBusy == false)) ? false : true;
+            return this.m_isRunning || this.m_bgWorker.IsBusy;
         }
 
         public void ShowServicesViewer(System.Object sender, System.EventArgs e)
         {
-            System.Object[] args_TPServicesControl_ShowServicesViewer_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 464, "Entering TPServicesControl::ShowServicesViewer", args_TPServicesControl_ShowServicesViewer_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 464, "Entering TPServicesControl::ShowServicesViewer");
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             System.String filePath = System.Environment.ExpandEnvironmentVariables("mmc.exe");
 
@@ -258,7 +254,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         public void CancelTasks()
         {
-            if ((this.m_bgWorker.IsBusy == true))
+            if (this.m_bgWorker.IsBusy)
             {
                 this.m_bgWorker.CancelAsync();
             }
@@ -286,20 +282,18 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void loadServicesCM(System.Object sender, System.EventArgs e)
         {
-            System.Object[] args_TPServicesControl_loadServicesCM_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 95, "Entering TPServicesControl::loadServicesCM", args_TPServicesControl_loadServicesCM_0);
-            if ((this.collapsiblePanel_Services.IsCollapsed == false))
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 95, "Entering TPServicesControl::loadServicesCM");
+            if (!this.collapsiblePanel_Services.IsCollapsed)
             {
                 this.m_configData = DalroTo.DotPrint.MiroLin.ConfigData.Load();
-                if ((this.m_bgWorker.IsBusy == false && this.m_isRunning == false))
+                if (!this.m_bgWorker.IsBusy && !this.m_isRunning)
                 {
                     this.GetServices();
                 }
 
                 // ReloadStarted is raised only when ClusterState is 0, the same case in which
                 // GetServices really loads.
-                if ((this.ClusterState == 0))
+                if (this.ClusterState == (int)CLUSTER_STATE.STAND_ALONE)
                 {
                     this.raise_ReloadStarted(this, null, null);
                 }
@@ -323,7 +317,7 @@ namespace DalroTo.DotPrint.MiroLin
             };
             // Localization is initialized on each call because this also runs on WMI and worker
             // threads.
-            if ((DalroTo.Common.Localization.LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization") == false))
+            if (!DalroTo.Common.Localization.LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
             {
                 throw new System.Exception("Localization failed!");
             }
@@ -389,8 +383,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void Initialize()
         {
-            System.Object[] args_TPServicesControl_Initialize_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 21, "Entering TPServicesControl::Initialize", args_TPServicesControl_Initialize_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 21, "Entering TPServicesControl::Initialize");
             this.collapsiblePanel_Services.BoldText = DalroTo.Common.Localization.LocalizedResources.GetString("HEADER_CollapsiblePanel_Services");
             this.imageList_ServiceViewer.Images.Add((System.Drawing.Icon)DalroTo.Common.Localization.LocalizedResources.GetObject("eventlogError"));
             this.imageList_ServiceViewer.Images.Add((System.Drawing.Icon)DalroTo.Common.Localization.LocalizedResources.GetObject("eventlogWarn"));
@@ -410,17 +403,13 @@ namespace DalroTo.DotPrint.MiroLin
             this.m_highestPercentageReached = 0;
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager("DalroTo.DotPrint.MiroLin.MiroLin", System.Reflection.Assembly.GetExecutingAssembly());
             System.Drawing.Bitmap bmp1 = ((System.Drawing.Icon)resources.GetObject("services7")).ToBitmap();
-            System.Int32 taskId1 = 4;
-            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskService = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp1, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Services"), taskId1.ToString());
+            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskService = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp1, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Services"), "4");
             System.Drawing.Bitmap bmp2 = ((System.Drawing.Icon)resources.GetObject("Start")).ToBitmap();
-            System.Int32 taskId2 = 5;
-            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskStart = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp2, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Start"), taskId2.ToString());
+            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskStart = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp2, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Start"), "5");
             System.Drawing.Bitmap bmp3 = ((System.Drawing.Icon)resources.GetObject("Stop")).ToBitmap();
-            System.Int32 taskId3 = 6;
-            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskStop = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp3, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Stop"), taskId3.ToString());
+            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskStop = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp3, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Stop"), "6");
             System.Drawing.Bitmap bmp4 = ((System.Drawing.Icon)resources.GetObject("Restart")).ToBitmap();
-            System.Int32 taskId4 = 7;
-            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskRestart = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp4, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Restart"), taskId4.ToString());
+            DalroTo.Common.UIComponents.CollapsiblePanel.Task taskRestart = new DalroTo.Common.UIComponents.CollapsiblePanel.Task(bmp4, DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Restart"), "7");
             this.collapsiblePanel_Services.AddTask(taskService);
             this.collapsiblePanel_Services.AddTask(taskStart);
             this.collapsiblePanel_Services.AddTask(taskStop);
@@ -441,14 +430,13 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void GetServices()
         {
-            System.Object[] args_TPServicesControl_GetServices_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 106, "Entering TPServicesControl::GetServices", args_TPServicesControl_GetServices_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 106, "Entering TPServicesControl::GetServices");
             this.m_trySync = false;
             // Services are loaded only when ClusterState is 0. In any other state the list is left
             // as it is and the progress is reported as finished.
-            if ((this.ClusterState == 0))
+            if (this.ClusterState == (int)CLUSTER_STATE.STAND_ALONE)
             {
-                this.ReloadServices((System.Object)null);
+                this.ReloadServices(null);
             }
             else
             {
@@ -463,8 +451,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void GetServicesSync()
         {
-            System.Object[] args_TPServicesControl_GetServicesSync_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 166, "Entering TPServicesControl::GetServicesSync", args_TPServicesControl_GetServicesSync_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 166, "Entering TPServicesControl::GetServicesSync");
             try
             {
                 this.m_isRunning = true;
@@ -472,7 +459,7 @@ namespace DalroTo.DotPrint.MiroLin
                 System.Collections.ArrayList services = DalroTo.DotPrint.MiroLin.WMIMethods.GetServices(this.ServerName);
                 this.m_items.Clear();
                 // The list view is cleared on its own thread.
-                if ((this.listView_Services.InvokeRequired == true))
+                if (this.listView_Services.InvokeRequired)
                 {
                     this.listView_Services.Invoke(new SyncCompleteDelegate(this.listView_Services.Items.Clear));
                 }
@@ -482,8 +469,8 @@ namespace DalroTo.DotPrint.MiroLin
                 }
                 for (System.Int32 i = 0; (i < services.Count); i = (i + 1))
                 {
-                    System.Management.ManagementObject test = ((System.Management.ManagementObject)(services[i]));
-                    this.LocalizeServiceItem(test);
+                    System.Management.ManagementObject service = ((System.Management.ManagementObject)(services[i]));
+                    this.LocalizeServiceItem(service);
                     // Progress runs from 0 to just under 100 across the items. For example, with
                     // 40 services the last item reports 39*100/40=97. The final 100 is raised
                     // after the list is shown.
@@ -499,8 +486,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (System.Exception we)
             {
-                System.Object[] args_TPServicesControl_GetServicesSync_1 = new System.Object[0];
-                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 193, ("Exception while GetServiceSync: " + we.ToString()), args_TPServicesControl_GetServicesSync_1);
+                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 193, ("Exception while GetServiceSync: " + we.ToString()));
                 this.m_isRunning = false;
                 this.raise_ProgressMade2(this, 100);
             }
@@ -511,11 +497,11 @@ namespace DalroTo.DotPrint.MiroLin
         /// and resizes the columns.
         /// </summary>
         private delegate void SyncCompleteDelegate();
-        private delegate void myDelegate(System.Object sender, System.Management.CompletedEventArgs e);
+        private delegate void CompletedDelegate(System.Object sender, System.Management.CompletedEventArgs e);
 
         private void GetServicesSyncComplete()
         {
-            if ((this.listView_Services.InvokeRequired == true))
+            if (this.listView_Services.InvokeRequired)
             {
                 SyncCompleteDelegate d = new SyncCompleteDelegate(this.GetServicesSyncComplete);
                 this.listView_Services.Invoke(d);
@@ -552,7 +538,7 @@ namespace DalroTo.DotPrint.MiroLin
             // Only services listed in the loaded config appear in the list. The name match ignores
             // case. If the config list is empty, no service is ever added.
             System.Collections.Generic.List<System.String>.Enumerator enumSrvCfg = this.m_configData.services.GetEnumerator();
-            if (enumSrvCfg.MoveNext() == true)
+            if (enumSrvCfg.MoveNext())
             {
                 do
                 {
@@ -562,9 +548,9 @@ namespace DalroTo.DotPrint.MiroLin
                         bFound = true;
                     }
                 }
-                while (enumSrvCfg.MoveNext() == true);
+                while (enumSrvCfg.MoveNext());
 
-                if (bFound == true)
+                if (bFound)
                 {
                     this.LocalizeServiceItem(e.NewObject);
                 }
@@ -588,24 +574,16 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void Completed(System.Object sender, System.Management.CompletedEventArgs e)
         {
-            System.Object[] args_TPServicesControl_Completed_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 322, "Entering TPServicesControl::Completed", args_TPServicesControl_Completed_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 322, "Entering TPServicesControl::Completed");
 
             try
             {
                 try
                 {
-                    if ((this.listView_Services.InvokeRequired == true))
+                    if (this.listView_Services.InvokeRequired)
                     {
-                        myDelegate d = new myDelegate(this.Completed);
-                        System.Object[] paramArray = new System.Object[]
-                        {
-                            sender,
-                            e
-                        };
-
-                        this.listView_Services.Invoke(d, paramArray);
+                        CompletedDelegate d = new CompletedDelegate(this.Completed);
+                        this.listView_Services.Invoke(d, sender, e);
                     }
                     else
                     {
@@ -620,8 +598,7 @@ namespace DalroTo.DotPrint.MiroLin
                 }
                 catch (System.ArgumentException argEx)
                 {
-                    System.Object[] args_TPServicesControl_Completed_1 = new System.Object[0];
-                    DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 340, ("Could not add service to list: " + argEx.ToString()), args_TPServicesControl_Completed_1);
+                    DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 340, ("Could not add service to list: " + argEx.ToString()));
                 }
             }
             finally
@@ -653,15 +630,14 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void ExecuteServiceAction(System.Int32 action)
         {
-            System.Object[] args_TPServicesControl_ExecuteServiceAction_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 483, "Entering TPServicesControl::ExecuteServiceAction", args_TPServicesControl_ExecuteServiceAction_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 483, "Entering TPServicesControl::ExecuteServiceAction");
             if ((this.listView_Services.SelectedItems.Count > 0))
             {
                 System.String selectedServiceName = this.listView_Services.SelectedItems[0].SubItems[1].Text;
                 System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(selectedServiceName, this.ServerName);
                 if ((service.DependentServices.Length > 0 && action != 0))
                 {
-                    System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependantServivecs = this.GetDependentServices(service);
+                    System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependentServices = this.GetDependentServices(service);
                     DependentServicesDialog depSerDlg;
                     if ((action == 1))
                     {
@@ -673,7 +649,7 @@ namespace DalroTo.DotPrint.MiroLin
                         depSerDlg = new DependentServicesDialog(0, service.ServiceName);
                     }
 
-                    depSerDlg.SetServiceList(new System.Collections.ArrayList(dependantServivecs));
+                    depSerDlg.SetServiceList(new System.Collections.ArrayList(dependentServices));
                     if ((depSerDlg.ShowDialog() != System.Windows.Forms.DialogResult.OK))
                     {
                         return;
@@ -683,7 +659,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // If the worker is already busy, the request is dropped, but ReloadStarted is
                 // still raised below with the message for this action. The fields the worker reads
                 // are set only for a request that runs.
-                if ((this.m_bgWorker.IsBusy == false))
+                if (!this.m_bgWorker.IsBusy)
                 {
                     this.m_errorMsg = System.String.Empty;
                     this.m_selectedServiceName = selectedServiceName;
@@ -717,14 +693,14 @@ namespace DalroTo.DotPrint.MiroLin
 
         private System.Collections.Generic.List<System.ServiceProcess.ServiceController> GetDependentServices(System.ServiceProcess.ServiceController service)
         {
-            System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependantServivecs = new System.Collections.Generic.List<System.ServiceProcess.ServiceController>();
+            System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependentServices = new System.Collections.Generic.List<System.ServiceProcess.ServiceController>();
             System.ServiceProcess.ServiceController[] serDepArray = service.DependentServices;
             for (System.Int32 i = 0; (i < serDepArray.Length); i = (i + 1))
             {
-                dependantServivecs.Add(serDepArray[i]);
+                dependentServices.Add(serDepArray[i]);
             }
 
-            return dependantServivecs;
+            return dependentServices;
         }
 
         /// <summary>
@@ -733,11 +709,9 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void bgWorker_DoWork(System.Object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            System.Object[] args_TPServicesControl_bgWorker_DoWork_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 537, "Entering TPServicesControl::bgWorker_DoWork", args_TPServicesControl_bgWorker_DoWork_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 537, "Entering TPServicesControl::bgWorker_DoWork");
             DalroTo.Common.Localization.TPLocal.SetCurrentUICulture(false);
-            if ((DalroTo.Common.Localization.LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization") == false))
+            if (!DalroTo.Common.Localization.LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
             {
                 throw new System.Exception("Localization failed!");
             }
@@ -767,11 +741,10 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void bgWorker_RunWorkerCompleted(System.Object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            System.Object[] args_TPServicesControl_bgWorker_RunWorkerCompleted_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 561, "Entering TPServicesControl::bgWorker_RunWorkerCompleted", args_TPServicesControl_bgWorker_RunWorkerCompleted_0);
-            if ((((System.Boolean)e.Result) == false))
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 561, "Entering TPServicesControl::bgWorker_RunWorkerCompleted");
+            if (!((System.Boolean)e.Result))
             {
-                if ((System.String.IsNullOrEmpty(this.m_errorMsg) == true))
+                if (System.String.IsNullOrEmpty(this.m_errorMsg))
                 {
                     System.Windows.Forms.MessageBox.Show(this, DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning"), DalroTo.Common.Localization.LocalizedResources.GetString("TITLE_ROOTNODE"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 }
@@ -781,7 +754,7 @@ namespace DalroTo.DotPrint.MiroLin
                 }
             }
 
-            if ((this.m_isRunning == false))
+            if (!this.m_isRunning)
             {
                 this.loadServices();
             }
@@ -799,9 +772,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private void ReloadServices(System.Object o)
         {
-            System.Object[] args_TPServicesControl_ReloadServices_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 124, "Entering TPServicesControl::ReloadServices", args_TPServicesControl_ReloadServices_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 124, "Entering TPServicesControl::ReloadServices");
             this.m_highestPercentageReached = 0;
             System.Management.ManagementScope ms = new System.Management.ManagementScope(("\\\\" + this.ServerName + "\\root\\CIMV2"));
             System.Management.ManagementPath mp = new System.Management.ManagementPath("Win32_Service");
@@ -826,9 +797,7 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 try
                 {
-                    System.Object[] args_TPServicesControl_ReloadServices_1 = new System.Object[0];
-
-                    DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Info, "TPServicesControl.cpp", 149, "Fetching Services Async did not work. Trying Sync", args_TPServicesControl_ReloadServices_1);
+                    DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Info, "TPServicesControl.cpp", 149, "Fetching Services Async did not work. Trying Sync");
                     this.raise_ProgressMade2(this, 2);
                     System.Threading.Thread myThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.GetServicesSync));
                     myThread.Start();
@@ -855,9 +824,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private System.Boolean StartService()
         {
-            System.Object[] args_TPServicesControl_StartService_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 642, "Entering TPServicesControl::StartService", args_TPServicesControl_StartService_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 642, "Entering TPServicesControl::StartService");
             try
             {
                 System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(this.m_selectedServiceName, this.ServerName);
@@ -878,7 +845,7 @@ namespace DalroTo.DotPrint.MiroLin
 
                 System.Boolean success = this.WaitForStatus(service, System.ServiceProcess.ServiceControllerStatus.Running);
                 this.m_bgWorker.ReportProgress(100);
-                if ((success == false))
+                if (!success)
                 {
                     this.m_errorMsg = DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning");
                 }
@@ -898,9 +865,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private System.Boolean StopService()
         {
-            System.Object[] args_TPServicesControl_StopService_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 724, "Entering TPServicesControl::StopService", args_TPServicesControl_StopService_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 724, "Entering TPServicesControl::StopService");
             try
             {
                 System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(this.m_selectedServiceName, this.ServerName);
@@ -921,7 +886,7 @@ namespace DalroTo.DotPrint.MiroLin
 
                 System.Boolean success = this.WaitForStatus(service, System.ServiceProcess.ServiceControllerStatus.Stopped);
                 this.m_bgWorker.ReportProgress(100);
-                if ((success == false))
+                if (!success)
                 {
                     this.m_errorMsg = DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ServiceNotStoppedWarning");
                 }
@@ -948,11 +913,11 @@ namespace DalroTo.DotPrint.MiroLin
             System.Boolean success = true;
 
             System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(this.m_selectedServiceName, this.ServerName);
-            System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependantServivecs = this.GetDependentServices(service);
-            if ((dependantServivecs.Count == 0))
+            System.Collections.Generic.List<System.ServiceProcess.ServiceController> dependentServices = this.GetDependentServices(service);
+            if ((dependentServices.Count == 0))
             {
                 System.Boolean stopSuccessful = this.StopService();
-                if ((stopSuccessful == false))
+                if (!stopSuccessful)
                 {
                     return false;
                 }
@@ -964,19 +929,19 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 service.Stop();
                 System.Boolean stopSuccessful = this.WaitForStatus(service, System.ServiceProcess.ServiceControllerStatus.Stopped);
-                if ((stopSuccessful == false))
+                if (!stopSuccessful)
                 {
                     return false;
                 }
 
-                for (System.Int32 i = (dependantServivecs.Count - 1); (i >= 0); i = (i - 1))
+                for (System.Int32 i = (dependentServices.Count - 1); (i >= 0); i = (i - 1))
                 {
                     // Integer division makes this progress value coarse. For example, with 3
                     // dependents and i=2, index is 2, 2/3 is 0, and 50 is reported. With i=0,
                     // index is 4, 4/3 is 1, and 100 is reported.
                     System.Int32 index = ((service.DependentServices.Length + 1) - i);
                     this.m_bgWorker.ReportProgress((((index / service.DependentServices.Length) + 1) * 50));
-                    System.ServiceProcess.ServiceController sc = dependantServivecs[i];
+                    System.ServiceProcess.ServiceController sc = dependentServices[i];
                     try
                     {
                         sc.Start();
@@ -1005,10 +970,8 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private System.Boolean WaitForStatus(System.ServiceProcess.ServiceController service, System.ServiceProcess.ServiceControllerStatus status)
         {
-            System.Object[] args_TPServicesControl_WaitForStatus_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 763, "Entering TPServicesControl::WaitForStatus", args_TPServicesControl_WaitForStatus_0);
-            System.Int32 timeou = 80;
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 763, "Entering TPServicesControl::WaitForStatus");
+            System.Int32 pollsLeft = 80;
             System.Int32 oldProgress = 0;
             System.Int32 progress = 20;
             this.m_bgWorker.ReportProgress(20);
@@ -1016,8 +979,8 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 do 
                 {
-                    timeou = (timeou - 1);
-                    if ((timeou <= 1 || this.m_bgWorker.CancellationPending == true))
+                    pollsLeft = (pollsLeft - 1);
+                    if ((pollsLeft <= 1 || this.m_bgWorker.CancellationPending))
                     {
                         break;
                     }
@@ -1045,8 +1008,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void ResizeColumnHeaders()
         {
-            System.Object[] args_TPServicesControl_ResizeColumnHeaders_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 807, "Entering TPServicesControl::ResizeColumnHeaders", args_TPServicesControl_ResizeColumnHeaders_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 807, "Entering TPServicesControl::ResizeColumnHeaders");
             // Every column except the last is sized to the wider of its content and its header.
             // Width -2 makes the last column fill the remaining space.
             for (System.Int32 col = 0; (col < this.listView_Services.Columns.Count - 1); col = (col + 1))
@@ -1065,21 +1027,18 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         private System.String GenerateErrorMessage(System.Exception exception)
         {
-            System.Object[] args_TPServicesControl_GenerateErrorMessage_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 686, "Entering TPServicesControl::GenerateErrorMessage", args_TPServicesControl_GenerateErrorMessage_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 686, "Entering TPServicesControl::GenerateErrorMessage");
             System.String message = null;
             try
             {
                 System.Int32 err = (exception.InnerException as System.ComponentModel.Win32Exception).NativeErrorCode;
                 message = DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning") + "\n" + DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Message") + " \"" + exception.InnerException.Message + "\" " + "\n" + DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Error") + ": " + err.ToString();
-                System.Object[] args_TPServicesControl_GenerateErrorMessage_1 = new System.Object[0];
-                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 698, "Failed to start the selected service. Message: " + exception.Message + " Inner Exception: " + exception.InnerException.Message, args_TPServicesControl_GenerateErrorMessage_1);
+                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 698, "Failed to start the selected service. Message: " + exception.Message + " Inner Exception: " + exception.InnerException.Message);
             }
             catch (System.Exception ex2)
             {
                 message = DalroTo.Common.Localization.LocalizedResources.GetString("MESSAGE_ServiceNotStartedWarning") + "\n" + DalroTo.Common.Localization.LocalizedResources.GetString("STRING_Message") + " \"" + exception.Message + "\"";
-                System.Object[] args_TPServicesControl_GenerateErrorMessage_2 = new System.Object[0];
-                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 706, "Failed to start the selected service. Message: " + exception.Message + " " + ex2.Message, args_TPServicesControl_GenerateErrorMessage_2);
+                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 706, "Failed to start the selected service. Message: " + exception.Message + " " + ex2.Message);
             }
 
             return message;
@@ -1112,8 +1071,7 @@ namespace DalroTo.DotPrint.MiroLin
             this.collapsiblePanel_Services.AdditionalGlyphImage = null;
             resources.ApplyResources(this.collapsiblePanel_Services, "collapsiblePanel_Services");
             this.collapsiblePanel_Services.AnimationDelay = 30U;
-            System.Drawing.Color transparent1 = System.Drawing.Color.Transparent;
-            this.collapsiblePanel_Services.BackColor = transparent1;
+            this.collapsiblePanel_Services.BackColor = System.Drawing.Color.Transparent;
             this.collapsiblePanel_Services.BoldText = "DalroTo Related Services";
             this.collapsiblePanel_Services.Controls.Add(this.RTB_Description);
             this.collapsiblePanel_Services.Controls.Add(this.listView_Services);
@@ -1122,8 +1080,7 @@ namespace DalroTo.DotPrint.MiroLin
             this.collapsiblePanel_Services.GradientEnabled = false;
             this.collapsiblePanel_Services.HelpGlyphImage = ((System.Drawing.Image)(resources.GetObject("collapsiblePanel_Services.HelpGlyphImage")));
             this.collapsiblePanel_Services.HelpText = "";
-            System.Drawing.Size size1 = new System.Drawing.Size(299, 45);
-            this.collapsiblePanel_Services.MinimumSize = size1;
+            this.collapsiblePanel_Services.MinimumSize = new System.Drawing.Size(299, 45);
             this.collapsiblePanel_Services.Name = "collapsiblePanel_Services";
             this.collapsiblePanel_Services.NormalText = "";
             this.collapsiblePanel_Services.PanelBorder = DalroTo.Common.UIComponents.CollapsiblePanel.PanelBorderStyle.NoBorder;
@@ -1133,8 +1090,7 @@ namespace DalroTo.DotPrint.MiroLin
             this.collapsiblePanel_Services.TaskClicked += new DalroTo.Common.UIComponents.CollapsiblePanel.PanelTaskClickedEventHandler(this.collapsiblePanel_Services_TaskClicked);
             this.collapsiblePanel_Services.MouseUp += new System.Windows.Forms.MouseEventHandler(this.collapsiblePanel_Services_MouseUp);
             resources.ApplyResources(this.RTB_Description, "RTB_Description");
-            System.Drawing.Color window1 = System.Drawing.SystemColors.Window;
-            this.RTB_Description.BackColor = window1;
+            this.RTB_Description.BackColor = System.Drawing.SystemColors.Window;
             this.RTB_Description.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.RTB_Description.Name = "RTB_Description";
             this.RTB_Description.ReadOnly = true;
@@ -1162,14 +1118,12 @@ namespace DalroTo.DotPrint.MiroLin
             resources.ApplyResources(this.columnHeader_StartupType, "columnHeader_StartupType");
             this.imageList_ServiceViewer.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
             resources.ApplyResources(this.imageList_ServiceViewer, "imageList_ServiceViewer");
-            System.Drawing.Color transparent2 = System.Drawing.Color.Transparent;
-            this.imageList_ServiceViewer.TransparentColor = transparent2;
+            this.imageList_ServiceViewer.TransparentColor = System.Drawing.Color.Transparent;
             resources.ApplyResources(this.label_Desc, "label_Desc");
             this.label_Desc.Name = "label_Desc";
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            System.Drawing.Color window2 = System.Drawing.SystemColors.Window;
-            this.BackColor = window2;
+            this.BackColor = System.Drawing.SystemColors.Window;
             this.Controls.Add(this.collapsiblePanel_Services);
             this.Name = "TPServicesControl";
             this.collapsiblePanel_Services.ResumeLayout(false);
@@ -1179,9 +1133,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void collapsiblePanel_Services_TaskClicked(DalroTo.Common.UIComponents.CollapsiblePanel sender, DalroTo.Common.UIComponents.CollapsiblePanel.Task task)
         {
-            System.Object[] args_TPServicesControl_collapsiblePanel_Services_TaskClicked_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 359, "Entering TPServicesControl::collapsiblePanel_Services_TaskClicked", args_TPServicesControl_collapsiblePanel_Services_TaskClicked_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 359, "Entering TPServicesControl::collapsiblePanel_Services_TaskClicked");
             // The task tags are 4 to 7, set in Initialize, so subtracting 4 maps them to the cases
             // below. A tag that is not a number makes Parse throw.
             switch ((System.Int32.Parse(task.Tag.ToString()) - 4))
@@ -1203,9 +1155,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void listView_Services_ItemSelectionChanged(System.Object sender, System.Windows.Forms.ListViewItemSelectionChangedEventArgs e)
         {
-            System.Object[] args_TPServicesControl_listView_Services_ItemSelectionChanged_0 = new System.Object[0];
-
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 451, "Entering TPServicesControl::listView_Services_ItemSelectionChanged", args_TPServicesControl_listView_Services_ItemSelectionChanged_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 451, "Entering TPServicesControl::listView_Services_ItemSelectionChanged");
             try
             {
                 // The index comes from the list view and is used on m_items. If the two differ in
@@ -1214,15 +1164,13 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (System.ArgumentOutOfRangeException aoore)
             {
-                System.Object[] args_TPServicesControl_listView_Services_ItemSelectionChanged_1 = new System.Object[0];
-                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 458, "Could not add item description text: " + aoore.ToString(), args_TPServicesControl_listView_Services_ItemSelectionChanged_1);
+                DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Error, "TPServicesControl.cpp", 458, "Could not add item description text: " + aoore.ToString());
             }
         }
 
         private void listView_Services_MouseUp(System.Object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            System.Object[] args_TPServicesControl_listView_Services_MouseUp_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 390, "Entering TPServicesControl::listView_Services_MouseUp", args_TPServicesControl_listView_Services_MouseUp_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 390, "Entering TPServicesControl::listView_Services_MouseUp");
             if ((e.Button == System.Windows.Forms.MouseButtons.Right))
             {
                 System.Windows.Forms.ContextMenu menu1 = new System.Windows.Forms.ContextMenu();
@@ -1271,8 +1219,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         private void collapsiblePanel_Services_MouseUp(System.Object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            System.Object[] args_TPServicesControl_collapsiblePanel_Services_MouseUp_0 = new System.Object[0];
-            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 381, "Entering TPServicesControl::collapsiblePanel_Services_MouseUp", args_TPServicesControl_collapsiblePanel_Services_MouseUp_0);
+            DalroTo.Common.Logging.DbgLog.GetInstance().Log(DalroTo.Common.Logging.DbgLog.LogLevel.Trace, "TPServicesControl.cpp", 381, "Entering TPServicesControl::collapsiblePanel_Services_MouseUp");
             if ((e.Button == System.Windows.Forms.MouseButtons.Right))
             {
                 this.raise_MouseClicked(sender, e);
