@@ -479,7 +479,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 				// Image 3 (green) marks only services that are Running; every other state, pending
 				// ones included, uses image 4 (red).
-				if (isRunning == true)
+				if (isRunning)
 				{
 					m_DisplayList.Items.Add(new ListViewItem(ListItem, 3)); // set icon from image 3 = green
 				}
@@ -595,7 +595,7 @@ namespace DalroTo.DotPrint.MiroLin
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPServices.cpp", 182, "Entering TPServices::WaitForStatus");
 
-			bool Wait_Required = false;
+			bool statusReached = false;
 			// Counts polls, not seconds; together with delay_interval it sets the effective
 			// timeout.
 			int AbortCounter = 0;
@@ -612,7 +612,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					if (ServiceControllerStatus.Running == Service.Status)
 					{
-						Wait_Required = true;
+						statusReached = true;
 					}
 
 					// Cancellation returns true, not false, so a cancelled wait is treated by
@@ -642,7 +642,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					AbortCounter++;
 				}
-				while (false == Wait_Required);
+				while (!statusReached);
 			}
 			else if (ServiceControllerStatus.Stopped == WantedStatus)
 			{
@@ -655,7 +655,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					if (ServiceControllerStatus.Stopped == Service.Status)
 					{
-						Wait_Required = true;
+						statusReached = true;
 					}
 
 					if (jobHandler.CancellationPending)
@@ -678,7 +678,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					AbortCounter++;
 				}
-				while (false == Wait_Required);
+				while (!statusReached);
 			}
 			else if (ServiceControllerStatus.Paused == WantedStatus)
 			{
@@ -692,7 +692,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					if (ServiceControllerStatus.Paused == Service.Status)
 					{
-						Wait_Required = true;
+						statusReached = true;
 					}
 
 					if (jobHandler.CancellationPending)
@@ -715,7 +715,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 					AbortCounter++;
 				}
-				while (false == Wait_Required);
+				while (!statusReached);
 			}
 			else
 			{
