@@ -87,7 +87,7 @@ namespace DalroTo.DotPrint.MiroLin
             int spoolerFlagsRaw = new WMISpoolerFlags(m_Server).GetSpoolerFlagsValue();
             // -1 means the query failed, so every flag shows as error rather than off; any other
             // value, even a negative one, is read as flag bits.
-            if ( -1 != spoolerFlagsRaw ) // query returned no error
+            if ( WMISpoolerFlags.SPOOLER_FLAGS_ERROR != spoolerFlagsRaw ) // query returned no error
             {
                 // GetBytes follows machine byte order, so on little-endian Windows bytes[0] holds
                 // the low eight bits: a raw value of 5 (0b101) shows on, off, on.

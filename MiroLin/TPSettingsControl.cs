@@ -160,7 +160,7 @@ namespace DalroTo.DotPrint.MiroLin
             // user is told and no configuration is sent.
             if (intTrackingInfo == 3 || intTrackingInfo == 4)
             {
-                if (ClusterState == 0)  //Stand alone
+                if (ClusterState == (int)CLUSTER_STATE.STAND_ALONE)  //Stand alone
                 {
                     par.Caption = LocalizedResources.GetString("TITLE_ROOTNODE");
                     par.Icon = MessageBoxIcon.Information;
@@ -236,16 +236,13 @@ namespace DalroTo.DotPrint.MiroLin
             // Each task carries its action number as its Tag string;
             // collapsiblePanel_Settings_TaskClicked parses it back, so these values and the switch
             // cases must match.
-            const int editTaskValue = ActionEditSettings;
-            CollapsiblePanel.Task task = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_EditSettings"), editTaskValue.ToString());
+            CollapsiblePanel.Task task = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_EditSettings"), ActionEditSettings.ToString());
 
             bm = ((Icon)res.GetObject("group")).ToBitmap();
-            const int sendConfigTaskValue = ActionSendConfiguration;
-            CollapsiblePanel.Task sendTask = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_SendConfiguration"), sendConfigTaskValue.ToString());
+            CollapsiblePanel.Task sendTask = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_SendConfiguration"), ActionSendConfiguration.ToString());
 
             bm = ((Icon)res.GetObject("Refresh")).ToBitmap();
-            const int refreshTaskValue = ActionRefreshAll;
-            CollapsiblePanel.Task refreshTask = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_RefreshAll"), refreshTaskValue.ToString());
+            CollapsiblePanel.Task refreshTask = new CollapsiblePanel.Task(bm, LocalizedResources.GetString("STRING_RefreshAll"), ActionRefreshAll.ToString());
 
             this.collapsiblePanel_Settings.AddTask(task);
             this.collapsiblePanel_Settings.AddTask(sendTask);
@@ -423,15 +420,12 @@ namespace DalroTo.DotPrint.MiroLin
 
             // Spooler flags are shown with their values only on a stand-alone server; otherwise
             // only the labels are shown, greyed and with no value.
-            if (ClusterState == (uint)CLUSTER_STATE.STAND_ALONE)
+            if (ClusterState == (int)CLUSTER_STATE.STAND_ALONE)
             {
                 //spoolerFlags[0] errors, spoolerFlags[1] warnings, spoolerFlags[2] info
-                String marker = m_currentSettings.spoolerFlags[0];
-                saLine[2] = marker;
-                String marker1 = m_currentSettings.spoolerFlags[1];
-                saLineTmp[2] = marker1;
-                String marker2 = m_currentSettings.spoolerFlags[2];
-                saLineInfo[2] = marker2;
+                saLine[2] = m_currentSettings.spoolerFlags[0];
+                saLineTmp[2] = m_currentSettings.spoolerFlags[1];
+                saLineInfo[2] = m_currentSettings.spoolerFlags[2];
 
                 this.listView_Settings.Items.Add(new ListViewItem(saLine, ConstNoKey, m_GroupSpoolerFlags));
                 this.listView_Settings.Items.Add(new ListViewItem(saLineTmp, ConstNoKey, m_GroupSpoolerFlags));
@@ -677,13 +671,13 @@ namespace DalroTo.DotPrint.MiroLin
                 int iTab = 1;
                 if (group == m_GroupSpoolerFlags)
                 {
-                    if (ClusterState == (uint)CLUSTER_STATE.STAND_ALONE)
+                    if (ClusterState == (int)CLUSTER_STATE.STAND_ALONE)
                     {
                         if (OpenSettingsClicked != null)
                             OpenSettingsClicked(this, 1);
                     }
                 }
-                if (ClusterState == (uint)CLUSTER_STATE.STAND_ALONE)
+                if (ClusterState == (int)CLUSTER_STATE.STAND_ALONE)
                     iTab++;
                 if (group == m_GroupTracking && intTrackingInfo != 3)
                 {
