@@ -109,23 +109,23 @@ namespace DalroTo.DotPrint.MiroLin
             int SpoolerFlags = spooler.GetSpoolerFlagsValue();
             if (SPOOLER_FLAGS_ERROR != SpoolerFlags)
             {
-                if (true == m_SpoolerErrorsEnabled)
+                if (m_SpoolerErrorsEnabled)
                     SpoolerFlags |= 1;
                 else
                     SpoolerFlags &= ~1;
 
-                if (true == m_SpoolerWarningEnabled)
+                if (m_SpoolerWarningEnabled)
                     SpoolerFlags |= 2;
                 else
                     SpoolerFlags &= ~2;
 
-                if (true == m_SpoolerInformationEnabled)
+                if (m_SpoolerInformationEnabled)
                     SpoolerFlags |= 4;
                 else
                     SpoolerFlags &= ~4;
 
                 // A failed write only shows a warning and does not change the checkboxes.
-                if (true != spooler.SetSpoolerFlagsValue(SpoolerFlags))
+                if (!spooler.SetSpoolerFlagsValue(SpoolerFlags))
                 {
                     MessageBox.Show(TopMostForm.get(),
                             LocalizedResources.GetString("STRING_SpoolerFlagsNotSet"),
@@ -176,7 +176,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TPSpoolerFlagsControl::checkBox_SpoolerErrors_Click");
 
-            m_SpoolerErrorsEnabled = true == checkBox_SpoolerErrors.Checked;
+            m_SpoolerErrorsEnabled = checkBox_SpoolerErrors.Checked;
 
             // Marking the parent page dirty is what allows the parent's OnApply to proceed.
             m_ParentPropPage.Dirty = true;
@@ -186,7 +186,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TPSpoolerFlagsControl::checkBox_SpoolerWarnings_Click");
 
-            m_SpoolerWarningEnabled = true == checkBox_SpoolerWarnings.Checked;
+            m_SpoolerWarningEnabled = checkBox_SpoolerWarnings.Checked;
 
             m_ParentPropPage.Dirty = true;
         }
@@ -195,7 +195,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TPSpoolerFlagsControl::checkBox_SpoolerInformation_Click");
 
-            m_SpoolerInformationEnabled = true == checkBox_SpoolerInformation.Checked;
+            m_SpoolerInformationEnabled = checkBox_SpoolerInformation.Checked;
 
             m_ParentPropPage.Dirty = true;
         }

@@ -50,10 +50,7 @@ namespace DalroTo.DotPrint.MiroLin
         public TPSpoolerFlagsPropPage(TPPrintControl2 PrintControl, String server, TabActivationHelper activationHelper, int ActivePage)
             : base()
         {
-            // The empty array is passed as the format arguments because the trace text has no
-            // placeholders.
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 61, "Entering TPSpoolerFlagsPropPage::TPSpoolerFlagsPropPage", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 61, "Entering TPSpoolerFlagsPropPage::TPSpoolerFlagsPropPage");
             m_TPPrintControl2 = PrintControl;
             m_RootControl = PrintControl;
             m_Server = server;
@@ -109,16 +106,14 @@ namespace DalroTo.DotPrint.MiroLin
         
         protected override void OnSetActive()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 89, "Entering TPSpoolerFlagsPropPage::OnSetActive", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 89, "Entering TPSpoolerFlagsPropPage::OnSetActive");
             // This marks that the tab has been shown at least once.
             m_FirstLaunch = true;
         }
 
         protected override void OnInitialize()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 77, "Entering TPSpoolerFlagsPropPage::OnInitialize", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 77, "Entering TPSpoolerFlagsPropPage::OnInitialize");
             base.OnInitialize();
 
             (Control as TPSpoolerFlagsControl).UpdateSpoolerFlagsCheckBoxes();
@@ -126,8 +121,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected override bool OnApply()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 107, "Entering TPSpoolerFlagsPropPage::OnApply", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 107, "Entering TPSpoolerFlagsPropPage::OnApply");
             // Only a page with unsaved edits starts a write. A clean Apply returns true without
             // any background work.
             if (Dirty)
@@ -151,16 +145,14 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected override bool OnOK()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 128, "Entering TPSpoolerFlagsPropPage::OnOK", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 128, "Entering TPSpoolerFlagsPropPage::OnOK");
             // OK applies any pending change the same way and always reports success.
             return (OnApply());
         }
 
         protected override bool QueryCancel()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 137, "Entering TPSpoolerFlagsPropPage::QueryCancel", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 137, "Entering TPSpoolerFlagsPropPage::QueryCancel");
             return (true);
         }
 
@@ -176,8 +168,7 @@ namespace DalroTo.DotPrint.MiroLin
         
         protected void InitBackgroundWorker()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 173, "Entering TPSpoolerFlagsPropPage::InitBackgroundWorker", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 173, "Entering TPSpoolerFlagsPropPage::InitBackgroundWorker");
             m_brWorker = null;
             m_brWorker = new BackgroundWorker();
             m_brWorker.DoWork += new DoWorkEventHandler(OnBackgroundWorker_DoWork);
@@ -189,8 +180,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void OnBackgroundWorker_DoWork(Object sender, DoWorkEventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 188, "Entering TPSpoolerFlagsPropPage::OnBackgroundWorker_DoWork", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 188, "Entering TPSpoolerFlagsPropPage::OnBackgroundWorker_DoWork");
             // Culture and localization are set up again on the worker thread, because its UI
             // culture does not follow the UI thread.
             TPLocal.SetCurrentUICulture(false);
@@ -218,8 +208,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void OnBackgroundWorker_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 222, "Entering TPSpoolerFlagsPropPage::OnBackgroundWorker_RunWorkerCompleted", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 222, "Entering TPSpoolerFlagsPropPage::OnBackgroundWorker_RunWorkerCompleted");
             switch (m_ThreadStatus)
             {
                 case 0: break;
@@ -253,8 +242,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void OnFormProgress_CancelButtonPressedEvent(Object sender, EventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 249, "Entering TPSpoolerFlagsPropPage::OnFormProgress_CancelButtonPressedEvent", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 249, "Entering TPSpoolerFlagsPropPage::OnFormProgress_CancelButtonPressedEvent");
             if (null != m_brWorker)
             {
                 // This only sets CancellationPending, and DoWork never checks it, so a running
@@ -265,8 +253,7 @@ namespace DalroTo.DotPrint.MiroLin
         
         protected void InitProgressForm(string text, string titletext)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 157, "Entering TPSpoolerFlagsPropPage::InitProgressForm", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPSpoolerFlagsPropPage.cpp", 157, "Entering TPSpoolerFlagsPropPage::InitProgressForm");
             m_Progress = null;
             m_Progress = new FormProgress();
             // The text parameter is unused. The caption always comes from PROGRESS_PleaseWait, and
