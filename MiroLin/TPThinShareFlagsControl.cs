@@ -34,7 +34,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // The value maps to the check box as 0 for unchecked and any nonzero value for
                 // checked. Before InitializeComponent creates the box, the setter is ignored and
                 // the getter returns 0.
-                if (null != chkThinShareStatus) { chkThinShareStatus.Checked = (value != 0) ? true : false; }
+                if (null != chkThinShareStatus) { chkThinShareStatus.Checked = value != 0; }
             }
             get
             {
@@ -160,8 +160,7 @@ namespace DalroTo.DotPrint.MiroLin
             // chkThinShareStatus
             // 
             resources.ApplyResources(chkThinShareStatus, "chkThinShareStatus");
-            Size size1 = new Size(350, 60);
-            chkThinShareStatus.MaximumSize = size1;
+            chkThinShareStatus.MaximumSize = new Size(350, 60);
             chkThinShareStatus.Name = "chkThinShareStatus";
             chkThinShareStatus.UseVisualStyleBackColor = true;
             chkThinShareStatus.CheckedChanged += new EventHandler(chkThinShareStatus_CheckedChanged);
@@ -181,14 +180,12 @@ namespace DalroTo.DotPrint.MiroLin
             // txtGpo
             // 
             resources.ApplyResources(txtGpo, "txtGpo");
-            Color color1 = SystemColors.Info;
-            txtGpo.BackColor = color1;
+            txtGpo.BackColor = SystemColors.Info;
             txtGpo.Name = "txtGpo";
             // 
             // picGpo
             // 
-            Color color2 = SystemColors.Info;
-            picGpo.BackColor = color2;
+            picGpo.BackColor = SystemColors.Info;
             resources.ApplyResources(picGpo, "picGpo");
             picGpo.Name = "picGpo";
             // 

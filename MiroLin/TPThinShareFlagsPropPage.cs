@@ -48,8 +48,7 @@ namespace DalroTo.DotPrint.MiroLin
         public TPThinShareFlagsPropPage(TPPrintControl2 PrintControl, String server, TabActivationHelper activationHelper, int ActivePage)
             : base()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 61, "TPThinShareFlagsPropPage::TPThinShareFlagsPropPage", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 61, "TPThinShareFlagsPropPage::TPThinShareFlagsPropPage");
             m_TPPrintControl2 = PrintControl;
             m_RootControl = PrintControl;
             m_Server = server;
@@ -85,15 +84,13 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected override void OnInitialize()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 73, "TPThinShareFlagsPropPage::OnInitialize", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 73, "TPThinShareFlagsPropPage::OnInitialize");
             base.OnInitialize();
         }
 
         protected override bool OnApply()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 97, "TPThinShareFlagsPropPage::OnApply", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 97, "TPThinShareFlagsPropPage::OnApply");
             // This writes the setting and then reads it back. Each step blocks in its own progress
             // dialog, so the read sees the written value.
             Async_ApplyThinShareSetting();
@@ -103,8 +100,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected override bool OnOK()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 112, "Entering TPThinShareFlagsPropPage::OnOK", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 112, "Entering TPThinShareFlagsPropPage::OnOK");
             return (OnApply());
         }
 
@@ -115,8 +111,7 @@ namespace DalroTo.DotPrint.MiroLin
         //----------------------------------------------------------------------------
         protected void InitBackgroundWorker()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 201, "Entering TPThinShareFlagsPropPage::InitBackgroundWorker", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 201, "Entering TPThinShareFlagsPropPage::InitBackgroundWorker");
             m_brWorker = null;
             m_brWorker = new BackgroundWorker();
             m_brWorker.DoWork += new DoWorkEventHandler(OnBackgroundWorker_DoWork);
@@ -128,8 +123,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void OnBackgroundWorker_DoWork(Object sender, DoWorkEventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 216, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_DoWork", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 216, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_DoWork");
             TPLocal.SetCurrentUICulture(false);
             // The control is not touched on this thread: the check-box value was read before the
             // start, and the printer count goes to the label in RunWorkerCompleted.
@@ -174,7 +168,7 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             ThinShareHelper tsHelper = new ThinShareHelper(m_Server);
                             // using registry state as value
-                            bool value = tsHelper.GetThinShareSettings() != 0 ? true : false;
+                            bool value = tsHelper.GetThinShareSettings() != 0;
                             // The printer count is cast from the helper's result to int. That
                             // value is then shown in the label.
                             e.Result = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
@@ -194,7 +188,7 @@ namespace DalroTo.DotPrint.MiroLin
                             ThinShareHelper tsHelper = new ThinShareHelper(m_Server);
                             // Command 4 uses the check box as it is now, even if those edits have
                             // not been applied.
-                            bool value = m_ThinShareStatus > 0 ? true : false;
+                            bool value = m_ThinShareStatus > 0;
                             e.Result = (int)tsHelper.ApplyThinShareSettingsToPrinters(value);
                         }
                         else
@@ -210,14 +204,12 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void OnBackgroundWorker_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 290, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_RunWorkerCompleted", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 290, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_RunWorkerCompleted");
             TPThinShareFlagsControl c = Control as TPThinShareFlagsControl;
             if (null != e.Error)
             {
                 // A failed command changes nothing on the page, so a failed write leaves it dirty.
-                object[] p1 = { e.Error.ToString() };
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPThinSharePropPage.cpp", 292, "Background worker failed: {0}", p1);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TPThinSharePropPage.cpp", 292, "Background worker failed: {0}", e.Error.ToString());
                 m_Progress.DialogResult = DialogResult.OK;
                 return;
             }
@@ -261,14 +253,12 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         protected void OnBackgroundWorker_ProgressChanged(Object sender, ProgressChangedEventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 329, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_ProgressChanged", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 329, "Entering TPThinShareFlagsPropPage::OnBackgroundWorker_ProgressChanged");
         }
 
         protected void OnFormProgress_CancelButtonPressedEvent(Object sender, EventArgs e)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 336, "Entering TPThinShareFlagsPropPage::OnFormProgress_CancelButtonPressedEvent", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 336, "Entering TPThinShareFlagsPropPage::OnFormProgress_CancelButtonPressedEvent");
             if (null != m_brWorker)
             {
                 m_brWorker.CancelAsync();
@@ -277,8 +267,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         protected void InitProgressForm(string text, string titletext)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 185, "Entering TPThinShareFlagsPropPage::InitProgressForm", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 185, "Entering TPThinShareFlagsPropPage::InitProgressForm");
             m_Progress = null;
             m_Progress = new FormProgress();
             m_Progress.Text = LocalizedResources.GetString("PROGRESS_PleaseWait");
@@ -289,8 +278,7 @@ namespace DalroTo.DotPrint.MiroLin
         }
         protected void PostWork(string sTitle, string sCaption, int command)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 125, "TPThinShareFlagsPropPage::PostWork", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 125, "TPThinShareFlagsPropPage::PostWork");
             // This must be set before RunWorkerAsync, because DoWork reads it on the worker
             // thread.
             m_ThreadStatus = command;
@@ -306,8 +294,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
             catch (Exception exc)
             {
-                object[] p1 = { exc.ToString() };
-                DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPThinSharePropPage.cpp", 137, "Exception occured while showing progress dialog: {0}", p1);
+                DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "TPThinSharePropPage.cpp", 137, "Exception occured while showing progress dialog: {0}", exc.ToString());
             }
             m_Progress.Dispose();
             m_brWorker.Dispose();
@@ -318,8 +305,7 @@ namespace DalroTo.DotPrint.MiroLin
 
         public void Async_ApplyThinShareSetting()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 145, "TPThinShareFlagsPropPage::Async_ApplyThinShareSetting", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 145, "TPThinShareFlagsPropPage::Async_ApplyThinShareSetting");
             m_ThinShareStatus = (Control as TPThinShareFlagsControl).ThinShareStatus;
             PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), 2);
         }
@@ -332,8 +318,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         public void Async_GatherThinShareSettingStatus(bool humanReadable)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 155, "TPThinShareFlagsPropPage::Async_GatherThinShareSettingStatus", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 155, "TPThinShareFlagsPropPage::Async_GatherThinShareSettingStatus");
             PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_ThinShare"), 1);
         }
 
@@ -342,8 +327,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         public void Async_ApplyThinShareSettingToPrinters(bool applyVirtualValue)
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 175, "TPThinShareFlagsPropPage::Async_ApplyThinShareSettingToPrinters", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 175, "TPThinShareFlagsPropPage::Async_ApplyThinShareSettingToPrinters");
             m_ThinShareStatus = (Control as TPThinShareFlagsControl).ThinShareStatus;
             PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), applyVirtualValue ? 4 : 3);
         }
@@ -353,8 +337,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// </summary>
         public void Async_ApplyThinShareSettingToPrinters()
         {
-            object[] p = {};
-            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 165, "TPThinShareFlagsPropPage::Async_ApplyThinShareSettingToPrinters", p);
+            DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TPThinSharePropPage.cpp", 165, "TPThinShareFlagsPropPage::Async_ApplyThinShareSettingToPrinters");
             PostWork(LocalizedResources.GetString("HEADER_ServerSettings"), LocalizedResources.GetString("PROGRESS_SendConfig"), 3);
         }
     }
