@@ -79,8 +79,8 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			catch (Exception ex)
 			{
-				string text = string.Format("Fail to Connect" + "\"{0}\"", ex.Message);
-				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 74, "WMIMethods.cpp", 74, text);
+				string message = string.Format("Fail to Connect" + "\"{0}\"", ex.Message);
+				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 74, "WMIMethods.cpp", 74, message);
 				return null;
 			}
 			ObjectQuery objectQuery = null;
@@ -90,8 +90,8 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			catch (Exception ex2)
 			{
-				string text2 = $"ObjectQuery initialization Failed : \"{ex2.Message}\"";
-				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 86, "WMIMethods.cpp", 86, text2);
+				string message = $"ObjectQuery initialization Failed : \"{ex2.Message}\"";
+				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 86, "WMIMethods.cpp", 86, message);
 				return null;
 			}
 			ManagementObjectSearcher managementObjectSearcher = null;
@@ -101,11 +101,11 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			catch (Exception ex3)
 			{
-				string text3 = $"Building Query failed : \"{ex3.Message}\"";
-				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 98, "WMIMethods.cpp", 98, text3);
+				string message = $"Building Query failed : \"{ex3.Message}\"";
+				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 98, "WMIMethods.cpp", 98, message);
 				return null;
 			}
-			string text4 = null;
+			string connectionString = null;
 			try
 			{
 				this.m_retCollection = managementObjectSearcher.Get();
@@ -122,11 +122,11 @@ namespace DalroTo.DotPrint.MiroLin
 						ManagementObject managementObject = (ManagementObject)managementObjectEnumerator.Current;
 						// Each instance overwrites the previous value, so with several instances
 						// only the last one is kept.
-						text4 = managementObject["DBConnStr"].ToString() + ";";
+						connectionString = managementObject["DBConnStr"].ToString() + ";";
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 117, "Connection string obtained");
 					}
 				}
-				return text4;
+				return connectionString;
 			}
 			catch (Exception ex4)
 			{
@@ -211,8 +211,8 @@ namespace DalroTo.DotPrint.MiroLin
 			}
 			catch (Exception ex)
 			{
-				string text = "Error SetPassword. Exception: " + ex.Message;
-				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 200, "WMIMethods.cpp", 200, text);
+				string message = "Error SetPassword. Exception: " + ex.Message;
+				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 200, "WMIMethods.cpp", 200, message);
 				return false;
 			}
 			return true;
@@ -315,41 +315,41 @@ namespace DalroTo.DotPrint.MiroLin
 					{
 						ManagementObject managementObject = (ManagementObject)managementObjectEnumerator.Current;
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 308, "Checking Windows version");
-						string text = managementObject.GetPropertyValue("Version").ToString();
-						uint num = uint.Parse(managementObject.GetPropertyValue("ProductType").ToString());
+						string version = managementObject.GetPropertyValue("Version").ToString();
+						uint productType = uint.Parse(managementObject.GetPropertyValue("ProductType").ToString());
 						DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 314, "Windows version string: {0}, ProductType: {1}", new object[2]
 						{
-							text,
-							num
+							version,
+							productType
 						});
 						// The checks use string prefixes, so each version string returns at the
 						// first matching branch in this order.
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2008))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2008))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 323, "Windows Server 2008 found");
 							return WindowsVersion.WindowsServer2008;
 						}
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2008_R2))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2008_R2))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 329, "Windows Server 2008 R2 found");
 							return WindowsVersion.WindowsServer2008R2;
 						}
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2012))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2012))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 335, "Windows Server 2012 found");
 							return WindowsVersion.WindowsServer2012;
 						}
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2003))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2003))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 341, "Windows Server 2003/2003R2 found");
 							return WindowsVersion.WindowsServer2003;
 						}
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2012_R2))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2012_R2))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 347, "Windows Server 2012 R2 found");
 							return WindowsVersion.WindowsServer2012R2;
 						}
-						if (text.StartsWith(VersionNR_WINDOWS_SERVER_2016))
+						if (version.StartsWith(VersionNR_WINDOWS_SERVER_2016))
 						{
 							DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIMethods.cpp", 353, "Windows Server 2016 found");
 							return WindowsVersion.WindowsServer2016;
@@ -376,22 +376,14 @@ namespace DalroTo.DotPrint.MiroLin
 			});
 			// Relies on the WindowsVersion enum values being ordered by release. Because a failed
 			// lookup defaults to 2008 R2, it yields true here.
-			if (windowsVersion >= WindowsVersion.WindowsServer2008R2)
-			{
-				return true;
-			}
-			return false;
+			return windowsVersion >= WindowsVersion.WindowsServer2008R2;
 		}
 
 		public static bool IsServerPre2008(string server)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "WMIMethods.cpp", 284, "Entering WMISpoolerFlags::IsServerPre2008", new object[0]);
 			// A failed lookup yields false, because the default is 2008 R2.
-			if (WMIMethods.GetWindowsVersion(server) == WindowsVersion.WindowsServer2003)
-			{
-				return true;
-			}
-			return false;
+			return WMIMethods.GetWindowsVersion(server) == WindowsVersion.WindowsServer2003;
 		}
 
 		/// <summary>
@@ -401,8 +393,8 @@ namespace DalroTo.DotPrint.MiroLin
 		public static ArrayList GetServices(string server)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "WMIMethods.cpp", 373, "Entering WMISpoolerFlags::GetServices", new object[0]);
-			ArrayList arrayList = new ArrayList();
-			arrayList.Clear();
+			ArrayList services = new ArrayList();
+			services.Clear();
 			try
 			{
 				ManagementScope scope = new ManagementScope("\\\\" + server + "\\root\\CIMV2");
@@ -412,30 +404,30 @@ namespace DalroTo.DotPrint.MiroLin
 				enumerationOptions.EnumerateDeep = false;
 				TimeSpan timeout = new TimeSpan(0, 0, 90);
 				enumerationOptions.Timeout = timeout;
-				string value = "";
+				string serviceName = "";
 				ConfigData configData = ConfigData.Load();
 				using (ManagementObjectCollection.ManagementObjectEnumerator managementObjectEnumerator = managementClass.GetInstances(enumerationOptions).GetEnumerator())
 				{
 					while (managementObjectEnumerator.MoveNext())
 					{
 						ManagementObject managementObject = (ManagementObject)managementObjectEnumerator.Current;
-						value = managementObject.GetPropertyValue("Name").ToString();
-						bool flag = false;
+						serviceName = managementObject.GetPropertyValue("Name").ToString();
+						bool found = false;
 						using (List<string>.Enumerator enumerator = configData.services.GetEnumerator())
 						{
 							while (enumerator.MoveNext())
 							{
 								// The inner loop keeps running after a match. A service is added
 								// at most once, however many config entries match.
-								if (0 == string.Compare(value, enumerator.Current, true))
+								if (0 == string.Compare(serviceName, enumerator.Current, true))
 								{
-									flag = true;
+									found = true;
 								}
 							}
 						}
-						if (flag)
+						if (found)
 						{
-							arrayList.Add(managementObject);
+							services.Add(managementObject);
 						}
 					}
 				}
@@ -443,12 +435,12 @@ namespace DalroTo.DotPrint.MiroLin
 			catch (Exception ex)
 			{
 				// Discards any partial results so callers never see a half-filled list.
-				arrayList.Clear();
+				services.Clear();
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIMethods.cpp", 433, "Get services failed: " + ex.Message);
 				// Shows UI from inside the data layer, so this must be called on the UI thread.
 				MessageBox.Show(TopMostForm.get(), LocalizedResources.GetString("MESSAGE_GetServicesError") + ex.Message, LocalizedResources.GetString("TITLE_ROOTNODE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
-			return arrayList;
+			return services;
 		}
 	}
 }

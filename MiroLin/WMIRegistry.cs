@@ -94,7 +94,7 @@ namespace DalroTo.DotPrint.MiroLin
                 // The StdRegProv return code is not checked; a missing value leaves sValue null,
                 // and ToString on it throws, so a missing value reaches the catch and returns null
                 // like any other failure.
-                return (String)MethodOut["sValue"].ToString();
+                return MethodOut["sValue"].ToString();
             }
             catch (Exception e)
             {
@@ -155,10 +155,10 @@ namespace DalroTo.DotPrint.MiroLin
                 ManagementBaseObject MethodOut = m_mc.InvokeMethod("GetDWORDValue", inParams, null);
                 // A missing value leaves uValue null and the unboxing cast throws, which sends a
                 // missing value to the catch and its -1 result.
-                UInt32 at = (UInt32)MethodOut["uValue"];
+                UInt32 storedValue = (UInt32)MethodOut["uValue"];
                 // Convert.ToInt32 throws OverflowException for values above Int32.MaxValue, so a
                 // stored DWORD of 0x80000000 or more also returns -1.
-                return (int)Convert.ToInt32((UInt32)MethodOut["uValue"]);
+                return Convert.ToInt32(storedValue);
             }
             catch (Exception e)
             {
@@ -202,7 +202,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// The numeric values are explicit so they stay stable if the enum is stored or compared as
         /// an int.
         /// </summary>
-        public enum Accessibilty
+        public enum Accessibility
         {
             granted = 0,
             denied = 1,
@@ -215,7 +215,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="SubKeyName">The subkey to be checked</param>
         /// <param name="required">The access level in question</param>
         /// <returns>granted if the sufficient access is granted, denied if not, inaccessible if the check failed.</returns>
-        protected Accessibilty CheckRegAccess(int RegHive, String SubKeyName, UInt32 required)
+        protected Accessibility CheckRegAccess(int RegHive, String SubKeyName, UInt32 required)
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMIRegistry.cpp", 195, "DalroTo::DotPrint::MiroLin::WMIRegistry::CheckRegAccess");
             try
@@ -233,16 +233,16 @@ namespace DalroTo.DotPrint.MiroLin
                 // bGranted is false both when access is refused and when the provider cannot open
                 // the key, so denied also covers a missing key.
                 if (Convert.ToBoolean(MethodOut["bGranted"]))
-                    return Accessibilty.granted;
+                    return Accessibility.granted;
                 else
-                    return Accessibilty.denied;
+                    return Accessibility.denied;
             }
             catch (Exception e)
             {
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMIRegistry.cpp", 216, "CheckRegAccess failed: " + e.ToString());
                 // inaccessible is only returned when the WMI call itself throws, such as when the
                 // server cannot be reached.
-                return Accessibilty.inaccessible;
+                return Accessibility.inaccessible;
             }
         }
         /// <summary>

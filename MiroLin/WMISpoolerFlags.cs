@@ -41,9 +41,9 @@ namespace DalroTo.DotPrint.MiroLin
 
                 // From Server 2008 R2 on, spooler logging is set through the PrintService event
                 // channels; older systems keep the setting in a registry DWORD.
-                bool bLogginInEventLog = WMIMethods.IsServer2008R2OrAbove(m_server);
+                bool bLoggingInEventLog = WMIMethods.IsServer2008R2OrAbove(m_server);
 
-                if (bLogginInEventLog)
+                if (bLoggingInEventLog)
                 {
                     // Each channel adds its bit only when it is enabled; with admin and debug on
                     // and operational off the result is 1 | 4 = 5.
@@ -65,10 +65,10 @@ namespace DalroTo.DotPrint.MiroLin
                         // warning, so the result reads as "off" and not as an error.
                         if (eventLogConfiguration.LogType == EventLogType.Administrative)
                         {
-                            if (eventLogConfiguration.IsEnabled == true)
+                            if (eventLogConfiguration.IsEnabled)
                                 flagsBitmap |= 1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGADMIN_BIT;
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 67, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 67, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
@@ -81,7 +81,7 @@ namespace DalroTo.DotPrint.MiroLin
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMISpoolerFlags.cpp", 81, "Failed to retrieve administrative print-spooler-event-log-config: " + e.Message + "\r\n" + e.StackTrace);
                         // Any single channel failing makes the whole read return -1, so the caller
                         // never gets a partial bitmap.
-                        return (int)WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
+                        return WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
                     }
 
                     try
@@ -91,10 +91,10 @@ namespace DalroTo.DotPrint.MiroLin
                         eventLogConfiguration = new EventLogConfiguration(eventLogName, eventLogSession);
                         if (eventLogConfiguration.LogType == EventLogType.Operational)
                         {
-                            if (eventLogConfiguration.IsEnabled == true)
+                            if (eventLogConfiguration.IsEnabled)
                                 flagsBitmap |= 1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGOPERATIONAL_BIT;
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 98, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 98, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
@@ -105,7 +105,7 @@ namespace DalroTo.DotPrint.MiroLin
                     catch (Exception e)
                     {
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMISpoolerFlags.cpp", 112, "Failed to retrieve operational print-spooler-event-log-config: " + e.Message + "\r\n" + e.StackTrace);
-                        return (int)WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
+                        return WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
                     }
 
                     try
@@ -115,10 +115,10 @@ namespace DalroTo.DotPrint.MiroLin
                         eventLogConfiguration = new EventLogConfiguration(eventLogName, eventLogSession);
                         if (eventLogConfiguration.LogType == EventLogType.Debug)
                         {
-                            if (eventLogConfiguration.IsEnabled == true)
+                            if (eventLogConfiguration.IsEnabled)
                                 flagsBitmap |= 1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGDEBUG_BIT;
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 130, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 130, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' is {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
@@ -129,10 +129,10 @@ namespace DalroTo.DotPrint.MiroLin
                     catch (Exception e)
                     {
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMISpoolerFlags.cpp", 144, "Failed to retrieve debug print-spooler-event-log-config: " + e.Message + "\r\n" + e.StackTrace);
-                        return (int)WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
+                        return WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
                     }
 
-                    return (int)flagsBitmap;
+                    return flagsBitmap;
                 }
                 else
                 {
@@ -144,13 +144,13 @@ namespace DalroTo.DotPrint.MiroLin
 
                     // The legacy registry value is returned as stored, not mapped onto the bit
                     // layout above; the two branches therefore share no common format.
-                    return (int)Convert.ToInt32((UInt32)MethodOut["uValue"]);
+                    return Convert.ToInt32((UInt32)MethodOut["uValue"]);
                 }
             }
             catch (Exception e)
             {
                 DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMISpoolerFlags.cpp", 161, "GetSpoolerFlagsValue failed: " + e.Message + "\r\n" + e.StackTrace);
-                return (int)WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
+                return WMISpoolerFlags.SPOOLER_FLAGS_ERROR;
             }
         }
         /// <summary>
@@ -168,9 +168,9 @@ namespace DalroTo.DotPrint.MiroLin
                 //set the params for the method, see the WMI descriptors
                 inParams["hDefKey"] = 0x80000002u; //HKEY_LOCAL_MACHINE
 
-                bool bLogginInEventLog = WMIMethods.IsServer2008R2OrAbove(m_server);
+                bool bLoggingInEventLog = WMIMethods.IsServer2008R2OrAbove(m_server);
 
-                if (bLogginInEventLog)
+                if (bLoggingInEventLog)
                 {
                     using EventLogSession eventLogSession = new EventLogSession(m_server);
 
@@ -186,16 +186,13 @@ namespace DalroTo.DotPrint.MiroLin
                         {
                             // Each channel is written on or off from its own bit, so a value of 0
                             // turns all three channels off.
-                            if ((FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGADMIN_BIT)) != 0)
-                                eventLogConfiguration.IsEnabled = true;
-                            else
-                                eventLogConfiguration.IsEnabled = false;
+                            eventLogConfiguration.IsEnabled = (FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGADMIN_BIT)) != 0;
 
                             // Changes to the configuration object stay local until SaveChanges
                             // writes them back to the server.
                             eventLogConfiguration.SaveChanges();
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 208, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 208, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
@@ -219,14 +216,11 @@ namespace DalroTo.DotPrint.MiroLin
                         eventLogConfiguration = new EventLogConfiguration(eventLogName, eventLogSession);
                         if (eventLogConfiguration.LogType == EventLogType.Operational)
                         {
-                            if ((FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGOPERATIONAL_BIT)) != 0)
-                                eventLogConfiguration.IsEnabled = true;
-                            else
-                                eventLogConfiguration.IsEnabled = false;
+                            eventLogConfiguration.IsEnabled = (FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGOPERATIONAL_BIT)) != 0;
 
                             eventLogConfiguration.SaveChanges();
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 245, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 245, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
@@ -247,14 +241,11 @@ namespace DalroTo.DotPrint.MiroLin
                         eventLogConfiguration = new EventLogConfiguration(eventLogName, eventLogSession);
                         if (eventLogConfiguration.LogType == EventLogType.Debug)
                         {
-                            if ((FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGDEBUG_BIT)) != 0)
-                                eventLogConfiguration.IsEnabled = true;
-                            else
-                                eventLogConfiguration.IsEnabled = false;
+                            eventLogConfiguration.IsEnabled = (FlagsValue & (1 << WMISpoolerFlags.SPOOLER_FLAGS_2008R2_LOGDEBUG_BIT)) != 0;
 
                             eventLogConfiguration.SaveChanges();
 
-                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 282, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, (eventLogConfiguration.IsEnabled == true) ? "enabled" : "disabled");
+                            DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMISpoolerFlags.cpp", 282, "Spooler logging for 2008 R2 and higher: EventLog '{0}' on '{1}' {2}.", eventLogName, m_server, eventLogConfiguration.IsEnabled ? "enabled" : "disabled");
                         }
                         else
                         {
