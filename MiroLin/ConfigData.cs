@@ -26,7 +26,7 @@ namespace DalroTo.DotPrint.MiroLin
         }
         public static ConfigData Load()
         {
-            ConfigData V_configData = null;
+            ConfigData configData = null;
             try
             {
                 // The file is always config.xml in the folder of this assembly, not the working
@@ -36,7 +36,7 @@ namespace DalroTo.DotPrint.MiroLin
                 try
                 {
                     XmlSerializer xmlS = new XmlSerializer(typeof(ConfigData));
-                    V_configData = (ConfigData)xmlS.Deserialize(sr);
+                    configData = (ConfigData)xmlS.Deserialize(sr);
                 }
                 catch (Exception ex)
                 {
@@ -52,9 +52,9 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 // A malformed or unreadable file is never reported; the caller cannot tell loaded
                 // settings from defaults.
-                V_configData = LoadDefaults();
+                configData = LoadDefaults();
             }
-            return V_configData;
+            return configData;
         }
         public void Save()
         {
@@ -82,10 +82,10 @@ namespace DalroTo.DotPrint.MiroLin
 
         static ConfigData LoadDefaults()
         {
-            ConfigData V_configData = new ConfigData();
+            ConfigData configData = new ConfigData();
 
             // Entries are matched by source name; the list holds repeats, which AddRange keeps.
-            string[] V_MonitoringEvents = new string[] { 
+            string[] monitoringEvents = new string[] { 
                     "DalroTo HA",
                     "TPWinPrint", 
                     "TPAutoConnSvc", 
@@ -110,7 +110,7 @@ namespace DalroTo.DotPrint.MiroLin
                     "DalroTo HA" 
             };
 
-            string[] V_MonitoringServices = new string[] { 
+            string[] monitoringServices = new string[] { 
                     "TPConnect", 
                     "TPAutoConnSvc", 
                     "DalroTo", 
@@ -133,10 +133,10 @@ namespace DalroTo.DotPrint.MiroLin
 
 
             // The defaults are only built in memory; they reach the file only when Save is called.
-            V_configData.events.AddRange(V_MonitoringEvents);
-            V_configData.services.AddRange(V_MonitoringServices);
+            configData.events.AddRange(monitoringEvents);
+            configData.services.AddRange(monitoringServices);
 
-            return V_configData;
+            return configData;
         }
     }
 }

@@ -19,12 +19,11 @@ namespace DalroTo.DotPrint.MiroLin
         public static Form get()
         {
 
-            string mmcResourceManagerName = "DalroTo.DotPrint.MiroLin.MiroLin";
-            ResourceManager currentCulture = new ResourceManager(mmcResourceManagerName, Assembly.GetExecutingAssembly());
+            ResourceManager resources = new ResourceManager("DalroTo.DotPrint.MiroLin.MiroLin", Assembly.GetExecutingAssembly());
 
             if (mmcIcon == null)
             {
-                mmcIcon = (Icon)currentCulture.GetObject("app");
+                mmcIcon = (Icon)resources.GetObject("app");
             }
             TopMostDummyForm = new Form();
             TopMostDummyForm.Icon = mmcIcon;

@@ -93,7 +93,7 @@ namespace DalroTo.DotPrint.MiroLin
             //
             // refresh settings at dotprint root node
             //
-            CRootNode rootNode = (CRootNode) ((Microsoft.ManagementConsole.View) m_RootControl.GetParentView()).ScopeNode;
+            CRootNode rootNode = (CRootNode) m_RootControl.GetParentView().ScopeNode;
             // Argument 0 is the refresh mode used after a cancel or a no-change apply; the worker
             // uses 2 instead.
             rootNode.TriggerRefreshServerSettings(0);
@@ -123,11 +123,11 @@ namespace DalroTo.DotPrint.MiroLin
 
             // This direct cast throws if Control is some other type, so the null check only covers
             // a missing control.
-            TrackingUserControl trackingPropertyPage = (TrackingUserControl) Control;
+            TrackingUserControl trackingControl = (TrackingUserControl) Control;
 
-            if (trackingPropertyPage != null)
+            if (trackingControl != null)
             {
-                trackingPropertyPage.CheckAfterConstructorCall();
+                trackingControl.CheckAfterConstructorCall();
             }
 		}
 
@@ -135,7 +135,7 @@ namespace DalroTo.DotPrint.MiroLin
 		{
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "Entering TrackingPropPage::OnApply");        
 
-            TrackingUserControl trackUC = (TrackingUserControl) Control;
+            TrackingUserControl trackingControl = (TrackingUserControl) Control;
 
             // Nothing is sent to the server unless a child control has set Dirty; otherwise the
             // root node is only refreshed.
@@ -144,7 +144,7 @@ namespace DalroTo.DotPrint.MiroLin
                 //
                 // read gui values for storage in TrackingConfigurationData structure
                 //
-                if (!trackUC.ReadGUIValues())
+                if (!trackingControl.ReadGUIValues())
                 {
                     DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "Tracking GUI values could not be read");
                     // Returning false keeps the property sheet open so the user can correct the
@@ -152,7 +152,7 @@ namespace DalroTo.DotPrint.MiroLin
                     return false;
                 }
 
-                if (!trackUC.ValidateConnectionSettings())
+                if (!trackingControl.ValidateConnectionSettings())
                 {
                     DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "Connection string not valid");
                     return false;
@@ -185,7 +185,7 @@ namespace DalroTo.DotPrint.MiroLin
                 //
                 // refresh settings at dotprint root node
                 //
-                CRootNode rootNode = (CRootNode) ((Microsoft.ManagementConsole.View) m_RootControl.GetParentView()).ScopeNode;
+                CRootNode rootNode = (CRootNode) m_RootControl.GetParentView().ScopeNode;
                 rootNode.TriggerRefreshServerSettings(0);
             }
 
@@ -248,7 +248,7 @@ namespace DalroTo.DotPrint.MiroLin
             {
                 case 0:
                     // Loading only checks for a cancel request here; it does no other work.
-                    if (m_brWorker.CancellationPending == true)
+                    if (m_brWorker.CancellationPending)
                     {
                         e.Cancel = true;
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "Background worker canceled");
@@ -259,13 +259,13 @@ namespace DalroTo.DotPrint.MiroLin
                     //
                     // call Apply routine
                     //
-					TrackingUserControl TrackUC = (TrackingUserControl) Control;
+					TrackingUserControl trackingControl = (TrackingUserControl) Control;
 
                     // Apply is not interrupted. Cancellation is checked only after it returns, so
                     // a cancel can be reported even though the settings were already written.
-                    m_applystatus = TrackUC.Apply();
+                    m_applystatus = trackingControl.Apply();
 		
-		            if (m_brWorker.CancellationPending == true)
+		            if (m_brWorker.CancellationPending)
                     {
                         e.Cancel = true;
                         DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "Background worker canceled");
@@ -276,12 +276,12 @@ namespace DalroTo.DotPrint.MiroLin
                         //
                         // refresh settings at dotprint root node
                         //
-                        CRootNode rootNode = (CRootNode) ((Microsoft.ManagementConsole.View) m_RootControl.GetParentView()).ScopeNode;
+                        CRootNode rootNode = (CRootNode) m_RootControl.GetParentView().ScopeNode;
                         // Mode 2 is the refresh issued from the worker after a successful apply.
                         // The completion handler issues mode 0 afterwards.
                         rootNode.TriggerRefreshServerSettings(2);
 
-		                if (m_brWorker.CancellationPending == true)
+		                if (m_brWorker.CancellationPending)
                         {
                             e.Cancel = true;
                             DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "Background worker canceled");
@@ -318,7 +318,7 @@ namespace DalroTo.DotPrint.MiroLin
                             //
                             // refresh settings at dotprint root node
                             //
-                            CRootNode rootNode = (CRootNode) ((Microsoft.ManagementConsole.View) m_RootControl.GetParentView()).ScopeNode;
+                            CRootNode rootNode = (CRootNode) m_RootControl.GetParentView().ScopeNode;
                             rootNode.TriggerRefreshServerSettings(0);
                         }
                     }
@@ -335,8 +335,8 @@ namespace DalroTo.DotPrint.MiroLin
                         msg.Caption = LocalizedResources.GetString("TITLE_ROOTNODE");
                         msg.Buttons = MessageBoxButtons.OK;
                         msg.Icon = MessageBoxIcon.None;
-                        TrackingUserControl GenUC = (TrackingUserControl) Control;
-                        msg.Text = GenUC.GetErrorMessage();
+                        TrackingUserControl trackingControl = (TrackingUserControl) Control;
+                        msg.Text = trackingControl.GetErrorMessage();
                         ParentSheet.ShowDialog(msg);						
                     }
                     break;

@@ -104,8 +104,8 @@ namespace DalroTo.DotPrint.MiroLin
                 InitializeComponent();
 
                 // get tracking status from server
-                bool server_not_reachable; // in a cluster but without spooler resource
-                if (!WMITrackingHelper.GetClusterSettings(m_ServerName, out m_TrackingStatusAvailable, out m_TrackingSettingsAvailable, out server_not_reachable))
+                bool hostIsAvailable; // in a cluster but without spooler resource
+                if (!WMITrackingHelper.GetClusterSettings(m_ServerName, out m_TrackingStatusAvailable, out m_TrackingSettingsAvailable, out hostIsAvailable))
                 {
                     DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "TrackingUserControl.cpp", 67, "host not found or credential error");
                     // An early return leaves m_Init false. The page then shows designer defaults,
@@ -216,10 +216,10 @@ namespace DalroTo.DotPrint.MiroLin
             bool result;
 			// The on/off status is written before any connection settings, so switching tracking
 			// off succeeds even when the database fields are incomplete.
-			if(m_TrackingStatusChanged == true)
+			if(m_TrackingStatusChanged)
 			{
 				// set tracking status if changed
-				if(m_TrackingEnabled == true) 
+				if(m_TrackingEnabled) 
 				{
 					result = WMITrackingHelper.SetTrackingStatus(m_ServerName, 2, false);
 				}
@@ -228,7 +228,7 @@ namespace DalroTo.DotPrint.MiroLin
 					result = WMITrackingHelper.SetTrackingStatus(m_ServerName, 0, false);
 				}
 				
-				if(result == false) 
+				if(!result) 
 				{
 					DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "TrackingUserControl.cpp", 852, LocalizedResources.GetString("MESSAGE_TrackingStatusNotSet"));
                     m_ThreadApplyError = LocalizedResources.GetString("MESSAGE_TrackingStatusNotSet");
@@ -265,7 +265,7 @@ namespace DalroTo.DotPrint.MiroLin
             if (tracking.SetConnectionString(connectionString))
             {
                 // check if password is already set
-                if (RB_SQLServerAuth.Checked == true && String.Compare(DefaultPasswordString, TEXTBOX_Password.Text) != 0) // no new password must set
+                if (RB_SQLServerAuth.Checked && String.Compare(DefaultPasswordString, TEXTBOX_Password.Text) != 0) // no new password must set
                 {
                     if (!tracking.SetPassword(TEXTBOX_Password.Text))
                     {
@@ -308,7 +308,7 @@ namespace DalroTo.DotPrint.MiroLin
                 IPAddress triedIPParse = null;
                 // When the first part is an IP address only the instance part is checked.
                 // Otherwise the whole text, backslash included, is checked against the list below.
-                if (IPAddress.TryParse(serverParts[0], out triedIPParse) == true)
+                if (IPAddress.TryParse(serverParts[0], out triedIPParse))
                 {
                     if (serverParts.Length > 1)
                     {
@@ -350,7 +350,7 @@ namespace DalroTo.DotPrint.MiroLin
                 m_UserName = TEXTBOX_UserName.Text;
 
                 // check for special characters which are not allowed
-                if (TEXTBOX_UserName.Enabled == true)
+                if (TEXTBOX_UserName.Enabled)
                 {
                     String notAllowedCharsUserName = "`*@=+[]\\|;:\",<>/?";
                     for (int i = 0; i < m_UserName.Length; i++)
@@ -900,7 +900,7 @@ namespace DalroTo.DotPrint.MiroLin
             }
 
             builder.InitialCatalog = m_SqlDatabaseName;
-            if (m_WindowsAuthenticationEnabled == true)
+            if (m_WindowsAuthenticationEnabled)
             {
                 builder.IntegratedSecurity = true;
             }
@@ -953,7 +953,7 @@ namespace DalroTo.DotPrint.MiroLin
         void ParseConnectionStringIntoGUI(string connStr)
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TrackingUserControl.cpp", 305, "Entering TrackingUserControl::ParseConnectionStringIntoGUI");
-            bool intergratedAuth = false;
+            bool integratedAuth = false;
             string[] connStrList = connStr.Split(new char[] { ';' });
 
             for (int i = 0; i < connStrList.Length; i++)
@@ -981,9 +981,8 @@ namespace DalroTo.DotPrint.MiroLin
                 else if (element.Contains("Initial Catalog"))
                 {
                     // The length is whatever follows '='. For "Initial Catalog=Track", '=' is at
-                    // 15, len is -16 and the length is 21 - 16 = 5, which gives "Track".
-                    int len = 0 - (1 + element.IndexOf('='));
-                    COMBO_Database.Text = element.Substring(element.IndexOf('=') + 1, element.Length + len).Replace("\"", "");
+                    // 15, so the 5 characters from 16 on are taken, which gives "Track".
+                    COMBO_Database.Text = element.Substring(element.IndexOf('=') + 1).Replace("\"", "");
                     COMBO_Database.Items.Add(COMBO_Database.Text);
                 }
                 else if (element.Contains("Integrated Security"))
@@ -995,7 +994,7 @@ namespace DalroTo.DotPrint.MiroLin
                     {
                         RB_WindowsAuth.Checked = true;
                         RB_SQLServerAuth.Checked = false;
-                        intergratedAuth = true;
+                        integratedAuth = true;
                     }
                 }
                 else if (element.Contains("User ID"))
@@ -1018,7 +1017,7 @@ namespace DalroTo.DotPrint.MiroLin
             // Windows authentication is chosen only when an Integrated Security element says so.
             // Any other string, including one without that element, falls back to SQL Server
             // authentication.
-            if (!intergratedAuth)
+            if (!integratedAuth)
             {
                 RB_WindowsAuth.Checked = false;
                 RB_SQLServerAuth.Checked = true;
@@ -1049,7 +1048,7 @@ namespace DalroTo.DotPrint.MiroLin
             // The worker thread does not inherit the UI culture or the loaded resources, so both
             // are set up here before any localized message is read.
             TPLocal.SetCurrentUICulture(false);
-            if (false == LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
+            if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
                 throw new Exception("Localization failed!");
             
             DataTable serverDataTable = null;
@@ -1183,7 +1182,7 @@ namespace DalroTo.DotPrint.MiroLin
         {
             DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "TrackingUserControl.cpp", 673, "Entering TrackingUserControl::OnBackgroundWorkerDatabase_DoWork");
             TPLocal.SetCurrentUICulture(false);
-            if (false == LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
+            if (!LocalizedResources.Initialize("DalroTo.DotPrint.MiroLin.Localization"))
                 throw new Exception("Localization failed!");
 
             m_ThreadDatabaseError = string.Empty;
@@ -1290,11 +1289,11 @@ namespace DalroTo.DotPrint.MiroLin
             LBL_Searching.Visible = searching;
             LBL_Searching.Enabled = searching;
 
-            BTN_Refresh.Enabled = (searching == false);
-            GB_LogOnServer.Enabled = (searching == false);
-            GB_Settings.Enabled = (searching == false);
-            CB_EnableDBConnect.Enabled = (searching == false);
-            COMBO_Server.Enabled = (searching == false);
+            BTN_Refresh.Enabled = !searching;
+            GB_LogOnServer.Enabled = !searching;
+            GB_Settings.Enabled = !searching;
+            CB_EnableDBConnect.Enabled = !searching;
+            COMBO_Server.Enabled = !searching;
         }
 
 
@@ -1468,14 +1467,14 @@ namespace DalroTo.DotPrint.MiroLin
             InitBackgroundWorkerDatabase();
             // SelectedIndexChanged fires after a list item is picked, and the picked server name
             // is passed as the worker argument.
-            m_brWorkerDatabases.RunWorkerAsync((String)COMBO_Server.SelectedItem.ToString());
+            m_brWorkerDatabases.RunWorkerAsync(COMBO_Server.SelectedItem.ToString());
             m_ParentPropPage.Dirty = true;
         }
 
 
         private void COMBO_Database_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1489,7 +1488,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void TEXTBOX_Port_TextChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1503,7 +1502,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void RB_WindowsAuth_CheckedChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1516,7 +1515,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void CB_Encryption_CheckedChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1529,7 +1528,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void CB_TrustServerCertification_CheckedChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1543,19 +1542,12 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void COMBO_Server_TextChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
 
                 // Typing a server name by hand enables the database box without a database search.
-                if (!String.IsNullOrEmpty(COMBO_Server.Text))
-                {
-                    COMBO_Database.Enabled = true;
-                }
-                else
-                {
-                    COMBO_Database.Enabled = false;
-                }
+                COMBO_Database.Enabled = !String.IsNullOrEmpty(COMBO_Server.Text);
             }
         }
 
@@ -1566,7 +1558,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void COMBO_Database_TextChanged(object sender, System.EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1579,7 +1571,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void TEXTBOX_UserName_TextChanged(object sender, EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1592,7 +1584,7 @@ namespace DalroTo.DotPrint.MiroLin
         /// <param name="e"></param>
         private void TEXTBOX_Password_TextChanged(object sender, EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }
@@ -1601,19 +1593,12 @@ namespace DalroTo.DotPrint.MiroLin
         private void textBox_TCPPort_KeyPress(object sender, KeyPressEventArgs e)
         {
             // Verify that the pressed key isn't CTRL or any non-numeric digit
-            if (!Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar))
-            {
-                e.Handled = true;
-            }
-            else
-            {
-                e.Handled = false;
-            }
+            e.Handled = !Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar);
         }
 
         private void textBox_TCPPort_TextChanged(object sender, EventArgs e)
         {
-            if (m_Init == true)
+            if (m_Init)
             {
                 m_ParentPropPage.Dirty = true;
             }

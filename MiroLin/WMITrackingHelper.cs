@@ -41,7 +41,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 			// The service check runs first, so the cluster lookup only happens on hosts where the
 			// tracking service is installed and running.
-			if (!GetClusterSettings(server, out bool ts, out bool sett, out bool hostIsAvail))
+			if (!GetClusterSettings(server, out bool trackingStatusAvailable, out bool trackingSettingsAvailable, out bool hostIsAvail))
 			{
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMITrackingHelper.cpp", 108, "the host name could not be found or an credential error occurred");
 				res[0] = LocalizedResources.GetString("STRING_notavailable");
@@ -51,7 +51,7 @@ namespace DalroTo.DotPrint.MiroLin
 
 			// Both flags are false only on a cluster that is neither a node nor has a spooler
 			// resource, so there is no place to read tracking from.
-			if (ts == false && sett == false)
+			if (!trackingStatusAvailable && !trackingSettingsAvailable)
 			{
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Warning, "WMITrackingHelper.cpp", 116, "we are on an cluster but without spooler resource");
 				res[0] = LocalizedResources.GetString("STRING_notavailable");
@@ -164,7 +164,7 @@ namespace DalroTo.DotPrint.MiroLin
 		public static Boolean SetTrackingStatus(String server, int status, Boolean forceWrite)
 		{
 			DbgLog.GetInstance().Log(DbgLog.LogLevel.Trace, "WMITrackingHelper.cpp", 281, "Entering WMITrackingHelper::SetTrackingStatus");
-			if (false == forceWrite)
+			if (!forceWrite)
 			{
 				switch (status)
 				{
@@ -207,11 +207,11 @@ namespace DalroTo.DotPrint.MiroLin
 				ManagementClass mc = new ManagementClass(scope, path, options);
 				mc.Options.Context = context;
 
-				if (GetClusterSettings(server, out bool cs, out bool set, out bool hostIsAvail))
+				if (GetClusterSettings(server, out bool trackingStatusAvailable, out bool trackingSettingsAvailable, out bool hostIsAvail))
 				{
 					// Only the first flag decides the write. On a cluster without a spooler
 					// resource nothing is written, yet the method still returns true.
-					if (true == cs)
+					if (trackingStatusAvailable)
 					{
 						foreach (ManagementObject mobjreg in mc.GetInstances(eopt))
 						{
@@ -358,9 +358,7 @@ namespace DalroTo.DotPrint.MiroLin
 					// The length is s.Length - '=' index - 1, which is everything after '='.
 					// Example: "Initial Catalog=Track" has '=' at 15 and length 21, so 21 - 16 = 5
 					// characters, "Track".
-					int k = -1 - s.IndexOf('=');
-					String db = s.Substring(s.IndexOf('=') + 1, s.Length + k);
-					res[1] = db;
+					res[1] = s.Substring(s.IndexOf('=') + 1);
 				}
 			}
 			return res;
@@ -420,7 +418,7 @@ namespace DalroTo.DotPrint.MiroLin
 			ClusterDetector clustDet = new ClusterDetector();
 			ClusterDetectionResult result = clustDet.ProcessCheck(server);
 
-			if (result.wasHostFound == false)
+			if (!result.wasHostFound)
 			{
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Error, "WMITrackingHelper.cpp", 243, "Tracking status cannot be set because the host was not found.");
 				hostIsAvailable = false;
@@ -432,7 +430,7 @@ namespace DalroTo.DotPrint.MiroLin
 				return false;
 			}
 						
-			if (result.isPartOfaCluster == false)
+			if (!result.isPartOfaCluster)
 			{
 				DbgLog.GetInstance().Log(DbgLog.LogLevel.Info, "WMITrackingHelper.cpp", 254, "The computer is not part of a cluster.");
 				TrackingStatus = true;
