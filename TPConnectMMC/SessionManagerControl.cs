@@ -46,23 +46,17 @@ namespace Dalroto.DotPrint.TPConnectMMC
         {
             // Only digits and control keys such as Backspace get through, so a typed value stays a
             // non-negative number. Pasted text is not filtered by this handler.
-            if (!Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar))
-                e.Handled = true;
-            else e.Handled = false;
+            e.Handled = !Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar);
         }
 
         private void SM_MAXCLIENTRECONN_EDIT_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
-            if (!Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar))
-                e.Handled = true;
-            else e.Handled = false;
+            e.Handled = !Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar);
         }
 
         private void SM_MAXSESSIONINACT_EDIT_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
-            if (!Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar))
-                e.Handled = true;
-            else e.Handled = false;
+            e.Handled = !Char.IsDigit(e.KeyChar) && !Char.IsControl(e.KeyChar);
         }
 
         /// <summary>
